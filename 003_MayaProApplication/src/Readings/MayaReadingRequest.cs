@@ -1,0 +1,11 @@
+using MayaPro.Core.Domain;
+using MayaPro.Core.RulesetsContract;
+
+namespace MayaPro.Application.Readings;
+
+/// <summary>診断の入力。対象者・顧客 id・基準日・プロファイル設定を受け取る。</summary>
+public sealed record MayaReadingRequest(ReadingSubject Subject, string CustomerId, DateOnly BaseDate, MayaProfileSettings Profile)
+{
+    /// <summary>生年月日（<see cref="Subject"/> から導く便利プロパティ）。</summary>
+    public DateOnly BirthDate => Subject.BirthDate;
+}
