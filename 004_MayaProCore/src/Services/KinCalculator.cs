@@ -68,7 +68,7 @@ public sealed class KinCalculator : IKinCalculator
             isLeapDirectory ? FromNumber(alternate) : null,
             mode,
             isLeapDirectory,
-            OutsideLookupRange: date.Year < LookupFirstYear || date.Year > LookupLastYear);
+            IsOutsideLookupRange: date.Year < LookupFirstYear || date.Year > LookupLastYear);
     }
 
     /// <summary>

@@ -71,7 +71,7 @@ public sealed class LifeCycleCalculator : ILifeCycleCalculator
         => birth.Month == 2 && birth.Day == 29 && !DateTime.IsLeapYear(year)
             ? policy switch
             {
-                Feb29Policy.RolloverToMarchFirst => new DateOnly(year, 3, 1),
+                Feb29Policy.Mar01 => new DateOnly(year, 3, 1),
                 _ => new DateOnly(year, 2, 28),
             }
             : new DateOnly(year, birth.Month, birth.Day);

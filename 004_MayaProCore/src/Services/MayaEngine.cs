@@ -60,14 +60,14 @@ public sealed class MayaEngine : IMayaEngine
         // 関係は双方向の表現なので列挙値の小さい方の向きを代表値にする。
         var rel = (KinRelation)Math.Min((int)relAB, (int)relBA);
         // Indices two apart count as complement, which pairs red with blue, or white with any
-        // colour outside the first three; any other different pair is related.
+        // colour outside the first three; any other different pair is adjacent.
         var color = ka.Color == kb.Color ? ColorRelation.Same
             : Math.Abs(ColorIndex(ka.Color) - ColorIndex(kb.Color)) == 2
-                ? ColorRelation.Complement : ColorRelation.Related;
+                ? ColorRelation.Complement : ColorRelation.Adjacent;
         // Tones summing to 14 are complements, e.g. 1 with 13 or 6 with 8, so tone 7 can only ever
         // be Same.
         var tone = ka.ToneNo == kb.ToneNo ? ToneRelation.Same
-            : ka.ToneNo + kb.ToneNo == 14 ? ToneRelation.Complement : ToneRelation.Related;
+            : ka.ToneNo + kb.ToneNo == 14 ? ToneRelation.Complement : ToneRelation.Other;
         return new MayaCompatibility(a, b, rel, color, tone, Score(rel, color, tone));
     }
 
