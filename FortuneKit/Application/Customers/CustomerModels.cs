@@ -1,7 +1,7 @@
 /*
- * Requests and results of the customer use cases. Customer and session ids are strings given by
- * the database. The five text fields of a reading session after its theme are kept as the caller
- * hands them; the app leaves them empty today.
+ * Requests and results of the customer use cases (ReadingSessionDto stands beside them). Ids are
+ * strings given by the database. The five text fields of a reading session after its theme are
+ * kept as the caller hands them; the app leaves them empty today.
  */
 using FortuneKit.Domain;
 
@@ -67,11 +67,3 @@ public sealed record CreateReadingSessionRequest(
     string ReadingText,
     string Advice,
     string Memo);
-
-/// <summary>保存された鑑定履歴。</summary>
-public sealed record ReadingSessionDto(
-    string SessionId,
-    string CustomerId,
-    string RuleSetId,
-    string Theme,
-    DateTimeOffset CreatedAt);
