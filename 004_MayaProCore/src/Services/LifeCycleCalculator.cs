@@ -38,7 +38,7 @@ public sealed class LifeCycleCalculator : ILifeCycleCalculator
         for (var age = 0; age <= maxAge; age++)
         {
             var year = birthDate.Year + age;
-            // A 29 February birthday falls on 1 March under RolloverToMarchFirst and on 28
+            // A 29 February birthday falls on 1 March under Mar01 and on 28
             // February under any other policy. Every other birthday keeps its month and day.
             var effective = BirthdayIn(birthDate, year, policy);
             int number;
