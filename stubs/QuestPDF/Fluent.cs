@@ -122,6 +122,8 @@ public static class ElementExtensions
     public static IContainer PaddingTop(this IContainer c, float value) => Wrap(c, new PaddingEl(0, value, 0, 0));
     public static IContainer PaddingBottom(this IContainer c, float value) => Wrap(c, new PaddingEl(0, 0, 0, value));
     public static IContainer PaddingLeft(this IContainer c, float value) => Wrap(c, new PaddingEl(value, 0, 0, 0));
+    public static IContainer PaddingHorizontal(this IContainer c, float value) => Wrap(c, new PaddingEl(value, 0, value, 0));
+    public static IContainer PaddingVertical(this IContainer c, float value) => Wrap(c, new PaddingEl(0, value, 0, value));
     public static IContainer Background(this IContainer c, string color) => Wrap(c, new BackgroundEl(color));
     public static IContainer ShowEntire(this IContainer c) => Wrap(c, new ShowEntireEl());
     public static IContainer AlignCenter(this IContainer c) => Wrap(c, new AlignEl(1, null));
@@ -142,6 +144,7 @@ public static class ElementExtensions
 
     public static IContainer Border(this IContainer c, float value, Unit unit = Unit.Point) => Border(c, b => b.L = b.T = b.R = b.B = value);
     public static IContainer BorderBottom(this IContainer c, float value) => Border(c, b => b.B = value);
+    public static IContainer BorderTop(this IContainer c, float value) => Border(c, b => b.T = value);
     public static IContainer BorderColor(this IContainer c, string color) => Border(c, b => b.Color = color);
 
     public static void Column(this IContainer c, Action<ColumnDescriptor> handler)
