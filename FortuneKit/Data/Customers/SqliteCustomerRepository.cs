@@ -97,7 +97,7 @@ public sealed class SqliteCustomerRepository : ICustomerRepository
 
     public async Task<CustomerDetailDto> CreateAsync(CreateCustomerRequest request, CancellationToken ct = default)
     {
-        var now = FormatStamp(DateTimeOffset.UtcNow);
+        var now = SqliteStamp.Format(DateTimeOffset.UtcNow);
         await using var connection = await connections.OpenAsync(ct);
         await using var command = connection.CreateCommand();
         command.CommandText = $"""
@@ -124,7 +124,7 @@ public sealed class SqliteCustomerRepository : ICustomerRepository
             """;
         AddCustomerParameters(command, request.DisplayName, request.Kana, request.BirthDate, request.BirthTime,
             request.Gender, request.Contact, request.Memo);
-        command.Parameters.AddWithValue("$now", FormatStamp(DateTimeOffset.UtcNow));
+        command.Parameters.AddWithValue("$now", SqliteStamp.Format(DateTimeOffset.UtcNow));
         command.Parameters.AddWithValue("$id", request.CustomerId);
         return await ReadSingleCustomerAsync(command, ct)
                ?? throw new KeyNotFoundException($"顧客が見つかりません: {request.CustomerId}");
@@ -158,7 +158,7 @@ public sealed class SqliteCustomerRepository : ICustomerRepository
         command.Parameters.AddWithValue("$readingText", request.ReadingText ?? string.Empty);
         command.Parameters.AddWithValue("$advice", request.Advice ?? string.Empty);
         command.Parameters.AddWithValue("$memo", request.Memo ?? string.Empty);
-        command.Parameters.AddWithValue("$now", FormatStamp(DateTimeOffset.UtcNow));
+        command.Parameters.AddWithValue("$now", SqliteStamp.Format(DateTimeOffset.UtcNow));
         await using var reader = await command.ExecuteReaderAsync(ct);
         if (!await reader.ReadAsync(ct)) throw new KeyNotFoundException($"顧客が見つかりません: {request.CustomerId}");
         return ReadSession(reader);
@@ -181,13 +181,6 @@ public sealed class SqliteCustomerRepository : ICustomerRepository
         while (await reader.ReadAsync(ct)) sessions.Add(ReadSession(reader));
         return sessions;
     }
-
-    /// <summary>時刻を UTC の固定幅文字列にする（文字列順＝時刻順）。</summary>
-    internal static string FormatStamp(DateTimeOffset value) =>
-        value.UtcDateTime.ToString("yyyy-MM-dd'T'HH:mm:ss.fffffff'Z'", CultureInfo.InvariantCulture);
-
-    internal static DateTimeOffset ParseStamp(string text) =>
-        DateTimeOffset.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
 
     private static void AddCustomerParameters(SqliteCommand command, string displayName, string kana, DateOnly birthDate,
         TimeOnly? birthTime, Gender gender, string contact, string memo)
@@ -215,8 +208,8 @@ public sealed class SqliteCustomerRepository : ICustomerRepository
             (Gender)reader.GetInt32(5),
             reader.GetString(6),
             reader.GetString(7),
-            ParseStamp(reader.GetString(8)),
-            ParseStamp(reader.GetString(9)));
+            SqliteStamp.Parse(reader.GetString(8)),
+            SqliteStamp.Parse(reader.GetString(9)));
     }
 
     private static ReadingSessionDto ReadSession(SqliteDataReader reader) => new(
@@ -224,7 +217,7 @@ public sealed class SqliteCustomerRepository : ICustomerRepository
         reader.GetInt64(1).ToString(CultureInfo.InvariantCulture),
         reader.GetString(2),
         reader.GetString(3),
-        ParseStamp(reader.GetString(4)));
+        SqliteStamp.Parse(reader.GetString(4)));
 
     private static DateOnly ParseDate(string text) =>
         DateOnly.ParseExact(text, "yyyy-MM-dd", CultureInfo.InvariantCulture);

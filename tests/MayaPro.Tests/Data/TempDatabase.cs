@@ -3,7 +3,9 @@
  * customer and practice use cases built on it as the app's container joins them.
  */
 using FortuneKit.Application.Customers;
+using FortuneKit.Application.Practice;
 using FortuneKit.Data.Customers;
+using FortuneKit.Data.Practice;
 using FortuneKit.Data.Sqlite;
 using Microsoft.Data.Sqlite;
 
@@ -17,12 +19,14 @@ internal sealed class TempDatabase : IDisposable
         Options = new SqliteDataOptions(Path.Combine(Folder, "Data", "maya-pro.db"), key);
         Connections = new SqliteConnectionFactory(Options);
         Customers = new SqliteCustomerRepository(Connections);
+        Practice = new SqlitePracticeRepository(Connections);
     }
 
     public string Folder { get; }
     public SqliteDataOptions Options { get; }
     public ISqliteConnectionFactory Connections { get; }
     public ICustomerRepository Customers { get; }
+    public IPracticeRepository Practice { get; }
 
     public InitializeCustomerStoreUseCase InitializeCustomers => new(Customers);
     public SearchCustomersUseCase Search => new(Customers);
@@ -30,6 +34,9 @@ internal sealed class TempDatabase : IDisposable
     public DeleteCustomerUseCase DeleteCustomer => new(Customers);
     public CreateReadingSessionUseCase CreateSession => new(Customers);
     public ListReadingSessionsUseCase ListSessions => new(Customers);
+    public InitializePracticeStoreUseCase InitializePractice => new(Practice);
+    public CreateAppointmentUseCase CreateAppointment => new(Practice);
+    public ListAppointmentsUseCase ListAppointments => new(Practice);
 
     public void Dispose()
     {
