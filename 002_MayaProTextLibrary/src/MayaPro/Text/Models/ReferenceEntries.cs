@@ -31,6 +31,9 @@ public sealed record ColorEntry(string Color, string Name, string Text);
 /// <summary>キーごとの読み物 1 件。</summary>
 public sealed record FortuneEntry(string Key, string Text);
 
+/// <summary>紋章×鑑定テーマの解説 1 件。</summary>
+public sealed record SealThemeEntry(int SealNo, string Theme, string Text);
+
 /// <summary>用語集の 1 語。</summary>
 public sealed record GlossaryEntry(string Term, string Meaning);
 
