@@ -92,7 +92,7 @@ public partial class MainWindow : FluentWindow
         FrameworkElement? view = screen switch
         {
             AppScreen.Activation => new ActivationView(),
-            AppScreen.AiAssistant => new AiAssistantView(),
+            AppScreen.Ai => new AiAssistantView(),
             _ => null
         };
         return view;

@@ -573,7 +573,7 @@ internal static class VerificationCli
 
     /// <summary>
     /// Maps a loose screen name to an AppScreen, trimmed and lowercased first, so "
-    /// Ruleset-Comparison " selects RuleSetComparison. Any unknown name falls back to Chart.
+    /// Ruleset-Comparison " selects Comparison. Any unknown name falls back to Chart.
     /// </summary>
     public static void ApplyScreen(ShellViewModel shell, string screen, bool keepTrial = false)
     {
@@ -591,22 +591,22 @@ internal static class VerificationCli
             "chart" or "board" => AppScreen.Chart,
             "details" => AppScreen.Details,
             "cycles" or "fortune" => AppScreen.Fortune,
-            "comparison" or "ruleset-comparison" => AppScreen.RuleSetComparison,
+            "comparison" or "ruleset-comparison" => AppScreen.Comparison,
             "compatibility" => AppScreen.Compatibility,
             "group" => AppScreen.Group,
-            "editor" or "reading-editor" => AppScreen.ReadingEditor,
-            "pdf" => AppScreen.ReportPreview,
+            "editor" or "reading-editor" => AppScreen.Editor,
+            "pdf" => AppScreen.Pdf,
             "practice" => AppScreen.Practice,
-            "takujitsu" or "signature" or "lifecycle" => AppScreen.Lifecycle,
+            "takujitsu" or "signature" or "lifecycle" => AppScreen.Takujitsu,
             "tools" => AppScreen.Tools,
-            "ruleset" or "ruleset-settings" => AppScreen.RuleSets,
-            "master-data" or "glossary" or "master" => AppScreen.MasterData,
-            "assistant" or "ai" or "ai-assistant" or "chat" => AppScreen.Assistant,
+            "ruleset" or "ruleset-settings" => AppScreen.RuleSetSettings,
+            "master-data" or "glossary" or "master" => AppScreen.Master,
+            "assistant" or "ai" or "ai-assistant" or "chat" => AppScreen.Ai,
             "studio" or "report-studio" => AppScreen.ReportStudio,
-            "bunko" or "library" or "library-viewer" => AppScreen.Library,
-            "cockpit" or "live-cockpit" or "live" => AppScreen.Cockpit,
-            "mail-pack" or "mail-reading-pack" or "mail" => AppScreen.MailPack,
-            "present" or "presentation" => AppScreen.Presentation,
+            "bunko" or "library" or "library-viewer" => AppScreen.LibraryViewer,
+            "cockpit" or "live-cockpit" or "live" => AppScreen.LiveCockpit,
+            "mail-pack" or "mail-reading-pack" or "mail" => AppScreen.MailReadingPack,
+            "present" or "presentation" => AppScreen.PresentationMode,
             "settings" => AppScreen.Settings,
             _ => AppScreen.Chart,
         };
