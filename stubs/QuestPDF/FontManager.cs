@@ -15,7 +15,10 @@ public static class FontManager
     /// <summary>ストリームのフォントを指定名で登録する。同じ名前に太さ違いを重ねて登録できる。</summary>
     public static void RegisterFontWithCustomName(string fontName, Stream stream)
     {
-        var face = SKTypeface.FromStream(stream) ?? throw new ArgumentException("フォントを読み込めません。", nameof(stream));
+        // The bytes are copied: the typeface reads glyphs lazily, after the caller has closed the stream.
+        using var copy = new MemoryStream();
+        stream.CopyTo(copy);
+        var face = SKTypeface.FromData(SKData.CreateCopy(copy.ToArray())) ?? throw new ArgumentException("フォントを読み込めません。", nameof(stream));
         lock (Families)
         {
             if (!Families.TryGetValue(fontName, out var list)) Families[fontName] = list = [];

@@ -107,7 +107,7 @@ namespace QuestPDF.Elements
         }
 
         private SKFont MakeFont(SKTypeface face) =>
-            new(face, Size) { Embolden = Weight >= 600 && face.FontWeight < 600, Subpixel = true };
+            new(face, Size) { Embolden = Weight >= 600 && face.FontWeight < 600, Subpixel = true, Hinting = SKFontHinting.None };
 
         /// <summary>同じ書体が続く文字をまとめた描画単位。</summary>
         private IEnumerable<(string, SKTypeface)> Runs(string text)
