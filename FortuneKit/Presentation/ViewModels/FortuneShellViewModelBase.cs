@@ -1,8 +1,8 @@
 /*
  * The part of a product's main window that every FortuneKit product shares: the licence state
  * (trial, activated, locked) and manual activation, the first-run diagnostics, the start route,
- * the PDF save folder and design theme, the practitioner profile, the AI assistant chat and the
- * SNS post draft. The product's shell derives from it, answers the hooks (navigation, activation
+ * the PDF save folder and design theme, the practitioner profile, backup and restore, the AI
+ * assistant chat and the SNS post draft. The product's shell derives from it, answers the hooks (navigation, activation
  * changes, prompts) and calls Start() as the last step of its own constructor, so the hooks never
  * run before the derived shell has built its lists.
  */
@@ -10,9 +10,13 @@ using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using FortuneKit.Application.Operations;
+using FortuneKit.Application.Startup;
+using FortuneKit.Diagnostics;
+using FortuneKit.Diagnostics.App;
 using FortuneKit.Licensing;
 using FortuneKit.Pdf;
 using FortuneKit.Presentation.Services;
+using FortuneKit.Security;
 
 namespace FortuneKit.Presentation.ViewModels;
 
@@ -28,19 +32,33 @@ public abstract partial class FortuneShellViewModelBase : ObservableObject
     private readonly CreateManualActivationRequestUseCase _createActivationRequest;
     private readonly AskAiAssistantUseCase _askAssistant;
     private readonly GenerateSocialPostUseCase _generateSocialPost;
+    private readonly RunFirstDiagnosticsUseCase _runDiagnostics;
+    private readonly GetStartupRouteUseCase _getStartupRoute;
+    private readonly CreateBackupUseCase _createBackup;
+    private readonly RestoreBackupUseCase _restoreBackup;
 
     private bool _isActivated;
 
     protected FortuneShellViewModelBase(
         ISaveLocationPicker saveLocationPicker,
+        IAppStateStore appState,
         IPractitionerProfileStore profileStore,
+        RunFirstDiagnosticsUseCase runDiagnostics,
+        GetStartupRouteUseCase getStartupRoute,
         GetLicenseStatusUseCase getLicenseStatus,
         ActivateLicenseUseCase activateLicense,
         CreateManualActivationRequestUseCase createActivationRequest,
         AskAiAssistantUseCase askAssistant,
-        GenerateSocialPostUseCase generateSocialPost)
+        GenerateSocialPostUseCase generateSocialPost,
+        CreateBackupUseCase createBackup,
+        RestoreBackupUseCase restoreBackup)
     {
         SaveLocationPicker = saveLocationPicker;
+        AppState = appState;
+        _runDiagnostics = runDiagnostics;
+        _getStartupRoute = getStartupRoute;
+        _createBackup = createBackup;
+        _restoreBackup = restoreBackup;
         _profileStore = profileStore;
         _getLicenseStatus = getLicenseStatus;
         _activateLicense = activateLicense;
@@ -52,6 +70,10 @@ public abstract partial class FortuneShellViewModelBase : ObservableObject
         var status = _getLicenseStatus.Execute();
         _isActivated = status.IsActivated;
         _licenseState = status.Detail;
+
+        var state = AppState.Load();
+        _askPdfLocationEachTime = state.AskPdfLocationEachTime;
+        _pdfSaveFolder = state.LastPdfFolder ?? string.Empty;
     }
 
     // ------------------------------------------------------------------
@@ -106,21 +128,54 @@ public abstract partial class FortuneShellViewModelBase : ObservableObject
     protected abstract IReadOnlyList<string>? SocialPostForbiddenTerms { get; }
 
     /// <summary>
-    /// 起動処理。派生クラスのコンストラクタの最後に呼ぶ。AI のあいさつとプロフィールを置き、
+    /// 起動処理。派生クラスのコンストラクタの最後に呼ぶ。AI のあいさつ・プロフィール・自動診断を置き、
     /// 現在の認証状態を <see cref="OnActivationStateChanged"/> へ伝えてから開始画面へ移る。
     /// </summary>
     protected void Start()
     {
         ChatMessages.Add(new ChatMessageItem(AssistantIntroText, IsUser: false, IsWelcome: true));
         LoadProfileFields();
+        RunDiagnostics();
         OnActivationStateChanged();
-        if (IsLocked)
+        switch (_getStartupRoute.Execute(AllowTrialUsage))
         {
-            NavigateToActivation();
+            case StartupRoute.Diagnostics:
+                NavigateToDiagnostics();
+                break;
+            case StartupRoute.Activation:
+                NavigateToActivation();
+                break;
+            default:
+                NavigateToDashboard();
+                break;
         }
-        else
+    }
+
+    // ------------------------------------------------------------------
+    // 初回起動の自動診断
+    // ------------------------------------------------------------------
+
+    public ObservableCollection<DiagnosticLine> DiagnosticsLines { get; } = [];
+
+    [ObservableProperty] private string _recommendedAiMode = string.Empty;
+
+    [RelayCommand]
+    private void RunDiagnostics()
+    {
+        DiagnosticsLines.Clear();
+        try
         {
-            NavigateToDashboard();
+            var report = _runDiagnostics.Execute();
+            foreach (var line in report.Lines)
+            {
+                DiagnosticsLines.Add(line);
+            }
+
+            RecommendedAiMode = report.RecommendedAiMode;
+        }
+        catch (Exception ex)
+        {
+            RecommendedAiMode = "診断できませんでした: " + ex.Message;
         }
     }
 
@@ -218,6 +273,9 @@ public abstract partial class FortuneShellViewModelBase : ObservableObject
 
     protected ISaveLocationPicker SaveLocationPicker { get; }
 
+    /// <summary>次回起動へ持ち越す画面の状態（PDF の保存先など）。</summary>
+    protected IAppStateStore AppState { get; }
+
     [ObservableProperty] private string? _pdfStatusMessage;
 
     /// <summary>PDF 作成のたびに保存先を尋ねるか。</summary>
@@ -241,6 +299,18 @@ public abstract partial class FortuneShellViewModelBase : ObservableObject
 
     partial void OnSelectedDesignThemeIdChanged(string? value) => OnDesignThemeChanged();
 
+    partial void OnAskPdfLocationEachTimeChanged(bool value)
+    {
+        try
+        {
+            AppState.Save(AppState.Load() with { AskPdfLocationEachTime = value });
+        }
+        catch
+        {
+            // 保存できなくても、このセッション中は選んだ設定で動く。
+        }
+    }
+
     [RelayCommand]
     private void ChoosePdfSaveFolder()
     {
@@ -248,6 +318,93 @@ public abstract partial class FortuneShellViewModelBase : ObservableObject
         if (folder is not null)
         {
             PdfSaveFolder = folder;
+            AppState.SetLastPdfFolder(folder);
+        }
+    }
+
+    // ------------------------------------------------------------------
+    // バックアップ・復元（製品版）
+    // ------------------------------------------------------------------
+
+    /// <summary>バックアップを守るパスワード（復元にも同じものが要る）。</summary>
+    [ObservableProperty] private string _backupPassword = string.Empty;
+
+    [ObservableProperty] private string _backupStatus = string.Empty;
+
+    private bool BackupRefused()
+    {
+        if (IsTrial)
+        {
+            BackupStatus = "体験版ではバックアップはご利用いただけません。製品版（設定・ライセンス）でご利用ください。";
+            return true;
+        }
+
+        if (string.IsNullOrWhiteSpace(BackupPassword))
+        {
+            BackupStatus = "バックアップのパスワードを入力してください。";
+            return true;
+        }
+
+        return false;
+    }
+
+    [RelayCommand]
+    private async Task CreateBackupAsync()
+    {
+        if (BackupRefused())
+        {
+            return;
+        }
+
+        var folder = SaveLocationPicker.PickFolder("バックアップの保存先を選択", null);
+        if (folder is null)
+        {
+            BackupStatus = "バックアップをキャンセルしました。";
+            return;
+        }
+
+        try
+        {
+            var path = await _createBackup.ExecuteAsync(folder, BackupPassword);
+            BackupStatus = "バックアップを作成しました:\n" + path;
+        }
+        catch (Exception ex)
+        {
+            BackupStatus = "バックアップを作成できませんでした: " + ex.Message;
+        }
+    }
+
+    /// <summary>選んだフォルダで最も新しいバックアップ（.zip）から復元する。</summary>
+    [RelayCommand]
+    private async Task RestoreBackupAsync()
+    {
+        if (BackupRefused())
+        {
+            return;
+        }
+
+        var folder = SaveLocationPicker.PickFolder("復元するバックアップ（.zip）があるフォルダを選択", null);
+        if (folder is null)
+        {
+            BackupStatus = "復元をキャンセルしました。";
+            return;
+        }
+
+        var latest = Directory.EnumerateFiles(folder, "*.zip").OrderByDescending(File.GetLastWriteTime).FirstOrDefault();
+        if (latest is null)
+        {
+            BackupStatus = "フォルダにバックアップが見つかりませんでした: " + folder;
+            return;
+        }
+
+        try
+        {
+            await _restoreBackup.ExecuteAsync(latest, BackupPassword);
+            BackupStatus = "バックアップから復元しました。アプリを再起動すると反映されます:\n" + latest;
+        }
+        catch (Exception ex)
+        {
+            BackupStatus = "復元できませんでした: " + ex.Message;
         }
     }
 
