@@ -655,9 +655,9 @@ internal static class ProToolsCli
         var size = Norm(App.TryGetArgValue(args, "--size"), "square");
         var color = Norm(App.TryGetArgValue(args, "--color"), "white");
         // 'all' expands to every enum value. Otherwise a number, English name or Japanese alias
-        // selects one value, and anything unrecognised falls back to ThreeAxis, Square or White
+        // selects one value, and anything unrecognised falls back to TodayKin, Square or White
         // respectively.
-        var templates = template == "all" ? Enum.GetValues<SnsCardTemplateKind>().ToList() : new List<SnsCardTemplateKind> { template switch { "2" or "seal" or "birth" => SnsCardTemplateKind.SealBirth, "3" or "wave" => SnsCardTemplateKind.WaveRing, _ => SnsCardTemplateKind.ThreeAxis } };
+        var templates = template == "all" ? Enum.GetValues<SnsCardTemplateKind>().ToList() : new List<SnsCardTemplateKind> { template switch { "2" or "seal" or "birth" => SnsCardTemplateKind.BirthSeal, "3" or "wave" => SnsCardTemplateKind.WaveTheme, _ => SnsCardTemplateKind.TodayKin } };
         var sizes = size == "all" ? Enum.GetValues<SnsCardSizeKind>().ToList() : new List<SnsCardSizeKind> { size is "portrait" or "tate" or "縦長" ? SnsCardSizeKind.Portrait : SnsCardSizeKind.Square };
         var themes = color == "all" ? Enum.GetValues<SnsCardColorThemeKind>().ToList() : new List<SnsCardColorThemeKind> { color switch { "obsidian" or "黒曜" => SnsCardColorThemeKind.Obsidian, "kinari" or "生成り" => SnsCardColorThemeKind.Kinari, _ => SnsCardColorThemeKind.White } };
         var (subject, settings) = ReadSubject(args, "サンプル 花子");

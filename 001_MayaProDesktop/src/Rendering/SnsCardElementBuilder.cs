@@ -40,9 +40,9 @@ public static class SnsCardElementBuilder
         // the background and footer instead of throwing.
         FrameworkElement content = request.Template switch
         {
-            SnsCardTemplateKind.Today => BuildToday(MayaSnsContentBuilder.BuildTodayKin(request.Settings, request.Date), foreground, accent, width, height, padding),
+            SnsCardTemplateKind.TodayKin => BuildToday(MayaSnsContentBuilder.BuildTodayKin(request.Settings, request.Date), foreground, accent, width, height, padding),
             SnsCardTemplateKind.BirthSeal => BuildBirthSeal(MayaSnsContentBuilder.BuildBirthSeal(request.ReferenceProfile), foreground, accent, width, height, padding),
-            SnsCardTemplateKind.Wave => BuildWave(MayaSnsContentBuilder.BuildWaveTheme(request.Settings, request.Date), foreground, accent, width, height, padding),
+            SnsCardTemplateKind.WaveTheme => BuildWave(MayaSnsContentBuilder.BuildWaveTheme(request.Settings, request.Date), foreground, accent, width, height, padding),
             _ => new StackPanel()
         };
         // The body is wrapped before it is placed in row 0, so the Viewbox is what receives that
@@ -82,9 +82,9 @@ public static class SnsCardElementBuilder
     {
         return theme switch
         {
-            SnsCardColorThemeKind.MidnightEditorial
+            SnsCardColorThemeKind.Obsidian
                 => (Brush(27, 26, 36), Brushes.White, Brush(196, 192, 214)),
-            SnsCardColorThemeKind.Warm
+            SnsCardColorThemeKind.Kinari
                 => (Brush(243, 235, 221), Brush(42, 30, 12), Brush(124, 107, 79)),
             _
                 => (Brushes.White, Brush(31, 36, 48), Brush(107, 114, 128))

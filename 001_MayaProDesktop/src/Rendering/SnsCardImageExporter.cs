@@ -43,7 +43,7 @@ public sealed class SnsCardImageExporter : ISnsCardImageExporter
     public IReadOnlyList<SnsCardExportResult> ExportWeek(SnsCardExportRequest request)
     {
         // Templates other than Today are exported once and returned as a one-item list.
-        if (request.Template != SnsCardTemplateKind.Today)
+        if (request.Template != SnsCardTemplateKind.TodayKin)
         {
             return [Export(request)];
         }
@@ -68,8 +68,8 @@ public sealed class SnsCardImageExporter : ISnsCardImageExporter
 
     private static (int Width, int Height) SizeOf(SnsCardSizeKind size)
     {
-        // Story cards are 1080 × 1920; every other size value gives a 1080 square.
-        return size == SnsCardSizeKind.Story ? (1080, 1920) : (1080, 1080);
+        // Portrait cards are 1080 × 1350 (4:5); every other size value gives a 1080 square.
+        return size == SnsCardSizeKind.Portrait ? (1080, 1350) : (1080, 1080);
     }
 
     private static void RenderElementToPng(FrameworkElement element, string outputPath, int width, int height)
