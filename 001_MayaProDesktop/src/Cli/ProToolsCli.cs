@@ -723,7 +723,7 @@ internal static class ProToolsCli
         var format = (App.TryGetArgValue(args, "--format") ?? "").Trim().ToLowerInvariant() switch
         {
             "rtf" or "word" => TextReportFormat.Rtf,
-            _ => TextReportFormat.PlainText,
+            _ => TextReportFormat.Txt,
         };
         var document = ComposeDocument(provider, args, out var settings);
         // Only SummaryLines is taken from the Preview PDF request that MayaPdfRequestFactory
