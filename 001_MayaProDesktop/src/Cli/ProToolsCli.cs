@@ -795,7 +795,7 @@ internal static class ProToolsCli
         var now = DateTime.Now;
         // --year sets both the diary year and the monthly report year.
         var techoYear = int.TryParse(App.TryGetArgValue(args, "--year"), out var yy) ? yy : now.Year;
-        // The difference report uses today as both ends of its range, with CurrentOnly false.
+        // The difference report uses today as both ends of its range, with HasPriorReading false.
         var diffBase = DateOnly.FromDateTime(now);
         var csv = App.TryGetArgValue(args, "--ids");
         // --ids is a comma-separated list, split with empty entries dropped and each id trimmed. A
@@ -844,7 +844,7 @@ internal static class ProToolsCli
                             written.Add(new { CustomerId = target.CustomerId, DisplayName = target.DisplayName, Kind = "techo", OutputPath = r1.OutputPath, PageCount = r1.PageCount });
                             break;
                         case PremiumBatchKind.Diff:
-                            var r2 = diff.Export(new MayaDiffPdfRequest(target.DisplayName, profile, settings, diffBase, diffBase, CurrentOnly: false, folder, practitioner));
+                            var r2 = diff.Export(new MayaDiffPdfRequest(target.DisplayName, profile, settings, diffBase, diffBase, HasPriorReading: false, folder, practitioner));
                             written.Add(new { CustomerId = target.CustomerId, DisplayName = target.DisplayName, Kind = "diff", OutputPath = r2.OutputPath, PageCount = r2.PageCount });
                             break;
                         case PremiumBatchKind.Monthly:

@@ -1,8 +1,8 @@
 /*
  * Builds one year's calendar for a profile. It rejects years outside KinCalculator's date range,
  * computes the oracle cards once and asks the tools kit for one entry per day. Those entries are
- * indexed by kin number to give the 260 kin rows. Days flagged IsOracleDay fill both the
- * oracle-day list and the affected-day list.
+ * indexed by kin number to give the 260 kin rows. Days flagged IsOracleDay fill the oracle-day
+ * list; days that carry an alternate kin fill the affected-day list.
  */
 using MayaPro.Application.Readings;
 using MayaPro.Core.Domain;
@@ -59,7 +59,7 @@ public static class MayaCalendarBuilder
             rows.Add(new MayaCalendarKinRow(n, card.SealName, $"音{card.ToneNo}", card.ColorName, card.IsGap, oracleByKin.GetValueOrDefault(n, ""), dateByKin.GetValueOrDefault(n, Array.Empty<string>())));
         }
 
-        var affected = days.Where(x => x.IsOracleDay)
+        var affected = days.Where(x => x.AlternateKinNumber != null)
             .Select(x => new MayaCalendarAffectedDay(x.Date, x.Weekday, x.Kin.KinNumber, x.AlternateKinNumber!.Value)).ToList();
 
         return new MayaYearCalendar(

@@ -72,7 +72,7 @@ public sealed class MayaToolsKit
     /// </summary>
     private static readonly KinRelation[] OracleRelations =
     {
-        KinRelation.Destiny, KinRelation.Guide, KinRelation.Analog,
+        KinRelation.SameKin, KinRelation.Guide, KinRelation.Analog,
         KinRelation.Antipode, KinRelation.Occult
     };
 
@@ -81,7 +81,7 @@ public sealed class MayaToolsKit
     /// </summary>
     public static string OracleRoleOf(KinRelation r) => r switch
     {
-        KinRelation.Destiny => "運命",
+        KinRelation.SameKin => "運命",
         KinRelation.Guide => "ガイド",
         KinRelation.Analog => "類似",
         KinRelation.Antipode => "反対",

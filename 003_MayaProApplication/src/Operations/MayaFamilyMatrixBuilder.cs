@@ -8,7 +8,6 @@
  */
 using MayaPro.Application.Readings;
 using MayaPro.Core;
-using MayaPro.Core.Cycles;
 using MayaPro.Core.Domain;
 using MayaPro.Core.RulesetsContract;
 using System.Collections.Generic;

@@ -46,10 +46,10 @@ public sealed record LecturerKitWorksheet(
         // The leap label comes from the settings passed here, so pass the same settings used for
         // Build or the label may not match the numbers on the sheet.
         string leapLabel = RationaleLabels.LeapModeLabel(settings.LeapMode);
-        // The worksheet's three lists go in unchanged; AnswerKey false marks this as the blanked
-        // version.
+        // The worksheet's three lists go in unchanged; the exporter prints them blanked and then
+        // as the answer key.
         return new LecturerKitPdfRequest(materialLabel, profile.Subject.BirthDate, leapLabel,
-            level, Fields, HintSteps, Quiz, outputDirectory, Practitioner: practitioner, AnswerKey: false,
+            level, Fields, HintSteps, Quiz, outputDirectory, Profile: practitioner, IsTrial: false,
             DesignThemeId: designThemeId);
     }
 }
@@ -97,9 +97,9 @@ public static class MayaLecturerKitContentBuilder
         // Non-negative remainder of n−34, so the hint can show 34 plus offset wrapping back to n;
         // for n=10, −24 % 260 is −24, +260 gives 236, and 34+236=270 minus 260 gives 10.
         int offset = ((n - 34) % 260 + 260) % 260;
-        // Always computed with JapanStandard, whatever settings.LeapMode holds, so hint 2 can
+        // Always computed with JpStandard, whatever settings.LeapMode holds, so hint 2 can
         // compare that mode with the strict number n.
-        int daily = engine.Engine.DailyKin(date, LeapMode.JapanStandard).Primary.Number;
+        int daily = engine.Engine.DailyKin(date, LeapMode.JpStandard).Primary.Number;
         // Guide step depends only on the tone number and is shown in hint 5 as the number of seals
         // to advance.
         int guideStep = OracleCalculator.GuideOffset(kin.ToneNo);

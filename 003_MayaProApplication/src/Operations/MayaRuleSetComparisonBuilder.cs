@@ -29,9 +29,9 @@ public static class MayaRuleSetComparisonBuilder
         new("JP_STANDARD", "日本標準方式（閏日を数える）", MayaProfilePresets.JpStandard),
         new("DREAMSPELL_STRICT", "ドリームスペル厳密方式（閏日を数えない）", MayaProfilePresets.DreamspellStrict),
         new("JP_STANDARD_FEB29_MAR01", "日本標準方式（2/29生まれの平年の誕生日を3/1）",
-            MayaProfilePresets.JpStandard with { RulesetId = "JP_STANDARD_FEB29_MAR01", Feb29Policy = Feb29Policy.FallbackTo3Mar }),
+            MayaProfilePresets.JpStandard with { RulesetId = "JP_STANDARD_FEB29_MAR01", Feb29Policy = Feb29Policy.Mar01 }),
         new("DREAMSPELL_STRICT_FEB29_MAR01", "ドリームスペル厳密方式（2/29生まれの平年の誕生日を3/1）",
-            MayaProfilePresets.DreamspellStrict with { RulesetId = "DREAMSPELL_STRICT_FEB29_MAR01", Feb29Policy = Feb29Policy.FallbackTo3Mar }),
+            MayaProfilePresets.DreamspellStrict with { RulesetId = "DREAMSPELL_STRICT_FEB29_MAR01", Feb29Policy = Feb29Policy.Mar01 }),
     ];
 
     /// <summary>比較条件（ID・表示名・計算に使う設定）。</summary>
@@ -81,10 +81,10 @@ public static class MayaRuleSetComparisonBuilder
     /// <summary>比較行の判定軸（条件の説明）。</summary>
     public static string AxisDescription(MayaProfileSettings s)
     {
-        // Any LeapMode other than IncludeLeapDay is described as not counting the leap day.
-        var leap = s.LeapMode == LeapMode.IncludeLeapDay ? "閏日（2月29日）を1日として数える" : "閏日（2月29日）を数えない";
-        // Any policy other than UseFeb28 is labeled as March 1.
-        var f29 = s.Feb29Policy == Feb29Policy.UseFeb28 ? "2月28日" : "3月1日";
+        // Any LeapMode other than JpStandard is described as not counting the leap day.
+        var leap = s.LeapMode == LeapMode.JpStandard ? "閏日（2月29日）を1日として数える" : "閏日（2月29日）を数えない";
+        // Any policy other than Feb28 is labeled as March 1.
+        var f29 = s.Feb29Policy == Feb29Policy.Feb28 ? "2月28日" : "3月1日";
         return "閏日の扱い＝" + leap + "／2月29日生まれの平年の誕生日＝" + f29;
     }
 

@@ -29,7 +29,7 @@ public static class PrepSheetContentBuilder
     /// <param name="lastSession">鑑定履歴の直近の 1 件。`null` なら対象日の半年前からの変化を出す。</param>
     /// <param name="lastNote">その顧客の直近のメモ。`null` ならメモは出さない。</param>
     /// <param name="settings">鑑定に使う設定。`null` なら既定の設定を使う。</param>
-    /// <param name="isAmbiguousMatch">`customer` が `null` のとき、同姓同名のため突合を見送った旨を理由として出すかどうか。</param>
+    /// <param name="isDuplicateName">`customer` が `null` のとき、同姓同名のため突合を見送った旨を理由として出すかどうか。</param>
     public static PrepSheetAppointmentInput Build(
         AppointmentDto appointment,
         CustomerLookup? customer,
@@ -37,14 +37,14 @@ public static class PrepSheetContentBuilder
         FortuneKit.Application.Customers.ReadingSessionDto? lastSession,
         CockpitNoteEntry? lastNote,
         MayaPro.Core.RulesetsContract.MayaProfileSettings? settings = null,
-        bool isAmbiguousMatch = false)
+        bool isDuplicateName = false)
     {
         var reasonBase = null as string;
         if (customer is null)
         {
             // The reason text is set only for an ambiguous same-name match. An unregistered
             // customer gets a sheet with a null reason.
-            reasonBase = isAmbiguousMatch
+            reasonBase = isDuplicateName
                 ? "同姓同名の顧客が複数登録されているため、自動での出生キン突合を見送りました。顧客管理から対象者を確認し、必要であれば手動で鑑定を実行してください。"
                 : null;
             return new PrepSheetAppointmentInput(

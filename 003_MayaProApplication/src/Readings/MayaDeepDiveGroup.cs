@@ -20,5 +20,19 @@ public enum MayaDeepDiveGroup
     /// <summary>日の読み（日の詳報）。</summary>
     Day,
     /// <summary>一生の段階（一生の書）。</summary>
-    LifetimeStage
+    LifetimeStage,
+
+    // 鑑定書の節の並びで呼ぶ別名（値は上のグループと同じ）。
+    InitialRings = Oracle,
+    BasicReading = Oracle,
+    NowPath = Theme,
+    All8Rings = Foundation,
+    BirthStructure = Foundation,
+    YearUnsei = Year,
+    LifeArcUse = Year,
+    MonthProfile = Month,
+    DetailReadings = Month,
+    DayReading = Day,
+    Discretionary = Day,
+    Compatibility = Compat,
 }

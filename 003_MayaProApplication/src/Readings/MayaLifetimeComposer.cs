@@ -33,10 +33,10 @@ public sealed class MayaLifetimeComposer : IMayaLifetimeComposer
     /// <summary>本文と関係一覧で関係を並べる順。</summary>
     private static readonly KinRelation[] RelationOrder =
     {
-        KinRelation.Same, KinRelation.Seal, KinRelation.Color,
-        KinRelation.Guide, KinRelation.Opponent, KinRelation.Antipode,
-        KinRelation.Complement, KinRelation.SealTone,
-        KinRelation.ColorTone, KinRelation.EitherTone
+        KinRelation.SameKin, KinRelation.Guide, KinRelation.Analog,
+        KinRelation.Antipode, KinRelation.Occult, KinRelation.SameSeal,
+        KinRelation.SameTone, KinRelation.ComplementTone,
+        KinRelation.SameColor, KinRelation.SameWavespell
     };
 
     /// <summary>
@@ -45,8 +45,8 @@ public sealed class MayaLifetimeComposer : IMayaLifetimeComposer
     /// </summary>
     private static readonly KinRelation[] AlwaysShownRelations =
     {
-        KinRelation.Seal, KinRelation.Color,
-        KinRelation.Guide, KinRelation.Opponent
+        KinRelation.Guide, KinRelation.Analog,
+        KinRelation.Antipode, KinRelation.Occult
     };
 
     private readonly IRelationResolver _relation;

@@ -92,7 +92,7 @@ public sealed class MayaReadingComposer : IMayaReadingComposer
         var profile = _engine.BuildProfile(new MayaProfileRequest(request.Subject, settings));
         var mode = settings.LeapMode;
         // Age on the base date follows the Feb29Policy: for a birth on 2000-02-29 and a base date
-        // of 2023-02-28, March1 puts the 2023 birthday on 03-01, so the age is 22; the other
+        // of 2023-02-28, Mar01 puts the 2023 birthday on 03-01, so the age is 22; the other
         // policy uses 02-28, giving 23.
         var age = AgeOn(request.BirthDate, baseDate, settings.Feb29Policy);
 
@@ -101,7 +101,7 @@ public sealed class MayaReadingComposer : IMayaReadingComposer
             CustomerId: request.CustomerId,
             BirthDate: request.BirthDate,
             BaseDate: baseDate,
-            RulesetId: settings.RulesetId,
+            ProfileId: settings.RulesetId,
             Gender: request.Subject.Gender);
 
         // The base day's kin is resolved once and reused for BaseDayKin, the day section and the
@@ -523,13 +523,13 @@ public sealed class MayaReadingComposer : IMayaReadingComposer
     /// </summary>
     private static string Txt(string? s) => s ?? string.Empty;
     /// <summary>
-    /// For a Feb 29 birth in a non-leap year, March1 gives March 1 and any other policy gives Feb
-    /// 28; all other dates keep their month and day. For 2000-02-29 in 2025 under March1 this
+    /// For a Feb 29 birth in a non-leap year, Mar01 gives March 1 and any other policy gives Feb
+    /// 28; all other dates keep their month and day. For 2000-02-29 in 2025 under Mar01 this
     /// returns 2025-03-01.
     /// </summary>
     internal static DateOnly BirthdayIn(DateOnly birth, int year, Feb29Policy policy) =>
         birth.Month == 2 && birth.Day == 29 && !DateTime.IsLeapYear(year)
-            ? policy == Feb29Policy.March1 ? new DateOnly(year, 3, 1) : new DateOnly(year, 2, 28)
+            ? policy == Feb29Policy.Mar01 ? new DateOnly(year, 3, 1) : new DateOnly(year, 2, 28)
             : new DateOnly(year, birth.Month, birth.Day);
     /// <summary>
     /// Subtracts years, then removes one if the birthday in the target year has not yet been

@@ -3,9 +3,6 @@
  * age-range blocks each with their own rows, relation themes and texts. Every property but
  * DeepDives is required, so each object initializer must set all of them.
  */
-using FortuneKit.Application.LifeTimeline;
-using FortuneKit.Application.Readings;
-
 namespace MayaPro.Application.Readings;
 
 public sealed record MayaLifetimeBlock

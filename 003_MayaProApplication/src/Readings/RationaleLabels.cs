@@ -66,14 +66,14 @@ public static class RationaleLabels
     };
 
     /// <summary>
-    /// Any mode other than Japan is labelled as the strict mode.
+    /// Any mode other than JpStandard is labelled as the strict mode.
     /// </summary>
-    public static string LeapModeLabel(LeapMode mode) => mode is LeapMode.Japan ? "日本標準方式" : "ドリームスペル厳密方式";
+    public static string LeapModeLabel(LeapMode mode) => mode is LeapMode.JpStandard ? "日本標準方式" : "ドリームスペル厳密方式";
 
     /// <summary>
-    /// Swaps between the two modes; any value other than Japan maps to Japan.
+    /// Swaps between the two modes; any value other than JpStandard maps to JpStandard.
     /// </summary>
-    public static LeapMode OtherLeapMode(LeapMode mode) => mode is LeapMode.Japan ? LeapMode.DreamspellStrict : LeapMode.Japan;
+    public static LeapMode OtherLeapMode(LeapMode mode) => mode is LeapMode.JpStandard ? LeapMode.DreamspellStrict : LeapMode.JpStandard;
 
     /// <summary>
     /// 2つキンのつながり方のラベル。言い方は text の label から取る（同じ内容を二箇所に書かない）。
@@ -91,19 +91,19 @@ public static class RationaleLabels
         KinRelation.Analog => "類似",
         KinRelation.SameSeal => "同紋章",
         KinRelation.SameTone => "同音",
-        KinRelation.ToneComplement => "補完音",
-        KinRelation.SameColorFamily => "同色",
+        KinRelation.ComplementTone => "補完音",
+        KinRelation.SameColor => "同色",
         KinRelation.SameWavespell => "同波",
         _ => "—",
     };
 
     /// <summary>
-    /// Any value other than Same or Opposite is labelled as adjacent.
+    /// Any value other than Same or Complement is labelled as adjacent.
     /// </summary>
     public static string ColorRelationLabel(ColorRelation r) => r switch
     {
         ColorRelation.Same => "同じ色",
-        ColorRelation.Opposite => "補色",
+        ColorRelation.Complement => "補色",
         _ => "隣り合う色",
     };
 

@@ -61,7 +61,7 @@ public static class MailDraftBuilder
         var category = ResolveCategory(categoryId);
         var sections = ReadingTextSections.Split(readingText)
             .Where(s => !string.IsNullOrWhiteSpace(s.Body))
-            .Where(s => !ExcludedKeywords.Any(k => s.Header.Contains(k, StringComparison.Ordinal)))
+            .Where(s => !ExcludedKeywords.Any(k => s.Heading.Contains(k, StringComparison.Ordinal)))
             .ToList();
 
         var target = targetChars;
@@ -90,7 +90,7 @@ public static class MailDraftBuilder
             if (total >= lowerBound) break;
             for (var i = 0; i < sections.Count; i++)
             {
-                if (!usedIndex.Contains(i) && sections[i].Header.Contains(keyword, StringComparison.Ordinal))
+                if (!usedIndex.Contains(i) && sections[i].Heading.Contains(keyword, StringComparison.Ordinal))
                     Pick(i);
             }
         }
@@ -116,7 +116,7 @@ public static class MailDraftBuilder
 
         var text = string.Join(
             "\n\n",
-            chosen.Select(s => s.Header + "\n" + s.Body));
+            chosen.Select(s => s.Heading + "\n" + s.Body));
 
         return new MailDraftResult(
             Text: text,
@@ -124,7 +124,7 @@ public static class MailDraftBuilder
             TargetChars: targetChars,
             LowerBound: lowerBound,
             UpperBound: upperBound,
-            UsedHeadings: chosen.Select(s => s.Header).ToList());
+            UsedHeadings: chosen.Select(s => s.Heading).ToList());
     }
 
     /// <summary>
