@@ -204,4 +204,47 @@ public class ToolBuilderJobsTests
         Assert.Equal(["c3"], selection.Targets.Select(t => t.CustomerId));
         Assert.Equal(["二"], selection.SkippedNames);
     }
+    [Fact]
+    public void Ics_AppointmentsInTheWindow()
+    {
+        var jst = TimeSpan.FromHours(9);
+        AppointmentDto At(string id, int day, int hour, string memo) => new(id, "検証 花子", new DateTimeOffset(2026, 5, day, hour, 0, 0, jst), 10000, "総合鑑定", "予約", memo);
+        var (content, count) = IcsCalendarBuilder.Build(
+            [At("a2", 16, 15, ""), At("a1", 15, 13, "検証用の予約メモ,セミコロン;含む" + new string('長', 40)), At("a3", 22, 10, "")],
+            new DateOnly(2026, 5, 15), 7);
+
+        Assert.Equal(2, count);
+        Assert.StartsWith("BEGIN:VCALENDAR\r\n", content);
+        Assert.EndsWith("END:VCALENDAR\r\n", content);
+        Assert.DoesNotContain("\n", content.Replace("\r\n", ""));
+        Assert.True(content.IndexOf("DTSTART:20260515T040000Z") < content.IndexOf("DTSTART:20260516T060000Z"));
+        Assert.DoesNotContain("20260522", content.Replace("DTSTAMP", ""));
+        Assert.All(content.Split("\r\n"), l => Assert.True(System.Text.Encoding.UTF8.GetByteCount(l) <= 75));
+        var unfolded = content.Replace("\r\n ", "");
+        Assert.Contains("DESCRIPTION:予約\\n検証用の予約メモ\\,セミコロン\\;含む", unfolded);
+        Assert.Contains("SUMMARY:検証 花子 様（総合鑑定）", unfolded);
+    }
+
+    [Fact]
+    public void TextReport_PlainAndRichText()
+    {
+        var profile = new FortuneKit.Application.Operations.PractitionerProfile("マヤ暦プロ鑑定", "", "", "#1F2A30", "暦", "参考情報です。");
+        var request = new TextReportExportRequest("サンプル 花子", "マヤ暦鑑定", "日本標準方式",
+            "【概要】\nキン129です。\n【年運】\n{年}の流れ",
+            [new("52年周期", "0歳", "1992|キン129", "G"), new("概要", "紋章", "赤い月", "")],
+            "out", TextReportFormat.Txt, profile);
+
+        var text = PlainTextReportBuilder.Build(request);
+        Assert.StartsWith("マヤ暦鑑定\nサンプル 花子 様\n日本標準方式\n", text);
+        Assert.Contains("【年運】\n{年}の流れ\n", text);
+        Assert.Contains("■52年周期\n・0歳：1992／キン129（G）\n", text);
+        Assert.EndsWith("マヤ暦プロ鑑定\n参考情報です。\n", text);
+
+        var rtf = RtfReportBuilder.Build(request with { Format = TextReportFormat.Rtf });
+        Assert.StartsWith(@"{\rtf1", rtf);
+        Assert.All(rtf, c => Assert.True(c < 0x80));
+        Assert.Contains(@"{\b \u12304?\u27010?\u-30335?\u12305?}\par", rtf);  // 【概要】 (要 is past 32767)
+        Assert.Contains(@"\{\u24180?\}", rtf);                                     // {年}
+        Assert.EndsWith("}", rtf);
+    }
 }
