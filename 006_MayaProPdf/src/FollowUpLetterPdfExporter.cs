@@ -7,8 +7,6 @@
  * count for the result.
  */
 using MayaPro.Application.Operations;
-using MayaPro.Core.Rendering;
-using MayaPro.Rulesets.Maya130;
 using FortuneKit.Pdf;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;

@@ -193,7 +193,7 @@ public sealed class MayaCalendarPdfExporter : IMayaCalendarPdfExporter
             ToolsPdfCommon.DataTable(column, c,
                 new[] { ("キン", 52f), ("紋章", 76f), ("音", 34f), ("色", 28f), ("当たる日", 0f), ("印", 48f) },
                 body,
-                fontSize: 8, rowShade: i => cal.KinRows[i].Mark.Length > 0 ? c.Palette.Washi : cal.KinRows[i].IsGap ? "#F0F0F0" : "#FFFFFF",
+                fontSize: 8, background: i => cal.KinRows[i].Mark.Length > 0 ? c.Palette.Washi : cal.KinRows[i].IsGap ? "#F0F0F0" : "#FFFFFF",
                 8f, "該当する日はありません。");
         });
     }

@@ -137,7 +137,7 @@ public sealed class MayaDiffPdfExporter : IMayaDiffPdfExporter
             ToolsPdfCommon.DataTable(column, c,
                 [("切替わりの日", 100), ("区分", 82), ("内容", 0)],
                 events.Select(e => new[] { ToolsPdfCommon.Fmt(e.Date), e.Category, e.Title + "\n" + e.Detail }).ToList(),
-                textSize: 9, emptyMessage: emptyMessage);
+                fontSize: 9, emptyText: emptyMessage);
         });
     }
 
@@ -164,7 +164,7 @@ public sealed class MayaDiffPdfExporter : IMayaDiffPdfExporter
                     d.Kin.ToneLabel,
                     d.RelationLabel + (d.IsOracleDay && d.OracleRole != "運命" ? "（オラクル）" : ""),
                 }).ToList(),
-                textSize: 9, emptyMessage: "該当する日はありません。");
+                fontSize: 9, emptyText: "該当する日はありません。");
             // This legend explains the ● marker added in the kin column above.
             column.Item().PaddingTop(6).Text("●＝黒キンの日。出生キンは変わらないため、日々のキンと関係だけが切り替わります。")
                 .FontSize(8.8f).FontColor(p.SubInk);

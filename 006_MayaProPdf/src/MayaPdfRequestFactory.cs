@@ -24,7 +24,7 @@ public static partial class MayaPdfRequestFactory
     /// </summary>
     public static ReportExportRequest FromReading(
         MayaReadingDocument doc, string expectedSubjectKey, ReportExportKind kind,
-        string outputDirectory, IReadOnlyList<string> chartSvgs, bool isTrial = false,
+        string outputDirectory, IReadOnlyList<string>? chartSvgs = null, bool isTrial = false,
         PractitionerProfile? profile = null,
         string? designThemeId = null)
     {

@@ -105,7 +105,7 @@ public sealed class MayaTechoPdfExporter : IMayaTechoPdfExporter
                 d.WaveRows.Select(w => new[] { $"第{w.WavespellNo}波", w.SealName, w.ColorName, $"キン{w.StartKin}〜{w.EndKin}", w.Keyword, w.RelationLabel }).ToList(),
                 9.2f,
                 i => d.WaveRows[i].RelationLabel == "特別な関係なし" ? "#FFFFFF" : c.Palette.Washi,
-                8, fallback: "該当する日はありません。");
+                8, emptyText: "該当する日はありません。");
             column.Item().PaddingTop(8).Text("背景色の行は、波の主題の紋章が出生キンのオラクル（運命・ガイド・類似・反対・神秘）の紋章と重なる波です。").FontSize(8.8f).FontColor(c.Palette.SubInk);
         });
     }
@@ -123,7 +123,7 @@ public sealed class MayaTechoPdfExporter : IMayaTechoPdfExporter
             ToolsPdfCommon.DataTable(column, c,
                 [("波", 0), ("期間", 100), ("日数", 34), ("黒キン", 38), ("出生オラクルとの関係", 90)],
                 m.Waves.Select(w => new[] { w.WaveLabel ?? "", w.PeriodLabel, $"{w.DayCount}日", $"{w.GapDayCount}日", w.RelationLabel }).ToList(),
-                8.4f, null, 6, fallback: "該当する日はありません。");
+                8.4f, null, 6, emptyText: "該当する日はありません。");
             // The relation text line is left out when the text is null, empty or whitespace.
             if (!string.IsNullOrWhiteSpace(m.MainRelationText))
                 column.Item().PaddingTop(5).Text(m.MainRelationText).FontSize(9).FontColor(p.SubInk).LineHeight(1.45f);
