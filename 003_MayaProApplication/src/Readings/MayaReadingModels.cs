@@ -22,9 +22,9 @@ public sealed record MayaLifetimeBlock
 
 public sealed record MayaLifetimeRelation
 {
-    /// <summary>EN id of the relation (PairingMother etc.) — for diagnostics.</summary>
+    /// <summary>KinRelation name of the relation (Guide etc.), matched against the rows' RelationKey.</summary>
     public required string RelationKey { get; init; }
-    /// <summary>Human-readable label: "Отношения с матерью".</summary>
+    /// <summary>Human-readable label from the relation texts, such as 「ガイド」.</summary>
     public required string Label { get; init; }
     /// <summary>Compact age list: "2, 12, 22, 43, 53, 64, 85, 95".</summary>
     public required string AgesLabel { get; init; }
