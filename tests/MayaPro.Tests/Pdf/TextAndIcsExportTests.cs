@@ -30,7 +30,7 @@ public class TextAndIcsExportTests
         Assert.Equal(new byte[] { 0xEF, 0xBB, 0xBF }, bytes[..3]);
         var text = File.ReadAllText(r.OutputPath);
         Assert.Contains("サンプル 花子 様", text);
-        Assert.Contains("■ 概要", text);
+        Assert.Contains("■概要", text);
         foreach (var (heading, _) in FortuneKit.Pdf.PdfReportComponents.SplitReadingTextOrdered(request.ReadingText))
             Assert.Contains($"【{heading}】", text);
     }
@@ -63,11 +63,11 @@ public class TextAndIcsExportTests
         var ics = File.ReadAllText(r.OutputPath);
         Assert.StartsWith("BEGIN:VCALENDAR\r\n", ics);
         Assert.EndsWith("END:VCALENDAR\r\n", ics);
-        Assert.True(ics.IndexOf("UID:a2@", StringComparison.Ordinal) < ics.IndexOf("UID:a3@", StringComparison.Ordinal));
-        Assert.DoesNotContain("UID:a1@", ics);
-        Assert.DoesNotContain("UID:a4@", ics);
+        Assert.True(ics.IndexOf("UID:a2-", StringComparison.Ordinal) < ics.IndexOf("UID:a3-", StringComparison.Ordinal));
+        Assert.DoesNotContain("UID:a1-", ics);
+        Assert.DoesNotContain("UID:a4-", ics);
         Assert.Contains("DTSTART:20260315T013000Z", ics);
-        Assert.Contains(@"SUMMARY:山田\; 花子 様　仕事\, 転職", ics);
+        Assert.Contains(@"SUMMARY:山田\; 花子 様（仕事\, 転職）", ics);
         Assert.Contains(@"二行の\nメモ", ics);
     }
 }
