@@ -1094,12 +1094,12 @@ public sealed class MayaPdfReportExporter : IReadingReportExporter, IReadingRepo
                     if (rows.Count == 0) { t.Cell().ColumnSpan((uint)LifeColumns.Length).Padding(6).Text("該当データなし").FontSize(9); return; }
                     foreach (var row in rows)
                     {
-                        // Cell 0 is the row label; cells 1 to 7 take the first seven
-                        // pipe-separated parts in order, blank when there are fewer, and any extra
-                        // parts are not shown.
+                        // Cell 0 is the row label; cells 1 to 7 take the pipe-separated parts in
+                        // order with the colour (part 5) skipped, as the lifetime rows do, so the
+                        // relation and headline land under their columns; blank when there are fewer.
                         var parts = row.Value.Split('|'); var cells = new string[LifeColumns.Length];
                         cells[0] = row.Label;
-                        for (int i = 1; i < cells.Length; i++) cells[i] = i - 1 < parts.Length ? parts[i - 1] : "";
+                        for (int i = 1; i < cells.Length; i++) { int k = i < 6 ? i - 1 : i; cells[i] = k < parts.Length ? parts[k] : ""; }
                         // The same C and G markers as the lifetime rows: C shades the row and
                         // makes it semibold, and G adds ● after the kin in column 2.
                         var current = row.Note.Contains('C'); var gap = row.Note.Contains('G');
