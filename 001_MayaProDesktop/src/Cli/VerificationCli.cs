@@ -397,7 +397,8 @@ internal static class VerificationCli
         ShellViewModel shell, bool trial, string? birth, string? name, string? ruleset, string? baseDate)
     {
         // Trial mode applies the trial state as a whole and skips the sample intake values. The
-        // name, birth and base-date overrides below still apply in both modes.
+        // name, birth and base-date overrides below still apply in both modes. Otherwise the shell
+        // keeps the state its licence gives it: no mode activates it without a verified key.
         if (trial)
         {
             // 体験版の状態を直接適用する
@@ -405,7 +406,6 @@ internal static class VerificationCli
         }
         else
         {
-            shell.IsActivated = true;
             shell.IntakeDisplayName = "サンプル 花子";
             shell.IntakeGenderText = "女";
             shell.IntakeBirthDateText = "1992/10/24";
@@ -562,7 +562,6 @@ internal static class VerificationCli
             Task.Run(() => shell.RefreshPreviewCommand.ExecuteAsync("standard")).GetAwaiter().GetResult();
         }
 
-        // keepTrial stops ApplyScreen from activating the shell during a trial render.
         ApplyScreen(shell, screen, keepTrial: trial);
         var window = provider.GetRequiredService<MainWindow>();
         if (tabIndex is { } ix) window.SelectTab(ix);
@@ -578,9 +577,8 @@ internal static class VerificationCli
     public static void ApplyScreen(ShellViewModel shell, string screen, bool keepTrial = false)
     {
         var s = screen.Trim().ToLowerInvariant();
-        // Only the activation screens and keepTrial leave the activation state alone. Every other
-        // name forces IsActivated to true before the screen is set.
-        if (!keepTrial && s != "activation" && s != "manual-activation") shell.IsActivated = true;
+        // The activation state is left as the licence set it: a screen name never activates the
+        // shell (keepTrial is kept for the callers).
         shell.SelectedScreen = s switch
         {
             "diagnostics" or "first-run" or "firstrun" => AppScreen.FirstRun,

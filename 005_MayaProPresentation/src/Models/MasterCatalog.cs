@@ -15,29 +15,6 @@ using MayaPro.Text.Models;
 
 namespace MayaPro.Presentation.Models;
 
-/// <summary>マスタ・用語参照の表に並べる行モデル。</summary>
-public sealed record MasterRow(string Group, string Item, string Value, string Note);
-
-/// <summary>
-/// One row per master seal; the seal's colour is stored as its display name, not as the enum value.
-/// </summary>
-public sealed record SealRow(int No, string Name, string Reading, string Color, string Keyword, string Nature, string Strength, string Caution);
-
-/// <summary>
-/// One row per tone; Phase holds the label text for the tone's phase.
-/// </summary>
-public sealed record ToneRow(int No, string Name, string Keyword, string Phase);
-
-/// <summary>
-/// One row per castle; Label is the formatted castle label, not a raw name.
-/// </summary>
-public sealed record CastleRow(int No, string Label, string Theme);
-
-/// <summary>
-/// One row per gap kin; every field is display text derived from the kin number.
-/// </summary>
-public sealed record GapKinRow(string KinLabel, string Seal, string Tone, string Color);
-
 /// <summary>マスタ・用語画面の一覧データを、ロード済みのマスタから組み立てる。</summary>
 public static class MasterCatalog
 {

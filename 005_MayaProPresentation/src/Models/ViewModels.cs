@@ -38,18 +38,24 @@ namespace MayaPro.Presentation.Models
         /// </summary>
         public static readonly (string Label, LeapMode Value)[] Leap =
         {
-            ("日本標準方式（閏日を数える・日本の書籍や早見表と一致）", LeapMode.PhysicalJulianLike),
-            ("ドリームスペル厳密方式（閏日を数えない）", LeapMode.DreamspellLeap),
+            ("日本標準方式（閏日を数える・日本の書籍や早見表と一致）", LeapMode.JpStandard),
+            ("ドリームスペル厳密方式（閏日を数えない）", LeapMode.DreamspellStrict),
         };
 
         public static readonly (string Label, Feb29Policy Value)[] Feb29 =
         {
-            ("2月28日に誕生日を迎える", Feb29Policy.FebruaryTwentyEighth),
-            ("3月1日に誕生日を迎える", Feb29Policy.MarchFirst),
+            ("2月28日に誕生日を迎える", Feb29Policy.Feb28),
+            ("3月1日に誕生日を迎える", Feb29Policy.Mar01),
         };
 
         public static IReadOnlyList<string> Labels<T>((string Label, T Value)[] axis)
             => axis.Select(a => a.Label).ToArray();
+
+        /// <summary>閏日の扱いの選択肢（表示名）。</summary>
+        public static IReadOnlyList<string> LeapOptions { get; } = Labels(Leap);
+
+        /// <summary>2月29日生まれの誕生日の選択肢（表示名）。</summary>
+        public static IReadOnlyList<string> Feb29Options { get; } = Labels(Feb29);
 
         /// <summary>
         /// An unmatched value yields a default tuple whose Label is null, so the first label is
@@ -61,8 +67,8 @@ namespace MayaPro.Presentation.Models
         public static T Parse<T>((string Label, T Value)[] axis, string label)
         {
             var found = axis.FirstOrDefault(a => a.Label == label);
-            // Example: for Feb29, the label "3月1日に誕生日を迎える" parses to MarchFirst, while any unknown
-            // label parses to FebruaryTwentyEighth.
+            // Example: for Feb29, the label "3月1日に誕生日を迎える" parses to Mar01, while any unknown
+            // label parses to Feb28.
             return found.Label == null ? axis[0].Value : found.Value;
         }
     }
@@ -70,7 +76,6 @@ namespace MayaPro.Presentation.Models
 
 namespace MayaPro.Presentation.Navigation
 {
-    public enum FortuneEditionKind { Pro, Standard, Learning, Trial, Premium }
     public enum AppScreen
     {
         FirstRun,

@@ -161,5 +161,5 @@ public static class MailDraftBuilder
     }
 
     /// <summary>見出し・改行・本文を合わせたセクションの長さ。</summary>
-    private static int SectionLength((string Header, string Body) section) => section.Header.Length + 1 + section.Body.Length;
+    private static int SectionLength((string Heading, string Body) section) => section.Heading.Length + 1 + section.Body.Length;
 }

@@ -22,6 +22,7 @@ using FortuneKit.Application.Customers;
 using FortuneKit.Application.Operations;
 using FortuneKit.Application.Practice;
 using FortuneKit.Diagnostics.App;
+using FortuneKit.Editions;
 using FortuneKit.Licensing;
 using FortuneKit.Presentation.Services;
 using FortuneKit.Presentation.ViewModels;
@@ -421,6 +422,8 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             // Alerts are recomputed after the reload because BirthdayAlerts was built from the
             // previous customer list.
             RefreshCustomerAlerts();
+            // 予約・売上も製品版として読み込み直す（体験版では店の台帳を用意していない）。
+            LoadPractice();
             StatusMessage = "製品版へ切り替わりました。全機能・ご自身の鑑定をご利用いただけます。";
         }
     }
@@ -502,12 +505,14 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         MasterCatalog.BuildMasterRows(MayaProfilePresets.JpStandard);
 
     // ユーザー定義流派の編集中の値（ラベル文字列）。保存時に正規のプロフィールへ再構成する。
-    [ObservableProperty] private string _userLeap = "閏日を数えない";
+    [ObservableProperty] private string _userLeap =
+        RuleSetAxisLabels.LabelOf(RuleSetAxisLabels.Leap, MayaProfilePresets.JpStandard.LeapMode);
     /// <summary>
     /// SaveUserRuleSet parses these labels back to enum values, so they must match entries in the
     /// option lists.
     /// </summary>
-    [ObservableProperty] private string _userFeb29 = "生年月日では 2月28日 に置き換える";
+    [ObservableProperty] private string _userFeb29 =
+        RuleSetAxisLabels.LabelOf(RuleSetAxisLabels.Feb29, MayaProfilePresets.JpStandard.Feb29Policy);
     [ObservableProperty] private string _userRuleSetStatus = string.Empty;
 
     [ObservableProperty] private string _intakeDisplayName = "佐藤 太郎";
