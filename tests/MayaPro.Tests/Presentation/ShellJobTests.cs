@@ -83,7 +83,7 @@ public sealed class ShellJobTests
         using var h = new ShellHarness();
         var shell = h.Activated();
         var soon = DateTime.Today.AddDays(5);
-        var hanako = AddCustomer(shell, "山田 花子", $"1990/{soon:MM/dd}");
+        var hanako = AddCustomer(shell, "山田 花子", $"1992/{soon:MM/dd}");
         shell.RefreshCustomerAlertsCommand.Execute(null);
         Assert.Equal("山田 花子", shell.BirthdayAlerts.Single().DisplayName);
 
