@@ -21,8 +21,10 @@ using MayaPro.Application.Compatibility;
 using MayaPro.Application.Operations;
 using MayaPro.Application.Readings;
 using MayaPro.Pdf;
+using MayaPro.Presentation.Navigation;
 using MayaPro.Presentation.ViewModels;
 using MayaPro.Rulesets;
+using MayaPro.Text.Library;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -37,6 +39,8 @@ internal sealed class ShellHarness : IDisposable
 
     public ShellHarness()
     {
+        // App sets the premium library from the edition before it builds the container.
+        PremiumReadingLibrary.Enabled = AppEdition.IsPremium;
         Folder = Directory.CreateTempSubdirectory("maya-shell-").FullName;
         var services = new ServiceCollection();
         services.AddSingleton<IEnvironmentProbe>(_ => new SystemEnvironmentProbe("MayaPro"));
