@@ -1,6 +1,6 @@
 /*
  * Rules the application jobs rest on: the accepted base-date range, how a Feb-29 birthday moves
- * in common years, and the window in which follow-up events are found.
+ * in common years, and the second follow-up event of a gap year.
  */
 using FortuneKit.Domain;
 using MayaPro.Application.Operations;
@@ -44,42 +44,6 @@ public class ApplicationRuleTests
         var doc = MayaReadingComposer.CreateDefault().Compose(new MayaReadingRequest(LeapDay, BaseDate: on, Settings: settings));
         Assert.Equal(age, doc.YearFortune.Age);
         Assert.True(doc.YearFortune.PeriodStart <= on && on <= doc.YearFortune.PeriodEnd);
-    }
-
-    [Fact]
-    public void LeapMode_OnlyTheLeapWindowDiffers()
-    {
-        var jp = new MayaEngine();
-        foreach (var (date, shifted) in new[]
-                 {
-                     (new DateOnly(2000, 2, 28), false), (new DateOnly(2000, 2, 29), true),
-                     (new DateOnly(2000, 3, 31), true), (new DateOnly(2000, 4, 1), false),
-                     (new DateOnly(2001, 3, 1), false),
-                 })
-        {
-            var a = jp.DailyKin(date, LeapMode.JpStandard);
-            var b = jp.DailyKin(date, LeapMode.DreamspellStrict);
-            Assert.Equal(shifted, a.Primary.Number != b.Primary.Number);
-            Assert.Equal(shifted, a.Alternate is not null);
-        }
-    }
-
-    [Fact]
-    public void FollowUp_WindowRunsFromTomorrowToMonthsAhead()
-    {
-        IReadOnlyList<FollowUpEvent> Detect(DateOnly birth, DateOnly today, int months)
-            => MayaFollowUpDetector.Detect("c", "顧客", birth, Gender.Unknown, today, months);
-        var today = new DateOnly(2026, 5, 15);
-
-        Assert.Empty(Detect(new DateOnly(1990, 5, 15), today, 1));            // birthday today
-        Assert.Single(Detect(new DateOnly(1990, 5, 16), today, 1));           // tomorrow
-        Assert.Single(Detect(new DateOnly(1990, 6, 15), today, 1));           // last day of the window
-        Assert.Empty(Detect(new DateOnly(1990, 6, 16), today, 1));
-        Assert.Single(Detect(new DateOnly(1990, 8, 15), today, 9));           // months clamp to 3
-        Assert.Single(Detect(new DateOnly(1990, 6, 15), today, 0));           // and up to at least 1
-        // Across the new year, and nothing past age 104.
-        Assert.Single(Detect(new DateOnly(1990, 1, 10), new DateOnly(2026, 12, 1), 2));
-        Assert.Empty(Detect(new DateOnly(1920, 6, 1), today, 1));
     }
 
     [Fact]

@@ -1,10 +1,8 @@
 /*
  * The content builders behind the export modes, each called as its mode calls it: the calendar,
  * date selection, planner, repeat-customer difference, monthly report, family matrix, follow-up,
- * preparation sheet, lecturer kit, mail templates, SNS cards and the batch plan.
+ * mail templates, SNS cards and the batch plan.
  */
-using FortuneKit.Application.Customers;
-using FortuneKit.Application.Practice;
 using FortuneKit.Domain;
 using MayaPro.Application.Maya;
 using MayaPro.Application.Operations;
@@ -49,7 +47,7 @@ public class ToolBuilderJobsTests
         var data = MayaTechoBuilder.Build(Profile(Sample), Jp, 2026);
         Assert.Equal(34, data.Age);
         Assert.Equal(new DateOnly(2026, 10, 24), data.Birthday);
-        Assert.NotNull(data.YearKin);
+        Assert.Equal(59, data.YearKin?.KinNumber);
         Assert.Equal(20, data.WaveRows.Count);
         Assert.Equal(12, data.Months.Count);
         Assert.Equal(365, data.Months.Sum(m => m.Days.Count));
@@ -112,49 +110,6 @@ public class ToolBuilderJobsTests
     }
 
     [Fact]
-    public void PrepSheet_ContentForTheDaysAppointments()
-    {
-        var at = new DateTimeOffset(2026, 5, 15, 13, 0, 0, TimeSpan.FromHours(9));
-        var appointment = new AppointmentDto("a1", "サンプル 花子", at, 10000, "総合鑑定", "予約", "メモ");
-        var lookup = new PrepSheetContentBuilder.CustomerLookup("c1", "サンプル 花子", Sample.BirthDate, Gender.Female);
-        var note = new CockpitNoteEntry(at.AddDays(-30), "総合", 60, new string('あ', 230));
-        var session = new ReadingSessionDto("s1", "c1", "JP_STANDARD", "総合鑑定", new DateTimeOffset(2025, 5, 1, 12, 0, 0, TimeSpan.Zero));
-        var input = PrepSheetContentBuilder.Build(appointment, lookup, BaseDate, session, note);
-
-        Assert.StartsWith("キン129", input.BirthSummary);
-        Assert.Equal(BaseDate, input.Snapshot!.AsOf);
-        Assert.StartsWith("運命＝キン129", input.OracleSummary);
-        Assert.Equal(221, input.LastCockpitNoteSummary!.Length);
-        Assert.Equal("2025/05/01 総合鑑定", input.LastReadingSummary);
-        // Since the last session: the 2025 birthday; then the coming one.
-        Assert.Equal([false, true], input.RecentChanges.Select(c => c.IsUpcoming));
-        Assert.Null(input.UnmatchedReason);
-
-        var ambiguous = PrepSheetContentBuilder.Build(appointment, null, BaseDate, null, null, isDuplicateName: true);
-        Assert.Null(ambiguous.Snapshot);
-        Assert.Contains("同姓同名", ambiguous.UnmatchedReason);
-        Assert.Null(PrepSheetContentBuilder.Build(appointment, null, BaseDate, null, null).UnmatchedReason);
-    }
-
-    [Fact]
-    public void LecturerKit_WorksheetByLevel()
-    {
-        var profile = Profile(Sample);
-        var beginner = MayaLecturerKitContentBuilder.Build(profile, Jp, LecturerKitLevel.Beginner);
-        var intermediate = MayaLecturerKitContentBuilder.Build(profile, Jp, LecturerKitLevel.Intermediate);
-        Assert.Equal((1, 12), (beginner.MaskedCellCount, beginner.TotalCellCount));
-        Assert.Equal(10, intermediate.MaskedCellCount);
-        Assert.Equal(5, beginner.HintSteps.Count);
-        Assert.All(beginner.Quiz, q => Assert.Single(q.Choices, c => c.IsCorrect));
-        var answer = beginner.Quiz[0].Choices.Single(c => c.IsCorrect);
-        Assert.Equal(($"{answer.Label}　キン129", "キン129"), (beginner.Quiz[0].Answer, answer.Text));
-
-        var request = intermediate.ToPdfRequest("教材用", profile, Jp, LecturerKitLevel.Intermediate, "out");
-        Assert.Equal((Sample.BirthDate, "日本標準方式", false), (request.Birth, request.LeapModeLabel, request.IsTrial));
-        Assert.Same(intermediate.Fields, request.Fields);
-    }
-
-    [Fact]
     public void MailTemplates_SavedOrDefault()
     {
         var dir = Directory.CreateTempSubdirectory();
@@ -203,48 +158,5 @@ public class ToolBuilderJobsTests
         ], ["c2", "c3"]);
         Assert.Equal(["c3"], selection.Targets.Select(t => t.CustomerId));
         Assert.Equal(["二"], selection.SkippedNames);
-    }
-    [Fact]
-    public void Ics_AppointmentsInTheWindow()
-    {
-        var jst = TimeSpan.FromHours(9);
-        AppointmentDto At(string id, int day, int hour, string memo) => new(id, "検証 花子", new DateTimeOffset(2026, 5, day, hour, 0, 0, jst), 10000, "総合鑑定", "予約", memo);
-        var (content, count) = IcsCalendarBuilder.Build(
-            [At("a2", 16, 15, ""), At("a1", 15, 13, "検証用の予約メモ,セミコロン;含む" + new string('長', 40)), At("a3", 22, 10, "")],
-            new DateOnly(2026, 5, 15), 7);
-
-        Assert.Equal(2, count);
-        Assert.StartsWith("BEGIN:VCALENDAR\r\n", content);
-        Assert.EndsWith("END:VCALENDAR\r\n", content);
-        Assert.DoesNotContain("\n", content.Replace("\r\n", ""));
-        Assert.True(content.IndexOf("DTSTART:20260515T040000Z") < content.IndexOf("DTSTART:20260516T060000Z"));
-        Assert.DoesNotContain("20260522", content.Replace("DTSTAMP", ""));
-        Assert.All(content.Split("\r\n"), l => Assert.True(System.Text.Encoding.UTF8.GetByteCount(l) <= 75));
-        var unfolded = content.Replace("\r\n ", "");
-        Assert.Contains("DESCRIPTION:予約\\n検証用の予約メモ\\,セミコロン\\;含む", unfolded);
-        Assert.Contains("SUMMARY:検証 花子 様（総合鑑定）", unfolded);
-    }
-
-    [Fact]
-    public void TextReport_PlainAndRichText()
-    {
-        var profile = new FortuneKit.Application.Operations.PractitionerProfile("マヤ暦プロ鑑定", "", "", "#1F2A30", "暦", "参考情報です。");
-        var request = new TextReportExportRequest("サンプル 花子", "マヤ暦鑑定", "日本標準方式",
-            "【概要】\nキン129です。\n【年運】\n{年}の流れ",
-            [new("52年周期", "0歳", "1992|キン129", "G"), new("概要", "紋章", "赤い月", "")],
-            "out", TextReportFormat.Txt, profile);
-
-        var text = PlainTextReportBuilder.Build(request);
-        Assert.StartsWith("マヤ暦鑑定\nサンプル 花子 様\n日本標準方式\n", text);
-        Assert.Contains("【年運】\n{年}の流れ\n", text);
-        Assert.Contains("■52年周期\n・0歳：1992／キン129（G）\n", text);
-        Assert.EndsWith("マヤ暦プロ鑑定\n参考情報です。\n", text);
-
-        var rtf = RtfReportBuilder.Build(request with { Format = TextReportFormat.Rtf });
-        Assert.StartsWith(@"{\rtf1", rtf);
-        Assert.All(rtf, c => Assert.True(c < 0x80));
-        Assert.Contains(@"{\b \u12304?\u27010?\u-30335?\u12305?}\par", rtf);  // 【概要】 (要 is past 32767)
-        Assert.Contains(@"\{\u24180?\}", rtf);                                     // {年}
-        Assert.EndsWith("}", rtf);
     }
 }

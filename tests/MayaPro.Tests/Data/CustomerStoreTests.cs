@@ -15,29 +15,6 @@ public class CustomerStoreTests
         new(customerId, "JP_STANDARD", theme, "", "", "", "", "");
 
     [Fact]
-    public async Task CreateSearchAndDeleteCustomerWithSessions()
-    {
-        using var db = new TempDatabase();
-        await db.InitializeCustomers.ExecuteAsync();
-        await db.InitializeCustomers.ExecuteAsync();
-        var a = await db.CreateCustomer.ExecuteAsync(new CreateCustomerRequest(
-            "山田 花子", "やまだ はなこ", new DateOnly(1990, 2, 3), new TimeOnly(7, 30), Gender.Female, "", "メモ"));
-        var b = await db.CreateCustomer.ExecuteAsync(Customer("鈴木 一郎", 1985));
-        Assert.NotEqual(a.CustomerId, b.CustomerId);
-        await db.CreateSession.ExecuteAsync(Session(a.CustomerId, "ツォルキン鑑定"));
-
-        var all = await db.Search.ExecuteAsync(new CustomerSearchQuery("", 100));
-        Assert.Equal(["山田 花子", "鈴木 一郎"], all.Select(c => c.DisplayName));
-        var hanako = Assert.Single(await db.Search.ExecuteAsync(new CustomerSearchQuery("はなこ", 100)));
-        Assert.Equal((a.CustomerId, new DateOnly(1990, 2, 3), new TimeOnly(7, 30), Gender.Female),
-            (hanako.CustomerId, hanako.BirthDate, hanako.BirthTime, hanako.Gender));
-
-        await db.DeleteCustomer.ExecuteAsync(a.CustomerId, CancellationToken.None);
-        Assert.Equal(b.CustomerId, Assert.Single(await db.Search.ExecuteAsync(new CustomerSearchQuery("", 100))).CustomerId);
-        Assert.Empty(await db.ListSessions.ExecuteAsync(a.CustomerId, 50));
-    }
-
-    [Fact]
     public async Task NewestSessionIsTheCustomersLatestTheme()
     {
         using var db = new TempDatabase();

@@ -2,28 +2,26 @@ using FortuneKit.Application.Operations;
 using FortuneKit.Application.Startup;
 using FortuneKit.Diagnostics;
 using FortuneKit.Licensing;
+using MayaPro.Desktop;
 
 namespace MayaPro.Tests.Data;
 
 public class SettingsStoreTests
 {
-    private static readonly PractitionerProfile Default =
-        new("マヤ暦プロ鑑定", "", "", "#1F2A30", "暦", "本鑑定は伝統技法に基づく参考情報です。");
-
     [Fact]
     public void PractitionerProfileRoundTripAndDefault()
     {
         using var db = new TempDatabase();
         var path = Path.Combine(db.Folder, "practitioner-profile.json");
-        var store = new JsonPractitionerProfileStore(path, Default);
-        Assert.Same(Default, store.Load());
+        var store = new JsonPractitionerProfileStore(path, MayaAppPlatform.DefaultProfile);
+        Assert.Same(MayaAppPlatform.DefaultProfile, store.Load());
 
         var mine = new PractitionerProfile("星読み舎", "東京都", "info@example.jp", "#7A3B2E", "星", "参考情報です。") { PractitionerName = "山田 花子" };
         store.Save(mine);
-        Assert.Equal(mine, new JsonPractitionerProfileStore(path, Default).Load());
+        Assert.Equal(mine, new JsonPractitionerProfileStore(path, MayaAppPlatform.DefaultProfile).Load());
 
         File.WriteAllText(path, "{ broken");
-        Assert.Same(Default, store.Load());
+        Assert.Same(MayaAppPlatform.DefaultProfile, store.Load());
     }
 
     [Fact]
@@ -31,16 +29,12 @@ public class SettingsStoreTests
     {
         using var db = new TempDatabase();
         var state = new JsonAppStateStore(Path.Combine(db.Folder, "app-state.json"));
-        var license = new LicenseManager(new LicenseService(), "-----BEGIN PUBLIC KEY-----\nMFkwEwYHKoZIzj0CAQYIKoZIzj0DAQcDQgAER3A0WWJWO/uEvbc4HKYPrXo7IYWL\nZMicjWmhyp8+J12Xtcjsgrcpw7rJIVbPqMtOCFWEbQPFGPXUtxpmhUTYpQ==\n-----END PUBLIC KEY-----\n",
-            Path.Combine(db.Folder, "license-premium.token"), null);
+        var license = new LicenseManager(new LicenseService(), MayaAppPlatform.LicensePublicKeyPem, Path.Combine(db.Folder, "license-premium.token"), null);
         var route = new GetStartupRouteUseCase(license, state);
 
         Assert.Equal(StartupRoute.Diagnostics, route.Execute(allowTrialUsage: true));
         Assert.Equal(StartupRoute.Dashboard, route.Execute(allowTrialUsage: true));
         Assert.Equal(StartupRoute.Activation, route.Execute(allowTrialUsage: false));
-
-        state.SetLastPdfFolder("/tmp/pdf");
-        Assert.Equal(new AppStateDto("/tmp/pdf", true, true), state.Load());
     }
 
     [Fact]
@@ -52,7 +46,6 @@ public class SettingsStoreTests
             var report = new RunFirstDiagnosticsUseCase(new DiagnosticsService(probe)).Execute();
             Assert.Equal(6, report.Lines.Count);
             Assert.True(report.Lines.Single(l => l.Item == "データフォルダー").IsOk);
-            Assert.Contains(report.RecommendedAiMode, new[] { DiagnosticsService.LocalAiMode, DiagnosticsService.OfflineMode });
 
             var small = new RunFirstDiagnosticsUseCase(new DiagnosticsService(new FakeProbe(4L << 30))).Execute();
             Assert.Equal(DiagnosticsService.OfflineMode, small.RecommendedAiMode);

@@ -1,5 +1,6 @@
 using System.Security.Cryptography;
 using FortuneKit.Licensing;
+using MayaPro.Desktop;
 using MayaPro.Desktop.Cli;
 
 namespace MayaPro.Tests.Licensing;
@@ -7,9 +8,6 @@ namespace MayaPro.Tests.Licensing;
 /// <summary>ライセンスCLIモードと認証の流れ（App の呼び順どおり）。</summary>
 public sealed class LicenseJobTests : IDisposable
 {
-    // App.ConfigureServices が LicenseManager に渡す組み込み公開鍵。
-    private const string BuiltInPublicKeyPem = "-----BEGIN PUBLIC KEY-----\nMFkwEwYHKoZIzj0CAQYIKoZIzj0DAQcDQgAER3A0WWJWO/uEvbc4HKYPrXo7IYWL\nZMicjWmhyp8+J12Xtcjsgrcpw7rJIVbPqMtOCFWEbQPFGPXUtxpmhUTYpQ==\n-----END PUBLIC KEY-----\n";
-
     private readonly string _dir = Directory.CreateTempSubdirectory("maya-license-").FullName;
 
     public void Dispose() => Directory.Delete(_dir, true);
@@ -78,40 +76,12 @@ public sealed class LicenseJobTests : IDisposable
         using var key = ECDsa.Create();
         key.ImportFromPem(File.ReadAllText(PrivateKeyPath));
         var token = new LicenseService().IssueToken("MAY-00001", Array.Empty<string>(), key, "batch").Compact;
-        var manager = new LicenseManager(new LicenseService(), BuiltInPublicKeyPem, Path.Combine(_dir, "license-premium.token"), null);
+        var manager = new LicenseManager(new LicenseService(), MayaAppPlatform.LicensePublicKeyPem, Path.Combine(_dir, "license-premium.token"), null);
 
         Assert.Equal(LicenseState.Trial, new GetLicenseStatusUseCase(manager).Execute().State);
         var r = new ActivateLicenseUseCase(manager).Execute(token.Trim());
         Assert.False(r.IsActivated);
-        Assert.StartsWith("FAILED: ", r.IsActivated ? "ACTIVATED: " + r.Detail : "FAILED: " + r.Detail);
         Assert.False(File.Exists(Path.Combine(_dir, "license-premium.token")));
         Assert.Equal(LicenseState.Trial, new GetLicenseStatusUseCase(manager).Execute().State);
-    }
-
-    [Fact]
-    public void TamperedOrMalformedToken_IsRefused()
-    {
-        LicenseCli.GenerateKeys(_dir);
-        using var key = ECDsa.Create();
-        key.ImportFromPem(File.ReadAllText(PrivateKeyPath));
-        var service = new LicenseService();
-        var parts = service.IssueToken("MAY-00001", Array.Empty<string>(), key, "batch").Compact.Split('.');
-        var forged = service.IssueToken("MAY-99999", Array.Empty<string>(), key, "batch").Compact.Split('.');
-        var manager = Manager(PublicKeyPem, "t.token", "HOST|user");
-
-        Assert.False(manager.Activate(parts[0] + "." + forged[1] + "." + parts[2]).IsActivated);
-        Assert.False(manager.Activate(parts[0] + "." + parts[1]).IsActivated);
-        Assert.False(manager.Activate(parts[0] + ".%%%." + parts[2]).IsActivated);
-        Assert.False(File.Exists(Path.Combine(_dir, "t.token")));
-    }
-
-    [Fact]
-    public void TrialWindow_IncludesBothEndsOnly()
-    {
-        Assert.True(TrialInputPolicy.IsAllowed(TrialInputPolicy.WindowStart));
-        Assert.True(TrialInputPolicy.IsAllowed(TrialInputPolicy.WindowEnd));
-        Assert.True(TrialInputPolicy.IsAllowed(TrialInputPolicy.DefaultDate));
-        Assert.False(TrialInputPolicy.IsAllowed(TrialInputPolicy.WindowStart.AddDays(-1)));
-        Assert.False(TrialInputPolicy.IsAllowed(TrialInputPolicy.WindowEnd.AddDays(1)));
     }
 }

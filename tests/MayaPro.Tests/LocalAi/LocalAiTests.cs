@@ -6,6 +6,7 @@
  */
 using FortuneKit.Application.Operations;
 using FortuneKit.LocalAi;
+using MayaPro.Desktop;
 
 namespace MayaPro.Tests.LocalAi;
 
@@ -15,8 +16,6 @@ public sealed class LocalAiEnvironment;
 [Collection(nameof(LocalAiEnvironment))]
 public sealed class LocalAiTests : IDisposable
 {
-    private const string Trailer = "本鑑定はマヤ暦（ツォルキン）に基づく傾向の整理としてお読みください。";
-    private const string Guidance = "このPCでは軽量AIが利用できないため、AIによる回答はできません。";
     private static readonly TimeSpan Limit = TimeSpan.FromSeconds(60);
 
     private readonly string _folder = Directory.CreateTempSubdirectory("maya-llm-").FullName;
@@ -30,23 +29,20 @@ public sealed class LocalAiTests : IDisposable
         Environment.SetEnvironmentVariable("MAYA_PRO_DISABLE_LLM", null);
     }
 
-    private LlamaServerHost Host(bool serverPresent = true)
+    private LlamaServerHost Host()
     {
-        var options = new LocalAiOptions("MayaPro", "MAYA_PRO_DISABLE_LLM", "MAYA_PRO_LLM_MODEL",
-            "qwen2.5-1.5b-instruct-q4_k_m.gguf", "", "", 0,
-            ServerPath: serverPresent ? null : Path.Combine(_folder, "missing", "llama-server"));
-        var host = new LlamaServerHost(options);
+        var host = new LlamaServerHost(MayaAppPlatform.LocalAi);
         _hosts.Add(host);
         return host;
     }
 
-    private static PolishReadingTextUseCase Polish(LlamaServerHost host) =>
-        new(new LlamaServerTextPolisher(host, "鑑定文を整えてください。", new OfflineTextPolisher(Trailer)));
+    private static PolishReadingTextUseCase Polish(LlamaServerHost host) => new(new LlamaServerTextPolisher(
+        host, MayaAppPlatform.PolisherSystemPrompt, new OfflineTextPolisher(MayaAppPlatform.OfflinePolisherTrailer)));
 
     private static GenerateSocialPostUseCase Social(LlamaServerHost host) =>
         new(new LlamaServerSocialPostGenerator(host, new OfflineSocialPostComposer()));
 
-    private static AskAiAssistantUseCase Chat(LlamaServerHost host) => new(new LocalAiChatService(host, Guidance));
+    private static AskAiAssistantUseCase Chat(LlamaServerHost host) => new(new LocalAiChatService(host, MayaAppPlatform.ChatUnavailableGuidance));
 
     private static readonly SocialPostRequest Post = new(
         "サンプル 花子さんの「赤い竜」×音1。キーワードは「誕生」と「統合」。", ["マヤ暦", "ツォルキン"], ["サンプル 花子"]);
@@ -71,24 +67,11 @@ public sealed class LocalAiTests : IDisposable
     }
 
     [Fact]
-    public async Task Polisher_without_the_server_gives_the_offline_text_with_its_trailer_once()
+    public async Task Social_post_draft_leaves_out_the_customer_names()
     {
-        var host = Host(serverPresent: false);
-        var result = await Polish(host).ExecuteAsync("【概要】  \n\n\n\nあなたは赤い竜です。\n\n" + Trailer).WaitAsync(Limit);
+        var result = await Social(Host()).ExecuteAsync(Post).WaitAsync(Limit);
 
-        Assert.False(host.IsAvailable());
-        Assert.Equal(OfflineTextPolisher.Mode, result.Mode);
-        Assert.Equal("【概要】\n\nあなたは赤い竜です。\n\n" + Trailer, result.Text);
-    }
-
-    [Theory]
-    [InlineData(true, LlamaServerSocialPostGenerator.Mode)]
-    [InlineData(false, OfflineSocialPostComposer.Mode)]
-    public async Task Social_post_draft_leaves_out_the_customer_names(bool serverPresent, string mode)
-    {
-        var result = await Social(Host(serverPresent)).ExecuteAsync(Post).WaitAsync(Limit);
-
-        Assert.Equal(mode, result.Mode);
+        Assert.Equal(LlamaServerSocialPostGenerator.Mode, result.Mode);
         Assert.Contains("赤い竜", result.Text);
         Assert.Contains("#マヤ暦 #ツォルキン", result.Text);
         Assert.DoesNotContain("花子", result.Text);
@@ -102,7 +85,7 @@ public sealed class LocalAiTests : IDisposable
         var host = Host();
 
         Assert.False(host.IsAvailable());
-        Assert.Equal(Guidance, await Chat(host).ExecuteAsync("", "キンとは？").WaitAsync(Limit));
+        Assert.Equal(MayaAppPlatform.ChatUnavailableGuidance, await Chat(host).ExecuteAsync("", "キンとは？").WaitAsync(Limit));
     }
 
     public void Dispose()

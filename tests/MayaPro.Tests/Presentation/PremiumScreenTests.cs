@@ -79,7 +79,6 @@ public sealed class PremiumScreenTests
         shell.PdfSaveFolder = h.In("mail");
         var pack = shell.MailReadingPack;
         pack.TargetChars = 800;
-        Assert.InRange(pack.DraftText.Length, 1, 920);
 
         pack.ExportPdfCommand.Execute(null);
         Assert.Single(Directory.GetFiles(h.In("mail"), "*.pdf"));

@@ -1,6 +1,6 @@
 /*
- * Builds ShellViewModel the way App.ConfigureServices joins it, with every database and JSON file
- * in a folder made for the test. Only the two WPF dialogs are replaced: the confirmation answers
+ * Builds ShellViewModel the way App.ConfigureServices joins it, with MayaAppPlatform's values and
+ * every database and JSON file in a folder made for the test. Only the two WPF dialogs are replaced: the confirmation answers
  * what the test sets, the folder picker returns the folder the test sets. No licence token exists
  * there, so the shell starts in the trial state; the AI host points at a missing llama-server, so
  * the AI services take their offline fallbacks.
@@ -20,6 +20,7 @@ using FortuneKit.Security;
 using MayaPro.Application.Compatibility;
 using MayaPro.Application.Operations;
 using MayaPro.Application.Readings;
+using MayaPro.Desktop;
 using MayaPro.Pdf;
 using MayaPro.Presentation.Navigation;
 using MayaPro.Presentation.ViewModels;
@@ -32,9 +33,6 @@ namespace MayaPro.Tests.Presentation;
 
 internal sealed class ShellHarness : IDisposable
 {
-    private const string PublicKeyPem =
-        "-----BEGIN PUBLIC KEY-----\nMFkwEwYHKoZIzj0CAQYIKoZIzj0DAQcDQgAER3A0WWJWO/uEvbc4HKYPrXo7IYWL\nZMicjWmhyp8+J12Xtcjsgrcpw7rJIVbPqMtOCFWEbQPFGPXUtxpmhUTYpQ==\n-----END PUBLIC KEY-----\n";
-
     private readonly ServiceProvider _provider;
 
     public ShellHarness()
@@ -47,7 +45,7 @@ internal sealed class ShellHarness : IDisposable
         services.AddSingleton<IDiagnosticsService, DiagnosticsService>();
         services.AddSingleton<ILicenseService, LicenseService>();
         services.AddSingleton<ILicenseManager>(sp => new LicenseManager(
-            sp.GetRequiredService<ILicenseService>(), PublicKeyPem, In("license-premium.token"), null));
+            sp.GetRequiredService<ILicenseService>(), MayaAppPlatform.LicensePublicKeyPem, In("license-premium.token"), null));
         services.AddSingleton<IMayaReadingComposer>(_ => MayaReadingComposer.CreateDefault());
         services.AddSingleton<IMayaCompatibilityComposer>(_ => MayaCompatibilityComposer.CreateDefault());
         services.AddSingleton<IUserRulesetStore>(_ => new JsonUserRulesetStore(In("user-ruleset.json")));
@@ -61,23 +59,21 @@ internal sealed class ShellHarness : IDisposable
         services.AddTransient<ExportPdfReportUseCase>();
         services.AddSingleton<IConfirmationDialog>(Confirmation);
         services.AddTransient<DeleteCustomerUseCase>();
-        services.AddSingleton(_ => new LlamaServerHost(new LocalAiOptions("MayaPro", "MAYA_PRO_DISABLE_LLM",
-            "MAYA_PRO_LLM_MODEL", "model.gguf", "", "", 0, ServerPath: In("missing-llama-server"))));
+        services.AddSingleton(_ => new LlamaServerHost(MayaAppPlatform.LocalAi with { ServerPath = In("missing-llama-server") }));
         services.AddSingleton<ILocalTextPolisher>(sp => new LlamaServerTextPolisher(
-            sp.GetRequiredService<LlamaServerHost>(), "鑑定文を整えてください。", new OfflineTextPolisher(PolishTrailer)));
-        services.AddSingleton<ILocalAiChat>(sp => new LocalAiChatService(sp.GetRequiredService<LlamaServerHost>(), ChatGuidance));
+            sp.GetRequiredService<LlamaServerHost>(), MayaAppPlatform.PolisherSystemPrompt, new OfflineTextPolisher(MayaAppPlatform.OfflinePolisherTrailer)));
+        services.AddSingleton<ILocalAiChat>(sp => new LocalAiChatService(sp.GetRequiredService<LlamaServerHost>(), MayaAppPlatform.ChatUnavailableGuidance));
         services.AddTransient<AskAiAssistantUseCase>();
         services.AddSingleton<OfflineSocialPostComposer>();
         services.AddSingleton<ISocialPostGenerator>(sp => new LlamaServerSocialPostGenerator(
             sp.GetRequiredService<LlamaServerHost>(), sp.GetRequiredService<OfflineSocialPostComposer>()));
         services.AddTransient<GenerateSocialPostUseCase>();
-        services.AddSingleton<IPractitionerProfileStore>(_ => new JsonPractitionerProfileStore(In("practitioner-profile.json"),
-            new PractitionerProfile("マヤ暦プロ鑑定", "", "", "#1F2A30", "暦", "参考情報です。")));
+        services.AddSingleton<IPractitionerProfileStore>(_ => new JsonPractitionerProfileStore(In("practitioner-profile.json"), MayaAppPlatform.DefaultProfile));
         services.AddSingleton<IAppStateStore>(_ => new JsonAppStateStore(In("app-state.json")));
         services.AddSingleton<ISaveLocationPicker>(Picker);
         services.AddSingleton(new SqliteDataOptions(In("Data/maya-pro.db"), "TEST-KEY-0123456789"));
         services.AddSingleton<IApplicationBackupService>(sp => new EncryptedBackupService(
-            sp.GetRequiredService<SqliteDataOptions>().DatabasePath, new BackupFormatOptions("MAYA_BACKUP_V1", "MayaProBackup", "maya-pro")));
+            sp.GetRequiredService<SqliteDataOptions>().DatabasePath, MayaAppPlatform.BackupFormat));
         services.AddSingleton<ISqliteConnectionFactory, SqliteConnectionFactory>();
         services.AddSingleton<ICustomerRepository, SqliteCustomerRepository>();
         services.AddSingleton<IPracticeRepository, SqlitePracticeRepository>();
@@ -103,9 +99,6 @@ internal sealed class ShellHarness : IDisposable
         _provider = services.BuildServiceProvider();
         Shell = _provider.GetRequiredService<ShellViewModel>();
     }
-
-    public const string PolishTrailer = "本鑑定はマヤ暦（ツォルキン）に基づく傾向の整理としてお読みください。";
-    public const string ChatGuidance = "このPCでは軽量AIが利用できないため、AIによる回答はできません。";
 
     public string Folder { get; }
     public ShellViewModel Shell { get; }

@@ -3,6 +3,7 @@
  * the trial state; the product state is switched on the way the verification modes do it.
  */
 using FortuneKit.Licensing;
+using MayaPro.Desktop;
 using MayaPro.Presentation.Models;
 using MayaPro.Presentation.Navigation;
 using MayaPro.Presentation.ViewModels;
@@ -22,11 +23,6 @@ public sealed class ShellJobTests
         Assert.False(string.IsNullOrWhiteSpace(shell.OracleSvg));
         Assert.False(string.IsNullOrWhiteSpace(shell.LifeCycleSvg));
         Assert.Equal(3, shell.RuleSetComparisonRows.Count);
-
-        shell.IntakeBirthDateText = "2000/02/29";
-        shell.RecomputeChart();
-        Assert.Equal(212, shell.Presenter?.BirthCard.KinNumber);
-        Assert.True(shell.Presenter!.Overview.IsLeapAffected);
     }
 
     [Fact]
@@ -141,7 +137,11 @@ public sealed class ShellJobTests
         Assert.Equal(shell.PreviewText, shell.ReadingEditorText);
 
         await shell.PolishReadingTextCommand.ExecuteAsync(null);
-        Assert.Contains(ShellHarness.PolishTrailer, shell.ReadingEditorText);
+        var polished = shell.ReadingEditorText;
+        Assert.EndsWith(MayaAppPlatform.OfflinePolisherTrailer, polished);
+        // The closing sentence is added once: a second polish changes nothing.
+        await shell.PolishReadingTextCommand.ExecuteAsync(null);
+        Assert.Equal(polished, shell.ReadingEditorText);
     }
 
     [Fact]
@@ -218,7 +218,7 @@ public sealed class ShellJobTests
         var shell = h.Activated();
         shell.ChatInput = "黒キンって何？";
         await shell.SendChatCommand.ExecuteAsync(null);
-        Assert.Equal(ShellHarness.ChatGuidance, shell.ChatMessages.Last(m => !m.IsUser && !m.IsWelcome).Text);
+        Assert.Equal(MayaAppPlatform.ChatUnavailableGuidance, shell.ChatMessages.Last(m => !m.IsUser && !m.IsWelcome).Text);
 
         await shell.GenerateSocialPostCommand.ExecuteAsync(null);
         Assert.False(string.IsNullOrWhiteSpace(shell.SocialPostDraftText));

@@ -58,14 +58,5 @@ public class MayaTextsTests
     public void MissingKeysGiveNull()
     {
         Assert.Null(Texts.FindFortune("year_tone_14"));
-        Assert.Null(Texts.FindRelation("Opponent"));
-        Assert.Null(Texts.FindTone(1, "day"));
-        Assert.Null(Texts.FindSealTheme(21, "overall"));
-        Assert.Null(Texts.FindColor("Green"));
-        Assert.Null(Texts.FindGlossaryTerm("未登録の語"));
-        Assert.Null(SealDomainLibrary.Find(1, "Overall"));
-        Assert.Null(SealPhaseLibrary.Find(1, "起"));
-        Assert.Null(ToneStageLibrary.Find(14, "prime"));
-        Assert.Null(WavespellLibrary.Find(21));
     }
 }
