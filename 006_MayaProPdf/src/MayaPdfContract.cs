@@ -84,7 +84,7 @@ public static class MayaPdfContract
         MayaDeepDiveGroup.Theme => HeadingDeepThemePrefix,
         MayaDeepDiveGroup.Oracle => HeadingDeepOraclePrefix,
         MayaDeepDiveGroup.LifetimeRelation => HeadingDeepLifetimeRelationPrefix,
-        MayaDeepDiveGroup.Compatibility => HeadingDeepCompatPrefix,
+        MayaDeepDiveGroup.Compat => HeadingDeepCompatPrefix,
         MayaDeepDiveGroup.Foundation => HeadingDeepFoundationPrefix,
         MayaDeepDiveGroup.Year => HeadingDeepYearPrefix,
         MayaDeepDiveGroup.Month => HeadingDeepMonthPrefix,

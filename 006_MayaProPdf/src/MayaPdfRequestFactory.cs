@@ -110,25 +110,25 @@ public static partial class MayaPdfRequestFactory
         // Deep dives are selected once for the target mapped from the kind, then written group by
         // group, each after its matching fixed section.
         var selectedDeep = SelectDeepDives(doc.DeepDives, DeepDiveTargetOf(kind));
-        foreach (var d in selectedDeep.Where(d => d.Group == MayaDeepDiveGroup.BasicReading))
+        foreach (var d in selectedDeep.Where(d => d.Group == MayaDeepDiveGroup.Oracle))
             Body(MayaPdfContract.DeepHeading(d), d.Body);
         foreach (var s in doc.Themes)
             Body($"テーマ別：{s.ThemeLabel}", s.Text);
-        foreach (var d in selectedDeep.Where(d => d.Group == MayaDeepDiveGroup.NowPath))
+        foreach (var d in selectedDeep.Where(d => d.Group == MayaDeepDiveGroup.Theme))
             Body(MayaPdfContract.DeepHeading(d), d.Body);
-        foreach (var d in selectedDeep.Where(d => d.Group == MayaDeepDiveGroup.BirthStructure))
+        foreach (var d in selectedDeep.Where(d => d.Group == MayaDeepDiveGroup.Foundation))
             Body(MayaPdfContract.DeepHeading(d), d.Body);
         // Null gap and cycle notes become empty strings, so the joined text can hold blank lines
         // between paragraphs.
         Body("年運", string.Join("\n", [y.RelationText, y.ToneYearText, y.GapText ?? "", y.CycleNote ?? "", y.IndexNote]));
-        foreach (var d in selectedDeep.Where(d => d.Group == MayaDeepDiveGroup.LifeArcUse))
+        foreach (var d in selectedDeep.Where(d => d.Group == MayaDeepDiveGroup.Year))
             Body(MayaPdfContract.DeepHeading(d), d.Body);
         Body("月運", doc.MonthFortune.IntroText);
-        foreach (var d in selectedDeep.Where(d => d.Group == MayaDeepDiveGroup.DetailReadings))
+        foreach (var d in selectedDeep.Where(d => d.Group == MayaDeepDiveGroup.Month))
             Body(MayaPdfContract.DeepHeading(d), d.Body);
         var day = doc.DayFortune;
         Body("日運", string.Join("\n", [day.IntroText, day.RelationText, day.PhaseText, day.GapText ?? ""]));
-        foreach (var d in selectedDeep.Where(d => d.Group == MayaDeepDiveGroup.Discretionary))
+        foreach (var d in selectedDeep.Where(d => d.Group == MayaDeepDiveGroup.Day))
             Body(MayaPdfContract.DeepHeading(d), d.Body);
         Body("52年運命周期", doc.LifeCycle.IntroText);
         var classic = doc.Classic;

@@ -21,18 +21,4 @@ public enum MayaDeepDiveGroup
     Day,
     /// <summary>一生の段階（一生の書）。</summary>
     LifetimeStage,
-
-    // 鑑定書の節の並びで呼ぶ別名（値は上のグループと同じ）。
-    InitialRings = Oracle,
-    BasicReading = Oracle,
-    NowPath = Theme,
-    All8Rings = Foundation,
-    BirthStructure = Foundation,
-    YearUnsei = Year,
-    LifeArcUse = Year,
-    MonthProfile = Month,
-    DetailReadings = Month,
-    DayReading = Day,
-    Discretionary = Day,
-    Compatibility = Compat,
 }

@@ -74,10 +74,10 @@ public static class MayaReportBuilder
         }
         sb.AppendLine();
 
-        // Deep-dive groups are spliced between sections in a fixed order: initial rings after the
-        // oracle, then theme and all-eight-rings after the themes, then the year, month and day
+        // Deep-dive groups are spliced between sections in a fixed order: the oracle group after the
+        // oracle, then theme and foundation after the themes, then the year, month and day
         // groups after their fortunes.
-        AppendDeepDives(sb, doc.DeepDives, MayaDeepDiveGroup.InitialRings);
+        AppendDeepDives(sb, doc.DeepDives, MayaDeepDiveGroup.Oracle);
 
         foreach (var theme in doc.Themes)
         {
@@ -87,7 +87,7 @@ public static class MayaReportBuilder
         }
 
         AppendDeepDives(sb, doc.DeepDives, MayaDeepDiveGroup.Theme);
-        AppendDeepDives(sb, doc.DeepDives, MayaDeepDiveGroup.All8Rings);
+        AppendDeepDives(sb, doc.DeepDives, MayaDeepDiveGroup.Foundation);
 
         var year = doc.YearFortune;
         sb.AppendLine("【年運】");
@@ -100,7 +100,7 @@ public static class MayaReportBuilder
         sb.AppendLine(year.IndexNote);
         sb.AppendLine();
 
-        AppendDeepDives(sb, doc.DeepDives, MayaDeepDiveGroup.YearUnsei);
+        AppendDeepDives(sb, doc.DeepDives, MayaDeepDiveGroup.Year);
 
         sb.AppendLine("【月運】");
         sb.AppendLine(doc.MonthFortune.IntroText);
@@ -112,7 +112,7 @@ public static class MayaReportBuilder
         }
         sb.AppendLine();
 
-        AppendDeepDives(sb, doc.DeepDives, MayaDeepDiveGroup.MonthProfile);
+        AppendDeepDives(sb, doc.DeepDives, MayaDeepDiveGroup.Month);
 
         var day = doc.DayFortune;
         sb.AppendLine("【日運】");
@@ -129,7 +129,7 @@ public static class MayaReportBuilder
         if (!string.IsNullOrEmpty(day.GapText)) { sb.AppendLine(day.GapText); }
         sb.AppendLine();
 
-        AppendDeepDives(sb, doc.DeepDives, MayaDeepDiveGroup.DayReading);
+        AppendDeepDives(sb, doc.DeepDives, MayaDeepDiveGroup.Day);
 
         sb.AppendLine("【52年運命周期】");
         sb.AppendLine(doc.LifeCycle.IntroText);
