@@ -33,10 +33,10 @@ public sealed class MayaLifetimeComposer : IMayaLifetimeComposer
     /// <summary>本文と関係一覧で関係を並べる順。</summary>
     private static readonly KinRelation[] RelationOrder =
     {
-        KinRelation.SameKin, KinRelation.Guide, KinRelation.Analog,
-        KinRelation.Antipode, KinRelation.Occult, KinRelation.SameSeal,
-        KinRelation.SameTone, KinRelation.ComplementTone,
-        KinRelation.SameColor, KinRelation.SameWavespell
+        KinRelation.SameKin, KinRelation.SameSeal, KinRelation.SameColor,
+        KinRelation.Guide, KinRelation.Antipode, KinRelation.ComplementTone,
+        KinRelation.Analog, KinRelation.Occult,
+        KinRelation.SameTone, KinRelation.SameWavespell
     };
 
     /// <summary>
@@ -45,8 +45,8 @@ public sealed class MayaLifetimeComposer : IMayaLifetimeComposer
     /// </summary>
     private static readonly KinRelation[] AlwaysShownRelations =
     {
-        KinRelation.Guide, KinRelation.Analog,
-        KinRelation.Antipode, KinRelation.Occult
+        KinRelation.SameSeal, KinRelation.SameColor,
+        KinRelation.Guide, KinRelation.Antipode
     };
 
     private readonly IRelationResolver _relation;

@@ -93,8 +93,8 @@ public class ReadingJobsTests
         Assert.Equal(8, doc.Blocks.Count);
         Assert.Equal(105, doc.Blocks.Sum(b => b.Rows.Count));
         Assert.Equal((91, 104), (doc.Blocks[^1].FromAge, doc.Blocks[^1].ToAge));
-        // Guide, analog, antipode and occult are always listed, with or without ages.
-        Assert.Superset(new HashSet<string> { "Guide", "Analog", "Antipode", "Occult" },
+        // Same seal, same color, guide and antipode are always listed, with or without ages.
+        Assert.Superset(new HashSet<string> { "SameSeal", "SameColor", "Guide", "Antipode" },
             doc.Relations.Select(r => r.RelationKey).ToHashSet());
         Assert.All(doc.Relations, r => Assert.NotEqual("関係", r.Label));
         Assert.Equal(4, doc.DeepDives.Count(d => d.Group == MayaDeepDiveGroup.LifetimeRelation));
