@@ -59,3 +59,10 @@ public sealed record MayaNotesSection
     public string? LeapNote { get; init; }
     public string? OutsideRangeNote { get; init; }
 }
+
+/// <summary>鑑定の組成口。</summary>
+public interface IMayaReadingComposer
+{
+    /// <summary>鑑定文書を組む。</summary>
+    MayaReadingDocument Compose(MayaReadingRequest request);
+}
