@@ -15,10 +15,10 @@ public interface IDocumentContainer { }
 public enum Unit { Point = 0 }
 
 /// <summary>画像出力の形式。</summary>
-public enum ImageFormat { Jpeg, Png, Webp }
+public enum ImageFormat { Png }
 
 /// <summary>画像出力の圧縮品質。</summary>
-public enum ImageCompressionQuality { Best, VeryHigh, High, Medium, Low, VeryLow }
+public enum ImageCompressionQuality { High }
 
 /// <summary>ページ画像出力の設定。</summary>
 public sealed class ImageGenerationSettings

@@ -32,17 +32,6 @@ public static class GenerateExtensions
     public static IEnumerable<byte[]> GenerateImages(this Document document, ImageGenerationSettings settings)
     {
         float scale = settings.RasterDpi / 72f;
-        var format = settings.ImageFormat switch
-        {
-            ImageFormat.Jpeg => SKEncodedImageFormat.Jpeg,
-            ImageFormat.Webp => SKEncodedImageFormat.Webp,
-            _ => SKEncodedImageFormat.Png,
-        };
-        int quality = settings.ImageCompressionQuality switch
-        {
-            ImageCompressionQuality.Best => 100, ImageCompressionQuality.VeryHigh => 90, ImageCompressionQuality.High => 80,
-            ImageCompressionQuality.Medium => 60, ImageCompressionQuality.Low => 40, _ => 20,
-        };
         foreach (var (set, content) in Layout(document))
         {
             var info = new SKImageInfo((int)Math.Ceiling(set.PageSize.Width * scale), (int)Math.Ceiling(set.PageSize.Height * scale));
@@ -51,7 +40,7 @@ public static class GenerateExtensions
             surface.Canvas.Scale(scale);
             DrawPage(surface.Canvas, set, content);
             using var image = surface.Snapshot();
-            using var data = image.Encode(format, quality);
+            using var data = image.Encode(SKEncodedImageFormat.Png, 80);
             yield return data.ToArray();
         }
     }

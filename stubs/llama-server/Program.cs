@@ -26,10 +26,10 @@ internal static class Program
         {
             switch (args[i])
             {
-                case "-m" or "--model": model = args[++i]; break;
+                case "-m": model = args[++i]; break;
                 case "--host": host = args[++i]; break;
                 case "--port": port = int.Parse(args[++i]); break;
-                case "-c" or "--ctx-size": _ = int.Parse(args[++i]); break;
+                case "-c": _ = int.Parse(args[++i]); break;
             }
         }
 
@@ -69,13 +69,9 @@ internal static class Program
                 var content = Tidy((string?)user?["content"] ?? "");
                 Write(context, 200, new JsonObject
                 {
-                    ["object"] = "chat.completion",
-                    ["created"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
                     ["choices"] = new JsonArray(new JsonObject
                     {
-                        ["index"] = 0,
-                        ["message"] = new JsonObject { ["role"] = "assistant", ["content"] = content },
-                        ["finish_reason"] = "stop",
+                        ["message"] = new JsonObject { ["content"] = content },
                     }),
                 });
             }

@@ -12,7 +12,7 @@ namespace Wpf.Ui.Appearance;
 public static class ApplicationAccentColorManager
 {
     /// <summary>
-    /// アクセントカラーを適用する。ダークテーマでは明るめ、ライトテーマでは暗めの派生色を作る。
+    /// アクセントカラーを適用する。ライトテーマ向けに暗めの派生色を作る。
     /// アプリケーションが無いときは何もしない。
     /// </summary>
     public static void Apply(Color systemAccent, ApplicationTheme applicationTheme = ApplicationTheme.Light,
@@ -24,24 +24,23 @@ public static class ApplicationAccentColorManager
             return;
         }
 
-        var dark = applicationTheme == ApplicationTheme.Dark;
-        var primary = Shift(systemAccent, dark ? 0.2 : -0.15);
-        var secondary = Shift(systemAccent, dark ? 0.4 : -0.3);
-        var tertiary = Shift(systemAccent, dark ? 0.6 : -0.45);
+        var primary = Shift(systemAccent, -0.15);
+        var secondary = Shift(systemAccent, -0.3);
+        var tertiary = Shift(systemAccent, -0.45);
 
         resources["SystemAccentColor"] = systemAccent;
         resources["SystemAccentColorPrimary"] = primary;
         resources["SystemAccentColorSecondary"] = secondary;
         resources["SystemAccentColorTertiary"] = tertiary;
         resources["SystemAccentBrush"] = Frozen(systemAccent);
-        resources["AccentFillColorDefaultBrush"] = Frozen(dark ? tertiary : primary);
-        resources["AccentTextFillColorPrimaryBrush"] = Frozen(dark ? tertiary : primary);
+        resources["AccentFillColorDefaultBrush"] = Frozen(primary);
+        resources["AccentTextFillColorPrimaryBrush"] = Frozen(primary);
     }
 
-    /// <summary>色を白（正）または黒（負）へ割合 amount だけ寄せる。</summary>
+    /// <summary>色を黒へ割合 -amount だけ寄せる（amount は負）。</summary>
     private static Color Shift(Color c, double amount)
     {
-        byte Mix(byte v) => (byte)Math.Clamp(amount >= 0 ? v + (255 - v) * amount : v * (1 + amount), 0, 255);
+        byte Mix(byte v) => (byte)Math.Clamp(v * (1 + amount), 0, 255);
         return Color.FromArgb(c.A, Mix(c.R), Mix(c.G), Mix(c.B));
     }
 

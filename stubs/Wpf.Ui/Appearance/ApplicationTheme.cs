@@ -6,8 +6,5 @@ namespace Wpf.Ui.Appearance;
 /// <summary>アプリケーションのテーマ。</summary>
 public enum ApplicationTheme
 {
-    Unknown,
-    Dark,
     Light,
-    HighContrast,
 }
