@@ -55,7 +55,7 @@ public sealed class OracleCalculator : IOracleCalculator
     private static int WrapSeal(int s) => ((s - 1) % 20 + 20) % 20 + 1;
 
     /// <summary>
-    /// KIN に対するオラクル 4 種（ガイド／反対／影／隠された支え）を算出する。
+    /// KIN に対するオラクル 4 種（ガイド／類似／反対／神秘）を算出する。
     /// </summary>
     public Oracle For(Kin kin)
     {
@@ -67,22 +67,22 @@ public sealed class OracleCalculator : IOracleCalculator
         var guideSeal = (ownSeal + GuideOffset(ownTone) - 1) % 20 + 1;
         var guideNumber = _byPair[guideSeal, ownTone];
 
-        // WrapSeal brings 19 - seal back into 1..20. For example, seal 13 gives 6, and seal 19
-        // gives 0, which wraps to 20.
-        var antipodeSeal = WrapSeal(19 - ownSeal);
-        var antipodeNumber = _byPair[antipodeSeal, ownTone];
+        // 類似＝印の和が 19。WrapSeal brings 19 - seal back into 1..20. For example, seal 13
+        // gives 6, and seal 19 gives 0, which wraps to 20.
+        var analogSeal = WrapSeal(19 - ownSeal);
+        var analogNumber = _byPair[analogSeal, ownTone];
 
-        // 影＝KIN を 130 ずらした KIN（1..260 に収める）。
-        var occultNumber = kin.Number <= 130 ? kin.Number + 130 : kin.Number - 130;
-        // Mirrors the number inside 1..260, e.g. 33 becomes 228. The occult line above moves it
-        // half a cycle, e.g. 33 becomes 163.
-        var analogNumber = 261 - kin.Number;
+        // 反対＝KIN を 130 ずらした KIN（1..260 に収める）。
+        var antipodeNumber = kin.Number <= 130 ? kin.Number + 130 : kin.Number - 130;
+        // 神秘＝Mirrors the number inside 1..260, e.g. 33 becomes 228. The antipode line above
+        // moves it half a cycle, e.g. 33 becomes 163.
+        var occultNumber = 261 - kin.Number;
 
         return new Oracle(
             kin,
             _kin.FromNumber(guideNumber),
+            _kin.FromNumber(analogNumber),
             _kin.FromNumber(antipodeNumber),
-            _kin.FromNumber(occultNumber),
-            _kin.FromNumber(analogNumber));
+            _kin.FromNumber(occultNumber));
     }
 }

@@ -1765,8 +1765,8 @@ public partial class ShellViewModel : FortuneShellViewModelBase
                 var displayName = fields[0].Trim();
                 var kana = fields.Count > 1 ? fields[1].Trim() : string.Empty;
                 var gender = fields.Count > 3 ? ChartLabels.ParseGender(fields[3].Trim()) : FortuneKit.Domain.Gender.Unknown;
-                // The time stamp plus the running count keeps ids distinct within one import when
-                // the save fails and no stored id replaces them.
+                // The stored id replaces this placeholder; a row whose save fails is counted as
+                // skipped and left out of the list.
                 var item = new CustomerListItem($"C-{DateTime.Now:HHmmssfff}-{added}", displayName, kana, birthDate, null, ChartLabels.GenderLabel(gender), "未実行");
 
                 try
@@ -1776,7 +1776,9 @@ public partial class ShellViewModel : FortuneShellViewModelBase
                 }
                 catch
                 {
-                    // 一覧表示だけは継続する。
+                    // 保存できなかった行はスキップに数える。
+                    skipped++;
+                    continue;
                 }
 
                 // Each row goes to the top, so imported customers appear in reverse file order
