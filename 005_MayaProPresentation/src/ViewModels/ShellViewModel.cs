@@ -2178,7 +2178,15 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             return;
         }
 
+        var before = ReadingEditorText;
         var result = await _polishText.ExecuteAsync(source);
+        // 仕上げ中に別の方の鑑定へ移ったり書き直したりしたときは、今の鑑定文を上書きしない。
+        if (ReadingEditorText != before)
+        {
+            StatusMessage = "仕上げ中に鑑定文が変わったため、結果は反映しませんでした。";
+            return;
+        }
+
         ReadingEditorText = result.Text;
         StatusMessage = result.Mode;
     }
