@@ -1765,14 +1765,13 @@ public partial class ShellViewModel : FortuneShellViewModelBase
                 var displayName = fields[0].Trim();
                 var kana = fields.Count > 1 ? fields[1].Trim() : string.Empty;
                 var gender = fields.Count > 3 ? ChartLabels.ParseGender(fields[3].Trim()) : FortuneKit.Domain.Gender.Unknown;
-                // The stored id replaces this placeholder; a row whose save fails is counted as
-                // skipped and left out of the list.
-                var item = new CustomerListItem($"C-{DateTime.Now:HHmmssfff}-{added}", displayName, kana, birthDate, null, ChartLabels.GenderLabel(gender), "未実行");
-
+                // Only a stored row is listed, under its stored id; a row whose save fails is
+                // counted as skipped.
+                CustomerListItem item;
                 try
                 {
                     var detail = _createCustomer.ExecuteAsync(new CreateCustomerRequest(displayName, kana, birthDate, null, gender, string.Empty, string.Empty)).GetAwaiter().GetResult();
-                    item = item with { CustomerId = detail.CustomerId };
+                    item = new CustomerListItem(detail.CustomerId, displayName, kana, birthDate, null, ChartLabels.GenderLabel(gender), "未実行");
                 }
                 catch
                 {
