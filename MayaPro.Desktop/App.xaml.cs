@@ -191,10 +191,10 @@ public partial class App : System.Windows.Application
             Shutdown(Cli.ProToolsCli.ExportTakujitsu(_serviceProvider, takujitsuPath, e.Args) ? 0 : 1);
             return;
         }
-        var technoPath = TryGetArgValue(e.Args, "--export-techo-pdf");
-        if (technoPath is not null)
+        var techoPath = TryGetArgValue(e.Args, "--export-techo-pdf");
+        if (techoPath is not null)
         {
-            Shutdown(Cli.ProToolsCli.ExportTecho(_serviceProvider, technoPath, e.Args) ? 0 : 1);
+            Shutdown(Cli.ProToolsCli.ExportTecho(_serviceProvider, techoPath, e.Args) ? 0 : 1);
             return;
         }
         var diffPath = TryGetArgValue(e.Args, "--export-diff-pdf");
@@ -327,7 +327,7 @@ public partial class App : System.Windows.Application
     /// </summary>
     private static void ConfigureServices(IServiceCollection services)
     {
-        services.AddSingleton<IEnvironmentProbe>(_ => new SystemEnvironmentProbe("MayaPro"));
+        services.AddSingleton<IEnvironmentProbe>(_ => new SystemEnvironmentProbe(MayaAppPlatform.AppDataFolderName));
         services.AddSingleton<IDiagnosticsService, DiagnosticsService>();
         services.AddSingleton<ILicenseService, LicenseService>();
         // The PEM public key and the token path go to LicenseManager along with the shared license
@@ -370,13 +370,13 @@ public partial class App : System.Windows.Application
         services.AddSingleton<FortuneKit.Application.Operations.ILocalTextPolisher>(sp =>
             new FortuneKit.LocalAi.LlamaServerTextPolisher(
                 sp.GetRequiredService<FortuneKit.LocalAi.LlamaServerHost>(),
-                "あなたはマヤ暦（ツォルキン）の鑑定文を整える日本語の編集者です。渡された鑑定文を、意味・事実・占いの判断を一切変えずに、より自然で読みやすい敬体の日本語へ整えてください。キン・太陽の紋章・銀河の音・ウェイブスペル・城・オラクル・ガイド・類似・反対・神秘・黒キンなどの専門用語は、意味を解釈し直さず、そのままの表記で残すこと。キン番号・音の番号・年齢・日付などの数値は変えないこと。新しい主張・断定・運勢の予言・誇張は決して追加しないこと。同じ内容を繰り返さないこと。セクション見出し【...】と文章の構成はそのまま保つこと。出力は整えた鑑定文の本文のみとし、説明や前置き・箇条書き化は行わないこと。",
-                new FortuneKit.LocalAi.OfflineTextPolisher("本鑑定はマヤ暦（ツォルキン）に基づく傾向の整理としてお読みください。")));
+                MayaAppPlatform.PolisherSystemPrompt,
+                new FortuneKit.LocalAi.OfflineTextPolisher(MayaAppPlatform.OfflinePolisherTrailer)));
         // Local Q&A about the app (llama-server when available, fixed fallback message otherwise).
         services.AddSingleton<FortuneKit.Application.Operations.ILocalAiChat>(sp =>
             new FortuneKit.LocalAi.LocalAiChatService(
                 sp.GetRequiredService<FortuneKit.LocalAi.LlamaServerHost>(),
-                "このPCでは軽量AIが利用できないため、AIによる回答はできません。操作方法は「お読みください」ガイド、マヤ暦の用語は「用語辞典・マスタ」画面をご覧ください。"));
+                MayaAppPlatform.ChatUnavailableGuidance));
         services.AddTransient<FortuneKit.Application.Operations.AskAiAssistantUseCase>();
         // SNS post drafting: reuses llama-server with an offline composer fallback.
         services.AddSingleton<FortuneKit.LocalAi.OfflineSocialPostComposer>();

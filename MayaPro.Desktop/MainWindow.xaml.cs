@@ -89,13 +89,12 @@ public partial class MainWindow : FluentWindow
 
     private static FrameworkElement? TryCreateSharedFortuneKitView(AppScreen screen)
     {
-        FrameworkElement? view = screen switch
+        return screen switch
         {
             AppScreen.Activation => new ActivationView(),
             AppScreen.Ai => new AiAssistantView(),
             _ => null
         };
-        return view;
     }
 
     private static FrameworkElement? Instantiate(Type? type)

@@ -70,7 +70,7 @@ internal static class ProToolsCli
     {
         // A missing --ruleset gives a null key. The ?? below falls back to JpStandard whenever the
         // preset lookup returns null, which also covers an unknown id.
-        var key = (App.TryGetArgValue(args, "--ruleset"))?.Trim().ToUpperInvariant();
+        var key = App.TryGetArgValue(args, "--ruleset")?.Trim().ToUpperInvariant();
         var settings = MayaProfilePresets.FindById(key) ?? MayaProfilePresets.JpStandard;
         var name = App.TryGetArgValue(args, "--name") ?? "サンプル 花子";
         // Name, birth date and gender all have defaults, so the command runs with no subject
@@ -271,7 +271,7 @@ internal static class ProToolsCli
         {
             return false;
         }
-        if (string.IsNullOrWhiteSpace(Environment.GetEnvironmentVariable("MAYA_PRO_DATA_DIR")))
+        if (string.IsNullOrWhiteSpace(Environment.GetEnvironmentVariable(MayaAppPlatform.DataDirEnvVarName)))
         {
             // 本番の顧客DBに触らない（env未設定の状態でQA用の書き込みを拒否する最後のガード）
             Console.Error.WriteLine("--qa-seed は MAYA_PRO_DATA_DIR（QA用の隔離ディレクトリ）を指定したときだけ実行できます。本番の顧客DBには作成しません。");
@@ -376,7 +376,7 @@ internal static class ProToolsCli
         var full = PrepareOutput(outputDirectory);
         // --family-count is clamped to 3–6 and defaults to 6. For example, 10 becomes 6 and 2
         // becomes 3, and a non-numeric value also gives 6.
-        var takeN = int.TryParse(App.TryGetArgValue(args, "--family-count"), out var fn) ? Math.Clamp(fn, 3, 6) : 6;
+        var takeN = int.TryParse(App.TryGetArgValue(args, "--family-count"), out var fn) ? Math.Clamp(fn, FamilyMatrixLimits.MinMembers, FamilyMatrixLimits.MaxMembers) : FamilyMatrixLimits.MaxMembers;
         // The matrix always uses the JpStandard preset; this tool reads no subject or --ruleset
         // arguments.
         var settings = MayaProfilePresets.JpStandard;
@@ -401,9 +401,9 @@ internal static class ProToolsCli
         }
         // Three matches the lower bound of the clamp above. With fewer usable customers, a result
         // file with an empty path is written and the exporter is never called.
-        if (members.Count < 3)
+        if (members.Count < FamilyMatrixLimits.MinMembers)
         {
-            var shortMessage = $"家族相性マトリクスPDFには顧客が最低{3}名必要です（顧客DBで使える顧客は現在{members.Count}名です）。";
+            var shortMessage = $"家族相性マトリクスPDFには顧客が最低{FamilyMatrixLimits.MinMembers}名必要です（顧客DBで使える顧客は現在{members.Count}名です）。";
             WriteResultJson(full, "family-pdf-result.json", new { OutputPath = "", BytesWritten = 0, Message = shortMessage });
             Console.Error.WriteLine(shortMessage);
             return false;
@@ -840,16 +840,16 @@ internal static class ProToolsCli
                     switch (kind)
                     {
                         case PremiumBatchKind.Techo:
-                            var r1 = techo.Export(new MayaTechoPdfRequest(target.DisplayName, techoYear, profile, settings, folder, practitioner));
-                            written.Add(new { CustomerId = target.CustomerId, DisplayName = target.DisplayName, Kind = "techo", OutputPath = r1.OutputPath, PageCount = r1.PageCount });
+                            var techoResult = techo.Export(new MayaTechoPdfRequest(target.DisplayName, techoYear, profile, settings, folder, practitioner));
+                            written.Add(new { CustomerId = target.CustomerId, DisplayName = target.DisplayName, Kind = "techo", OutputPath = techoResult.OutputPath, PageCount = techoResult.PageCount });
                             break;
                         case PremiumBatchKind.Diff:
-                            var r2 = diff.Export(new MayaDiffPdfRequest(target.DisplayName, profile, settings, diffBase, diffBase, HasPriorReading: false, folder, practitioner));
-                            written.Add(new { CustomerId = target.CustomerId, DisplayName = target.DisplayName, Kind = "diff", OutputPath = r2.OutputPath, PageCount = r2.PageCount });
+                            var diffResult = diff.Export(new MayaDiffPdfRequest(target.DisplayName, profile, settings, diffBase, diffBase, HasPriorReading: false, folder, practitioner));
+                            written.Add(new { CustomerId = target.CustomerId, DisplayName = target.DisplayName, Kind = "diff", OutputPath = diffResult.OutputPath, PageCount = diffResult.PageCount });
                             break;
                         case PremiumBatchKind.Monthly:
-                            var r3 = monthly.Export(new MayaMonthlyDeepReportPdfRequest(target.DisplayName, techoYear, MayaMonthlyDeepBuilder.Build(profile, settings, techoYear), folder, practitioner));
-                            written.Add(new { CustomerId = target.CustomerId, DisplayName = target.DisplayName, Kind = "monthly", OutputPath = r3.OutputPath, PageCount = r3.PageCount });
+                            var monthlyResult = monthly.Export(new MayaMonthlyDeepReportPdfRequest(target.DisplayName, techoYear, MayaMonthlyDeepBuilder.Build(profile, settings, techoYear), folder, practitioner));
+                            written.Add(new { CustomerId = target.CustomerId, DisplayName = target.DisplayName, Kind = "monthly", OutputPath = monthlyResult.OutputPath, PageCount = monthlyResult.PageCount });
                             break;
                     }
                 }

@@ -27,10 +27,10 @@ internal static class VerificationCli
     /// </summary>
     public static void RunSelfTest(IServiceProvider provider, string path)
     {
-        var path_full = Path.GetFullPath(path);
+        var fullPath = Path.GetFullPath(path);
         // Resolving the full path first makes GetDirectoryName return a real folder even for a
         // bare file name, so the folder exists before the final write.
-        Directory.CreateDirectory(Path.GetDirectoryName(path_full)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(fullPath)!);
 
         var shell = provider.GetRequiredService<ShellViewModel>();
         var composer = provider.GetRequiredService<IMayaReadingComposer>();
@@ -182,8 +182,8 @@ internal static class VerificationCli
             GoldenPassCount = checks.Count(c => c.Pass),
             GoldenTotalCount = checks.Count,
             Checks = checks,
-            ProductName = "マヤ暦プロプレミアム鑑定ソフト",
-            AppDataFolder = "MayaPro",
+            ProductName = MayaAppPlatform.ProductName,
+            AppDataFolder = MayaAppPlatform.AppDataFolderName,
             LocalAppDataRoot = MayaAppPlatform.LocalAppDataRoot,
             DatabasePath = options.DatabasePath,
             BackupMagic = MayaAppPlatform.BackupFormat.Magic,
@@ -195,7 +195,7 @@ internal static class VerificationCli
         };
 
         // UTF8Encoding(true) writes a byte-order mark ahead of the JSON.
-        File.WriteAllText(path_full, JsonSerializer.Serialize(result, Json), new UTF8Encoding(true));
+        File.WriteAllText(fullPath, JsonSerializer.Serialize(result, Json), new UTF8Encoding(true));
     }
 
     // 体験版の入力ウィンドウ境界を検証する。

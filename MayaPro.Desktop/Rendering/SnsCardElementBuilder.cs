@@ -112,7 +112,7 @@ public static class SnsCardElementBuilder
             _ => Brushes.White
         };
 
-        var ellipse = new System.Windows.Shapes.Ellipse
+        return new System.Windows.Shapes.Ellipse
         {
             Width = size,
             Height = size,
@@ -122,7 +122,6 @@ public static class SnsCardElementBuilder
             HorizontalAlignment = System.Windows.HorizontalAlignment.Center,
             Margin = new Thickness(0, 14, 0, 14)
         };
-        return ellipse;
     }
 
     /// <summary>

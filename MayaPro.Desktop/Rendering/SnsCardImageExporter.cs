@@ -2,7 +2,7 @@
  * Exports cards as PNG files. It checks for the premium edition, makes sure the output folder
  * exists, chooses the pixel size, builds the element tree, names the file from the template, date,
  * size and theme, and renders the tree offscreen. It returns the path, dimensions and file byte
- * length. ExportWeek repeats this for seven consecutive days, but only for the Today template.
+ * length. ExportWeek repeats this for seven consecutive days, but only for the TodayKin template.
  */
 using System.IO;
 using System.Windows;
@@ -36,13 +36,12 @@ public sealed class SnsCardImageExporter : ISnsCardImageExporter
 
         RenderElementToPng(root, outputPath, width, height);
 
-        var fileInfo = new FileInfo(outputPath);
-        return new SnsCardExportResult(outputPath, width, height, fileInfo.Length);
+        return new SnsCardExportResult(outputPath, width, height, new FileInfo(outputPath).Length);
     }
 
     public IReadOnlyList<SnsCardExportResult> ExportWeek(SnsCardExportRequest request)
     {
-        // Templates other than Today are exported once and returned as a one-item list.
+        // Templates other than TodayKin are exported once and returned as a one-item list.
         if (request.Template != SnsCardTemplateKind.TodayKin)
         {
             return [Export(request)];

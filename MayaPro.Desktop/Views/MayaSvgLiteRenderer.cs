@@ -1,7 +1,7 @@
 /*
  * Turns an SVG string into a frozen DrawingImage by parsing it as XML and drawing each child of
  * the root into one DrawingGroup. Children are drawn in document order, so later elements paint
- * over earlier ones. Every shape reads its numbers through D, its fill through Fill and its
+ * over earlier ones. Every shape reads its numbers through ReadNumber, its fill through Fill and its
  * outline through Stroke, and both of those go through ParseBrush. Malformed XML throws to the
  * caller, while a bad path, colour or number only drops that piece or falls back to a default.
  */
@@ -76,15 +76,15 @@ internal static class MayaSvgLiteRenderer
 
     private static void RenderRect(XElement el, DrawingContext dc)
     {
-        var w = D(el, "width");
-        var h = D(el, "height");
+        var w = ReadNumber(el, "width");
+        var h = ReadNumber(el, "height");
         // Missing or unparseable sizes read as 0, so such a rect draws nothing.
         if (w <= 0 || h <= 0) return;
-        var x = D(el, "x");
-        var y = D(el, "y");
+        var x = ReadNumber(el, "x");
+        var y = ReadNumber(el, "y");
         // Only rx is read, and it is used for both corner radii: rx="4" gives 4 by 4 rounded
         // corners.
-        var rx = D(el, "rx");
+        var rx = ReadNumber(el, "rx");
 
         var geo = rx > 0
             ? new RectangleGeometry(new Rect(x, y, w, h), rx, rx)
@@ -95,10 +95,10 @@ internal static class MayaSvgLiteRenderer
 
     private static void RenderCircle(XElement el, DrawingContext dc)
     {
-        var r = D(el, "r");
+        var r = ReadNumber(el, "r");
         if (r <= 0) return;
         dc.DrawEllipse(Fill(el), Stroke(el),
-            new Point(D(el, "cx"), D(el, "cy")), r, r);
+            new Point(ReadNumber(el, "cx"), ReadNumber(el, "cy")), r, r);
     }
 
     private static void RenderLine(XElement el, DrawingContext dc)
@@ -108,8 +108,8 @@ internal static class MayaSvgLiteRenderer
         var pen = Stroke(el) ?? new Pen(Brushes.Black, 1);
         dc.DrawLine(
             pen,
-            new Point(D(el, "x1"), D(el, "y1")),
-            new Point(D(el, "x2"), D(el, "y2")));
+            new Point(ReadNumber(el, "x1"), ReadNumber(el, "y1")),
+            new Point(ReadNumber(el, "x2"), ReadNumber(el, "y2")));
     }
 
     private static void RenderPath(XElement el, DrawingContext dc)
@@ -161,9 +161,9 @@ internal static class MayaSvgLiteRenderer
         // Value joins the text of all descendant nodes, including any nested elements.
         var text = el.Value;
         if (string.IsNullOrEmpty(text)) return;
-        var x = D(el, "x");
-        var y = D(el, "y");
-        var size = D(el, "font-size", 11);
+        var x = ReadNumber(el, "x");
+        var y = ReadNumber(el, "y");
+        var size = ReadNumber(el, "font-size", 11);
         // Only the exact value "bold" gives bold; numeric weights such as 700 render normal.
         var weight = (string?)el.Attribute("font-weight") == "bold"
             ? FontWeights.Bold
@@ -204,7 +204,7 @@ internal static class MayaSvgLiteRenderer
         if (string.IsNullOrWhiteSpace(stroke) || stroke == "none") return null;
         var brush = ParseBrush(stroke);
         if (brush is null) return null;
-        var width = D(el, "stroke-width", 1.0);
+        var width = ReadNumber(el, "stroke-width", 1.0);
         // A zero or negative width falls back to 1.
         return new Pen(brush, width <= 0 ? 1.0 : width);
     }
@@ -215,7 +215,7 @@ internal static class MayaSvgLiteRenderer
         {
             // ColorConverter accepts named colours and hex forms; anything else throws and yields
             // null, so that shape loses its fill or outline.
-            var b = (SolidColorBrush)new SolidColorBrush(
+            var b = new SolidColorBrush(
                 (Color)ColorConverter.ConvertFromString(value));
             b.Freeze();
             return b;
@@ -226,7 +226,7 @@ internal static class MayaSvgLiteRenderer
         }
     }
 
-    private static double D(XElement el, string name, double fallback = 0)
+    private static double ReadNumber(XElement el, string name, double fallback = 0)
     {
         var raw = (string?)el.Attribute(name);
         // Invariant culture keeps "1.5" readable on any locale; values with units such as "12px"
