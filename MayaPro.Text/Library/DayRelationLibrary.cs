@@ -10,7 +10,7 @@ using MayaPro.Core;
 namespace MayaPro.Text.Library;
 
 /// <summary>
-/// [Premium] F-8 日運の関係種別ライブラリ。
+/// [Premium] 日運の関係種別ライブラリ。
 /// 1 日ずつの関係種別キーで引く。
 /// </summary>
 public static class DayRelationLibrary

@@ -9,7 +9,7 @@ using MayaPro.Core;
 
 namespace MayaPro.Text.Library;
 
-/// <summary>[Premium] F-2 黒キンの文脈 × 切り口 のライブラリ。</summary>
+/// <summary>[Premium] 黒キンの文脈 × 切り口 のライブラリ。</summary>
 public static class GapContextLibrary
 {
     /// <summary>
