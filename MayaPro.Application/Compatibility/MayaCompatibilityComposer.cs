@@ -1,7 +1,7 @@
 /*
  * Composes a two-person compatibility document. Both birth profiles are built with the same
  * settings, the engine compares them, and the raw result becomes labelled texts, five theme
- * scores, deep-dive sections and a plain-text summary. Every text lookup passes through T, so a
+ * scores, deep-dive sections and a plain-text summary. Every text lookup passes through Txt, so a
  * missing entry becomes an empty string and composition does not fail on gaps in the text data.
  * The summary is produced last because it reads the already-filled document.
  */
@@ -60,18 +60,18 @@ public sealed class MayaCompatibilityComposer : IMayaCompatibilityComposer
             Raw = raw,
             PersonA = Person(profileA, request.PersonA.Subject.DisplayName),
             PersonB = Person(profileB, request.PersonB.Subject.DisplayName),
-            IntroText = T(_text.FindFortune("compat_intro")),
+            IntroText = Txt(_text.FindFortune(MayaTextKeys.CompatIntro)),
             RulesetDisplayName = settings.DisplayName,
             RulesetVersion = settings.Version,
             RelationLabel = rel?.Label ?? "関係",
-            RelationText = T(rel?.Text),
+            RelationText = Txt(rel?.Text),
             ColorRelationLabel = RationaleLabels.ColorRelationLabel(raw.ColorRelation),
-            ColorRelationText = T(_text.FindFortune(MayaTextKeys.CompatColorKey(raw.ColorRelation))),
+            ColorRelationText = Txt(_text.FindFortune(MayaTextKeys.CompatColorKey(raw.ColorRelation))),
             ToneRelationLabel = RationaleLabels.ToneRelationLabel(raw.ToneRelation),
-            ToneRelationText = T(_text.FindFortune(MayaTextKeys.CompatToneKey(raw.ToneRelation))),
+            ToneRelationText = Txt(_text.FindFortune(MayaTextKeys.CompatToneKey(raw.ToneRelation))),
             Scores = scores,
-            IndexNote = T(_text.FindFortune("doc_index_note")),
-            Disclaimer = T(_text.FindFortune("doc_disclaimer")),
+            IndexNote = Txt(_text.FindFortune(MayaTextKeys.DocIndexNote)),
+            Disclaimer = Txt(_text.FindFortune(MayaTextKeys.DocDisclaimer)),
             AiSummary = string.Empty,
             DeepDives = MayaDeepDives.ForCompatibility(profileA, profileB, Resolver, _master),
         };
@@ -104,8 +104,8 @@ public sealed class MayaCompatibilityComposer : IMayaCompatibilityComposer
         {
             ThemeLabel = label, Score = value,
             LevelLabel = RationaleLabels.ScoreLevelLabel(level),
-            ThemeDescription = T(_text.FindFortune(MayaTextKeys.CompatThemeKey(theme))),
-            Comment = T(_text.FindFortune(MayaTextKeys.CompatLevelKey(level))),
+            ThemeDescription = Txt(_text.FindFortune(MayaTextKeys.CompatThemeKey(theme))),
+            Comment = Txt(_text.FindFortune(MayaTextKeys.CompatLevelKey(level))),
         };
     }
 
@@ -128,5 +128,5 @@ public sealed class MayaCompatibilityComposer : IMayaCompatibilityComposer
         return builder.ToString();
     }
 
-    private static string T(string? s) => s ?? string.Empty;
+    private static string Txt(string? s) => s ?? string.Empty;
 }

@@ -66,40 +66,29 @@ public sealed record PrepSheetPdfRequest(
 /// <summary>
 /// 鑑定準備シート 1 枚ぶんの本文。顧客と突き合わせられなかった予約では鑑定の欄が null。
 /// </summary>
+/// <param name="BirthSummary">出生キンの要約。</param>
+/// <param name="Snapshot">対象日の暦。</param>
+/// <param name="LastReadingSummary">前回鑑定。</param>
+/// <param name="LastCockpitNoteSummary">直近の鑑定メモ。</param>
+/// <param name="RecentChanges">前回からの変化。</param>
+/// <param name="UnmatchedReason">突き合わせを見送った理由。</param>
 public sealed record PrepSheetAppointmentInput(
     string CustomerName,
     DateTimeOffset ScheduledAt,
     string Theme,
     string Status,
     string Memo,
-    string? ReadingSummary,
+    string? BirthSummary,
     string? OracleSummary,
-    MayaCockpitSnapshot? TodayCockpit,
-    string? PreviousSessionTheme,
-    string? CustomerNotes,
-    IReadOnlyList<PrepSheetChange> ChangesSinceLast,
-    string? Reason)
-{
-    /// <summary>出生キンの要約（<see cref="ReadingSummary"/>）。</summary>
-    public string? BirthSummary => ReadingSummary;
-    /// <summary>対象日の暦（<see cref="TodayCockpit"/>）。</summary>
-    public MayaCockpitSnapshot? Snapshot => TodayCockpit;
-    /// <summary>前回鑑定（<see cref="PreviousSessionTheme"/>）。</summary>
-    public string? LastReadingSummary => PreviousSessionTheme;
-    /// <summary>直近の鑑定メモ（<see cref="CustomerNotes"/>）。</summary>
-    public string? LastCockpitNoteSummary => CustomerNotes;
-    /// <summary>前回からの変化（<see cref="ChangesSinceLast"/>）。</summary>
-    public IReadOnlyList<PrepSheetChange> RecentChanges => ChangesSinceLast;
-    /// <summary>突き合わせを見送った理由（<see cref="Reason"/>）。</summary>
-    public string? UnmatchedReason => Reason;
-}
+    MayaCockpitSnapshot? Snapshot,
+    string? LastReadingSummary,
+    string? LastCockpitNoteSummary,
+    IReadOnlyList<PrepSheetChange> RecentChanges,
+    string? UnmatchedReason);
 
-/// <summary>鑑定準備シートに載せる変化 1 件（Future は対象日より後）。</summary>
-public sealed record PrepSheetChange(DateOnly Date, string Kind, string Title, bool Future)
-{
-    /// <summary>これから来る変化か（<see cref="Future"/>）。</summary>
-    public bool IsUpcoming => Future;
-}
+/// <summary>鑑定準備シートに載せる変化 1 件（IsUpcoming は対象日より後）。</summary>
+public sealed record PrepSheetChange(DateOnly Date, string Kind, string Title, bool IsUpcoming);
+
 
 /// <summary>フォローレター PDF の結果。</summary>
 public sealed record FollowUpLetterPdfResult(

@@ -36,7 +36,7 @@ public interface IFollowUpLetterPdfExporter
 /// <summary>ICS 出力の契約。</summary>
 public interface IIcsExporter
 {
-    /// <summary>複数プロフィールを ICS ファイルに書き出す。</summary>
+    /// <summary>予約を ICS ファイルに書き出す。</summary>
     IcsExportResult Export(IcsExportRequest request);
 }
 /// <summary>講師キット素材 PDF 出力の契約。</summary>
@@ -45,7 +45,7 @@ public interface ILecturerKitPdfExporter
     /// <summary>PDF を書き出して結果を返す。</summary>
     LecturerKitPdfResult Export(LecturerKitPdfRequest request);
 }
-/// <summary>郵送返信素材 PDF 出力の契約。</summary>
+/// <summary>メール鑑定 PDF 出力の契約。</summary>
 public interface IMailReadingPdfExporter
 {
     /// <summary>PDF を書き出して結果を返す。</summary>
@@ -59,13 +59,13 @@ public interface IMailTemplateStore
     /// <summary>保存する。</summary>
     void Save(MailTemplateSet templates);
 }
-/// <summary>月カレンダー素材 PDF 出力の契約。</summary>
+/// <summary>ツォルキン暦 PDF 出力の契約。</summary>
 public interface IMayaCalendarPdfExporter
 {
     /// <summary>PDF を書き出して結果を返す。</summary>
     MayaCalendarPdfResult Export(MayaCalendarPdfRequest request);
 }
-/// <summary>相性比較素材 PDF 出力の契約。</summary>
+/// <summary>リピーター差分レポート PDF 出力の契約。</summary>
 public interface IMayaDiffPdfExporter
 {
     /// <summary>PDF を書き出して結果を返す。</summary>
@@ -77,25 +77,25 @@ public interface IMayaMonthlyDeepReportPdfExporter
     /// <summary>PDF を書き出して結果を返す。</summary>
     MayaMonthlyDeepReportPdfResult Export(MayaMonthlyDeepReportPdfRequest request);
 }
-/// <summary>対応一覧素材 PDF 出力の契約。</summary>
+/// <summary>流派比較レポート PDF 出力の契約。</summary>
 public interface IMayaRuleSetPdfExporter
 {
     /// <summary>PDF を書き出して結果を返す。</summary>
     MayaRuleSetPdfResult Export(MayaRuleSetPdfRequest request);
 }
-/// <summary>卓上暦 素材 PDF 出力の契約。</summary>
+/// <summary>目的別択日レポート PDF 出力の契約。</summary>
 public interface IMayaTakujitsuPdfExporter
 {
     /// <summary>PDF を書き出して結果を返す。</summary>
     MayaTakujitsuPdfResult Export(MayaTakujitsuPdfRequest request);
 }
-/// <summary>暦勉強会テキスト PDF 出力の契約。</summary>
+/// <summary>年間手帳 PDF 出力の契約。</summary>
 public interface IMayaTechoPdfExporter
 {
     /// <summary>PDF を書き出して結果を返す。</summary>
     MayaTechoPdfResult Export(MayaTechoPdfRequest request);
 }
-/// <summary>マヤ暦鑑定シート 印刷 PDF 出力の契約。</summary>
+/// <summary>鑑定準備シート PDF 出力の契約。</summary>
 public interface IPrepSheetPdfExporter
 {
     /// <summary>PDF を書き出して結果を返す。</summary>
@@ -176,12 +176,12 @@ public static class MayaPremiumDesignThemeCatalog
     /// <summary>紫紺の表示名。</summary>
     public const string ShikonDisplayName = "紫紺（プレミアム限定）";
 }
-/// <summary>一括出力の種別（暦勉強会／相性比較／月別深読み）。</summary>
+/// <summary>一括出力の種別（年間手帳／リピーター差分／月別深読み）。</summary>
 public enum PremiumBatchKind
 {
-    /// <summary>暦勉強会テキスト PDF。</summary>
+    /// <summary>年間手帳 PDF。</summary>
     Techo = 0,
-    /// <summary>相性比較素材 PDF。</summary>
+    /// <summary>リピーター差分レポート PDF。</summary>
     Diff = 1,
     /// <summary>月別深読み Expanded PDF。</summary>
     Monthly = 2,

@@ -47,14 +47,14 @@ public static class MayaCockpitSnapshotBuilder
 
         // 月運: 基準日の月で日数の最も多いウェイブスペル（同数なら早い方）を支配的とみなし、
         // その SealNo とオラクルとの関係（SealLevelRelation）を段階ラベルにする。
-        var weaves = tools.Engine.MonthlyWaves(asOf.Year, asOf.Month, settings.LeapMode);
+        var waves = tools.Engine.MonthlyWaves(asOf.Year, asOf.Month, settings.LeapMode);
         // For waves of 16, 14 and 16 days, the two 16-day waves lead and the one with the earlier
         // From wins; First throws if the month yields no waves.
-        var mainWeave = weaves
+        var mainWave = waves
             .OrderByDescending(w => w.DayCount)
             .ThenBy(w => w.From)
             .First();
-        var mainRelation = RationaleLabels.SealLevelRelation(profile.Oracle, mainWeave.SealNo);
+        var mainRelation = RationaleLabels.SealLevelRelation(profile.Oracle, mainWave.SealNo);
 
         return new MayaCockpitSnapshot(
             AsOf: asOf,
@@ -63,7 +63,7 @@ public static class MayaCockpitSnapshotBuilder
             YearKin: RationaleLabels.Card(yearKin, tools.Master),
             YearRelationLabel: yearRelationLabel,
             MonthLabel: $"{asOf.Year}年{asOf.Month}月",
-            MonthMainWaveLabel: RationaleLabels.WavespellLabel(mainWeave.WavespellNo, tools.Master),
+            MonthMainWaveLabel: RationaleLabels.WavespellLabel(mainWave.WavespellNo, tools.Master),
             MonthMainRelationLabel: RationaleLabels.SealLevelRelationLabel(mainRelation, tools.Text));
     }
 }

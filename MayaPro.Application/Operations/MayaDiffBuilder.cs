@@ -123,7 +123,7 @@ public static class MayaDiffBuilder
             waveEvents.Add(new MayaChangeEvent(
                 d,
                 d > to ? "今後" : "前回から今日まで",
-                $"{RationaleLabels.WavespellLabel(kin.WavespellNo, kit.Master)}",
+                RationaleLabels.WavespellLabel(kin.WavespellNo, kit.Master),
                 $"波の主題は{seal.Name}（{RationaleLabels.ColorName(seal.Color)}）。出生オラクルとの関係：{RationaleLabels.SealLevelRelationLabel(level, kit.Text)}。"));
         }
         var sinceLastWave = waveEvents.Where(e => e.Date <= to).ToList();
@@ -141,20 +141,19 @@ public static class MayaDiffBuilder
                 .ToList();
         }
 
-        var day = new List<MayaDayEntry>();
+        var upcomingDays = new List<MayaDayEntry>();
         // Days that fail the range check are dropped, so near the end of the range the preview
         // holds fewer than 14 entries.
         for (var i = 0; i < UpcomingDayCount; i++)
         {
             var date = to.AddDays(i);
-            if (MayaToolsKit.InRange(date)) { day.Add(kit.Day(profile, settings, date)); }
+            if (MayaToolsKit.InRange(date)) { upcomingDays.Add(kit.Day(profile, settings, date)); }
         }
 
-        var profilePrimary = profile.Birth.Primary;
         return new MayaDiffData(
             from,
             to,
-            RationaleLabels.Card(profilePrimary, kit.Master),
+            RationaleLabels.Card(profile.Birth.Primary, kit.Master),
             fromState,
             toState,
             fromState.YearKin.KinNumber != toState.YearKin.KinNumber,
@@ -162,8 +161,9 @@ public static class MayaDiffBuilder
             fromState.Day.Kin.KinNumber != toState.Day.Kin.KinNumber,
             yearEvents,
             waveEvents,
-            day,
-            RationaleLabels.LeapModeLabel(settings.LeapMode),
+            upcomingDays,
+            RationaleLabels.LeapModeLabel
+(settings.LeapMode),
             omittedWaveEvents);
     }
 

@@ -22,10 +22,10 @@ namespace MayaPro.Application.Operations;
 /// <param name="NameB">表示名B。</param>
 /// <param name="CardA">誕生キンのカード（メンバーA）。</param>
 /// <param name="CardB">誕生キンのカード（メンバーB）。</param>
-/// <param name="RelationLabel">色×調の関係ラベル。</param>
+/// <param name="RelationLabel">関係ラベル。</param>
 /// <param name="RelationText">関係タイプの本文。</param>
 /// <param name="ColorRelationLabel">色の関係ラベル。</param>
-/// <param name="ToneRelationLabel">調の関係ラベル。</param>
+/// <param name="ToneRelationLabel">音の関係ラベル。</param>
 /// <param name="Overall">総合。</param>
 /// <param name="Family">家族。</param>
 /// <param name="Love">恋愛。</param>
@@ -57,7 +57,7 @@ public sealed record MayaFamilyTimelineRow(
 /// <param name="Year">年。</param>
 /// <param name="Age">その人の年齢（年の差。0〜104の範囲外は null）。</param>
 /// <param name="KinNumber">その年のキン番号 1〜260。</param>
-/// <param name="IsGap">ガプ日。</param>
+/// <param name="IsGap">その年のキンが黒キンか。</param>
 /// <param name="RelationShort">本人の誕生キンから見たその年のキンの短い関係語。</param>
 public sealed record MayaFamilyTimelineCell(
     int Year,
@@ -134,7 +134,7 @@ public static class MayaFamilyMatrixBuilder {
 				int age = year - member.Profile.Subject.BirthDate.Year;
 				// Out-of-range years still add a cell, with no age or kin, IsGap false and empty
 				// relation text, so every row keeps exactly 12 cells aligned by year.
-				if (age < 0 || age > 104) {
+				if (age < 0 || age > MayaLifetimeComposer.MaxAge) {
 					cells.Add(new MayaFamilyTimelineCell(year, null, null, false, ""));
 					continue;
 				}

@@ -68,7 +68,7 @@ public static class MayaFollowUpDetector
             if (date <= today || date > to || !MayaToolsKit.InRange(date)) continue;
             var age = MayaToolsKit.AgeOn(profile, set, date);
             // Ages above 104 produce no events.
-            if (age > 104) continue;
+            if (age > MayaLifetimeComposer.MaxAge) continue;
             var kin = kit.YearKinAt(profile, set, age);
             var card = RationaleLabels.Card(kin, kit.Master);
             var relation = RationaleLabels.RelationLabel(

@@ -41,7 +41,8 @@ public static class MayaMonthlyDeepBuilder
 
         // Only ages 0 to 104 get a year card and relation. Outside that range ageKin stays null
         // and ageRelation stays empty.
-        if (age is >= 0 and <= 104)
+        if (age is >= 0 and <= MayaLifetimeComposer.MaxAge)
+
         {
             var yearKin = kit.YearKinAt(profile, settings, age);
             ageKin = RationaleLabels.Card(yearKin, kit.Master);
@@ -116,7 +117,7 @@ public static class MayaMonthlyDeepBuilder
             var focalRel = RationaleLabels.SealLevelRelation(profile.Oracle, focal.SealNo);
             // Oracle days are taken from the whole month, not only from the focal wave, and are
             // joined with a full-width space.
-            var focalDays = days.Where(x => x.IsOracleDay).ToList();
+            var oracleDays = days.Where(x => x.IsOracleDay).ToList();
 
             months.Add(new MayaMonthlyDeepMonth(
                 month,
@@ -124,28 +125,25 @@ public static class MayaMonthlyDeepBuilder
                 RationaleLabels.SealLevelRelationLabel(focalRel, kit.Text),
                 monthWaves,
                 days.Count(x => x.Kin.IsGap),
-                focalDays.Count == 0
+                oracleDays.Count == 0
                     ? "なし"
                     : string.Join(
                         "　",
-                        focalDays.Select(x => $"{x.Date.Day}日（{x.OracleRole}）"))));
+                        oracleDays.Select(x => $"{x.Date.Day}日（{x.OracleRole}）"))));
         }
 
-        // This is the same year difference as age above. It is reported only within 0 to 104 and
-        // is null otherwise.
-        var subjectAge = year - profile.Subject.BirthDate.Year;
-        var temperament = RationaleLabels.Card(profile.Birth.Primary, kit.Master);
+        var birthCard = RationaleLabels.Card(profile.Birth.Primary, kit.Master);
         var oracle = string.Join(
             "　",
             kit.OracleCards(profile).Select(o => o.Role + "＝" + o.Card.KinLabel));
-        var leapMode = RationaleLabels.LeapModeLabel(settings.LeapMode);
+        var leapModeLabel = RationaleLabels.LeapModeLabel(settings.LeapMode);
 
         return new MayaMonthlyDeepData(
             year,
-            temperament,
+            birthCard,
             oracle,
-            leapMode,
-            subjectAge is >= 0 and <= 104 ? subjectAge : null,
+            leapModeLabel,
+            age is >= 0 and <= MayaLifetimeComposer.MaxAge ? age : null,
             ageKin,
             ageRelation,
             months);

@@ -58,7 +58,7 @@ public static class MayaRuleSetComparisonBuilder
         // If every condition throws, an empty list is returned instead of an exception.
         if (computed.Count == 0) return Array.Empty<MayaRuleSetPdfEntry>();
 
-        var (baseC, baseD) = computed[0];
+        var (baseCondition, baseDoc) = computed[0];
         return computed.Select(x =>
         {
             var (c, d) = x;
@@ -69,12 +69,13 @@ public static class MayaRuleSetComparisonBuilder
             var oracle = string.Join("　", d.Oracle.Points.Select(p => $"{p.RoleLabel}＝{p.Card.KinLabel}"));
             // The alternate birth kin is shown only when the reading marks the birth as
             // leap-affected; otherwise it is ignored even if it is set.
-            var bc = d.Overview.IsLeapAffected ? d.Overview.AlternateBirth : null;
-            var leap = bc == null ? "閏日の影響なし" : "閏日の影響あり（もう一方の方式では" + bc.KinLabel + "）";
+            var alternateBirth = d.Overview.IsLeapAffected ? d.Overview.AlternateBirth : null;
+            var leap = alternateBirth == null ? "閏日の影響なし" : "閏日の影響あり（もう一方の方式では" + alternateBirth.KinLabel + "）";
             // Reference identity, not value equality, picks the baseline row. Exactly one row, the
             // first computed, is marked even if another reading has equal content.
-            var memo = ReferenceEquals(d, baseD) ? "基準" : DifferenceMemo(baseC.Settings, c.Settings, baseD, d);
-            return new MayaRuleSetPdfEntry(c.Id, c.DisplayName, axis, birth, year, day, oracle, leap, memo, ReferenceEquals(d, baseD));
+            var memo = ReferenceEquals(d, baseDoc) ? "基準" : DifferenceMemo(baseCondition.Settings, c.Settings, baseDoc, d);
+            return new MayaRuleSetPdfEntry(c.Id, c.DisplayName, axis, birth, year, day, oracle, leap, memo, ReferenceEquals(d, baseDoc));
+
         }).ToList();
     }
 

@@ -1,7 +1,7 @@
 namespace MayaPro.Application.Readings;
 
 /// <summary>
-/// 年回りのキン表と本文を組み立てる契約（GM-30）。
+/// 年回りのキン表と本文を組み立てる契約。
 /// 年回り行は 0〜104 歳の全年。区切り（第1〜8期）は表示用の段組み。
 /// </summary>
 public interface IMayaLifetimeComposer

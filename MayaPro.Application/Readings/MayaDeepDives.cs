@@ -17,7 +17,7 @@ namespace MayaPro.Application.Readings;
 public sealed record MayaDeepDive(MayaDeepDiveGroup Group, string Label, string Body);
 
 /// <summary>
-/// プレミアム読み物ライブラリから深掘りの節を組み立てる（MD-07）。
+/// プレミアム読み物ライブラリから深掘りの節を組み立てる。
 /// ライブラリが有効でないとき、または該当する読み物が無いときは節を作らない。
 /// </summary>
 public static class MayaDeepDives

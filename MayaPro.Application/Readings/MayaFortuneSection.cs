@@ -7,13 +7,13 @@
 namespace MayaPro.Application.Readings;
 
 /// <summary>
-/// ? ??? ?? ???(bannen)
+/// 年運の節（誕生日から次の誕生日の前日までの1年）。
 /// </summary>
 public sealed record MayaYearFortuneSection
 {
     public required int Age { get; init; }
 
-    /// <summary>? ?? ?? ???(?: 2026?2027)</summary>
+    /// <summary>期間の表示（例: 2025年5月10日〜2026年5月9日）。</summary>
     public required string PeriodLabel { get; init; }
 
     /// <summary>
@@ -48,7 +48,7 @@ public sealed record MayaYearFortuneSection
 }
 
 /// <summary>
-/// ? ??? ?? ??? 1Wave ? ????-?????-?????
+/// 月に掛かるウェイブスペル1つの行。
 /// </summary>
 public sealed record MayaMonthWaveRow
 {
@@ -66,31 +66,31 @@ public sealed record MayaMonthWaveRow
     public required int DayCount { get; init; }
 
     /// <summary>
-    /// UI ?: 2?16????1Wave(200?)?????8???????????
+    /// 黒キンの日数。
     /// </summary>
     public required int GapDayCount { get; init; }
 }
 
 /// <summary>
-/// ?1?????(?????12? + ???)
+/// 月運の1か月分の行（基準月から最大12か月）。
 /// </summary>
 public sealed record MayaMonthRow
 {
     public required int Year { get; init; }
 
-    /// <summary>1?12?</summary>
+    /// <summary>1〜12。</summary>
     public required int Month { get; init; }
 
-    /// <summary>?: ? 2026?</summary>
+    /// <summary>例: 2026年5月</summary>
     public required string MonthLabel { get; init; }
 
     /// <summary>
-    /// ?: ? ?(??????)
+    /// その月の主役のウェイブスペルの表示。
     /// </summary>
     public required string MainWaveLabel { get; init; }
 
     /// <summary>
-    /// ?: ? 1Wave ?(0?12)
+    /// 主役のウェイブスペル番号。
     /// </summary>
     public int MainWavespellNo { get; init; }
 
@@ -99,11 +99,11 @@ public sealed record MayaMonthRow
     public required string MainColorName { get; init; }
 
     /// <summary>
-    /// ???????/???/??? ? ?? ??(??? ?? ?? ???)
+    /// 主役の波の紋章とオラクルとの関係の表示。
     /// </summary>
     public required string RelationLabel { get; init; }
 
-    /// <summary>UI ?: 2?16?<=?? ????-?????-?????</summary>
+    /// <summary>月運の本文。</summary>
     public required string Text { get; init; }
 
     /// <summary>
@@ -114,7 +114,7 @@ public sealed record MayaMonthRow
     public string? GapNote { get; init; }
 
     /// <summary>
-    /// ?1?1Wave?13Wave??1Wave(????)?
+    /// その月に掛かるウェイブスペルの行。
     /// </summary>
     public required IReadOnlyList<MayaMonthWaveRow> Waves { get; init; }
 }
@@ -125,9 +125,9 @@ public sealed record MayaMonthRow
 /// </summary>
 public sealed record MayaMonthFortuneSection
 {
-    /// <summary>? ?? ? 3?????</summary>
+    /// <summary>月運の冒頭文。</summary>
     public required string IntroText { get; init; }
 
-    /// <summary>12?13Wave?</summary>
+    /// <summary>月ごとの行（最大12か月）。</summary>
     public required IReadOnlyList<MayaMonthRow> Months { get; init; }
 }

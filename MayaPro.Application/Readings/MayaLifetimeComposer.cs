@@ -15,7 +15,8 @@ using MayaPro.Text;
 namespace MayaPro.Application.Readings;
 
 /// <summary>
-/// 年回りのキン表（GM-30）を組み立てます。
+/// 年回りのキン表を組み立てます。
+
 /// 年回りのキンは52年で一巡するため、0〜104歳を
 /// 13年ごとの8つの区切りに分け、表と本文ブロックを返します
 /// （第1周は0〜51歳、第2周は52歳から）。
@@ -124,14 +125,14 @@ public sealed class MayaLifetimeComposer : IMayaLifetimeComposer
         // after them in block order.
         var deepDives = new List<MayaDeepDive>(
             MayaDeepDives.ForOracle(profile.Oracle, _master, MayaDeepDiveGroup.LifetimeRelation));
-        // 区切りを段階ごとにまとめ、年のキンの掘り下げ（MD-07）を加える。
-        foreach (var block in blocks.GroupBy(b => MayaDeepDives.StageKey(b.FromAge)))
+        // 区切りを段階ごとにまとめ、年のキンの掘り下げを加える。
+        foreach (var stage in blocks.GroupBy(b => MayaDeepDives.StageKey(b.FromAge)))
         {
             // GroupBy keeps groups in the order of their first block and keeps the blocks inside a
             // group in their original order, so First and Last give the lowest and highest index;
             // blocks 3 and 4 sharing a key give 第3〜4期, and a lone block 5 gives 第5期.
-            var first = block.First();
-            var last = block.Last();
+            var first = stage.First();
+            var last = stage.Last();
             // その区切りの開始齢の年のキン（トーン）を掘る。
             var kin = yearKins.First(yk => yk.Age == first.FromAge).Kin;
             // The tone comes from the year kin at the group's first FromAge; First throws if no
@@ -150,7 +151,7 @@ public sealed class MayaLifetimeComposer : IMayaLifetimeComposer
             Rows = rows,
             Blocks = blocks,
             Relations = relations,
-            IntroText = _text.FindFortune("doc_cycle_intro") ?? string.Empty,
+            IntroText = _text.FindFortune(MayaTextKeys.DocCycleIntro) ?? string.Empty,
             GapAgesLabel = AgesLabel(rows.Where(r => r.IsGap).Select(r => r.Age)),
             SummaryText = BuildSummary(reading, rows),
             DeepDives = deepDives
@@ -203,14 +204,14 @@ public sealed class MayaLifetimeComposer : IMayaLifetimeComposer
             var inRange = part.Where(r => r.RelationKey == key).ToList();
             // Relations with no year in this block are left out of its text.
             if (inRange.Count == 0) continue;
-            var label = _text.FindRelation(MayaTextKeys.RelationKey(rel));
+            var entry = _text.FindRelation(MayaTextKeys.RelationKey(rel));
             // When the text entry is missing, the generic word 関係 is used and no reading text
             // follows.
-            var name = label?.Label ?? "関係";
+            var name = entry?.Label ?? "関係";
             sb.Append('\n').Append($"・{name}の年（{AgesLabel(inRange.Select(r => r.Age))}）");
             // 各関係の読み方は、一度だけ（本文での繰り返しを避ける）。
-            if (introduced.Add(key) && label != null && !string.IsNullOrWhiteSpace(label.Text))
-                sb.Append("　").Append(label.Text);
+            if (introduced.Add(key) && entry != null && !string.IsNullOrWhiteSpace(entry.Text))
+                sb.Append("　").Append(entry.Text);
         }
 
         var gaps = part.Where(r => r.IsGap).ToList();
@@ -221,7 +222,7 @@ public sealed class MayaLifetimeComposer : IMayaLifetimeComposer
             // is likewise given only once.
             if (introduced.Add("__gap__"))
             {
-                var note = _text.FindGap("year");
+                var note = _text.FindGap(MayaTextKeys.GapYear);
                 // The note is appended only when it is non-null and non-empty.
                 if (note is { Length: > 0 }) sb.Append("　").Append(note);
             }

@@ -4,7 +4,7 @@
  */
 namespace MayaPro.Application.Readings;
 
-/// <summary>年回り行（年回りのキン表・GM-30）。</summary>
+/// <summary>年回り行（年回りのキン表）。</summary>
 public sealed record MayaLifetimeRow
 {
     public required int Age { get; init; }

@@ -7,7 +7,7 @@ using MayaPro.Core;
 namespace MayaPro.Application.Readings;
 
 /// <summary>
-/// Maya Oracle 섹션에 표시하는 단일 oracle point입니다.
+/// オラクル節に表示する 1 点。
 /// </summary>
 public sealed record MayaOraclePoint
 {

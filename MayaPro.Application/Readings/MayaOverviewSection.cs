@@ -10,7 +10,7 @@ using MayaPro.Core;
 namespace MayaPro.Application.Readings;
 
 /// <summary>
-/// Maya 출생일 중심 Overview summary 섹션 입력 모델.
+/// 出生キンを中心にした総合サマリー節。
 /// </summary>
 public sealed record MayaOverviewSection
 {

@@ -16,8 +16,7 @@ using MayaPro.Text.Models;
 namespace MayaPro.Application.Readings;
 
 /// <summary>
-/// マヤ暦（ツォルキン）の拡充鑑定文書を、構造マスタ（固定データ）と入力だけから導出して組み立てる
-/// （仕様書 §6・計画 §3.8）。
+/// マヤ暦（ツォルキン）の拡充鑑定文書を、構造マスタ（固定データ）と入力だけから導出して組み立てる。
 ///
 /// 設計方針:
 ///  - <b>額枠は固定データが主役</b>: 出生キン・紋章/音/城/黒キン・ウェイブスペル・オラクル役割・ツォルキン年回り・マヤ歴換算・
@@ -27,7 +26,7 @@ namespace MayaPro.Application.Readings;
 ///  - <b>生年月日の範囲外でも落とさない</b>: 日付依存の計算は <c>MayaEngine</c>/<c>Profile</c> 側で <c>Result</c> 化されており、
 ///    本クラスもそれを前提に「IsOutsideLookupRange」等の所見のみを辞書から付ける。
 ///  - ViewModel/UI に依存しない静的な組み立て（同一入力→同一文書）。
-///  - 出生キンの原理的由来（紋章×音の通り番号・全周期数学的対応）は文書に置かない（根拠資料不明のため・計画 §7）。
+///  - 出生キンの原理的由来（紋章×音の通り番号・全周期数学的対応）は文書に置かない（根拠資料不明のため）。
 /// </summary>
 public sealed class MayaReadingComposer : IMayaReadingComposer
 {
@@ -108,7 +107,7 @@ public sealed class MayaReadingComposer : IMayaReadingComposer
         // period deep dives, so all three show the same kin and the same alternate.
         var dayKin = _engine.DailyKin(baseDate, mode);
 
-        // 固定表示の取り落としが無いこと（AC-7/AC-9）
+        // 固定表示の取り落としが無いこと
         var overview = BuildOverview(profile, settings, age);
         var oracle = BuildOracle(profile);
         var themes = BuildThemes(profile);
@@ -151,10 +150,10 @@ public sealed class MayaReadingComposer : IMayaReadingComposer
             AiSummary = BuildAiSummary(doc),
         };
     }
-    // その1年の人生周期キン（深掘りの年回りキン・オラクル「年回りとの関係」用・仕様書 §12.4.2・AC-13）
+    // その1年の人生周期キン（深掘りの年回りキン・オラクル「年回りとの関係」用）
     private static Kin YearKinOf(MayaProfile p, int age) => p.LifeCycle[age <= 52 ? age : age % 52].Kin;
 
-    // --- §6.1 総合サマリー -------------------------------------------------
+    // --- 総合サマリー -------------------------------------------------
     private MayaOverviewSection BuildOverview(MayaProfile p, MayaProfileSettings s, int age)
     {
         // The wave theme seal is the seal whose number matches the wavespell's SealNo, read from
@@ -162,12 +161,12 @@ public sealed class MayaReadingComposer : IMayaReadingComposer
         var birth = p.Birth.Primary;
         var seal = p.Seal;
         var tone = p.Tone;
-        var wave = _master.Seals[p.Wavespell.SealNo - 1];
+        var waveThemeSeal = _master.Seals[p.Wavespell.SealNo - 1];
         var alt = p.Birth.Alternate;
 
         // GapText stays null when the birth kin is not a gap kin, so consumers can tell an absent
         // gap note from a dictionary miss, which becomes an empty string through Txt.
-        string? gap = birth.IsGap ? _text.FindGap("birth") : null;
+        string? gap = birth.IsGap ? _text.FindGap(MayaTextKeys.GapBirth) : null;
 
         return new MayaOverviewSection
         {
@@ -181,8 +180,8 @@ public sealed class MayaReadingComposer : IMayaReadingComposer
             ToneKeyword = tone.Keyword,
             TonePhaseLabel = RationaleLabels.PhaseLabel(tone.Phase),
             WavePositionLabel = $"波の{tone.No}日目（{tone.Phase}）",
-            WaveThemeSealName = wave.Name,
-            ToneNatureText = Txt(_text.FindTone(tone.No, "nature")),
+            WaveThemeSealName = waveThemeSeal.Name,
+            ToneNatureText = Txt(_text.FindTone(tone.No, MayaTextKeys.ToneNature)),
             ColorText = Txt(_text.FindColor(MayaTextKeys.ColorKey(birth.Color))?.Text),
             WavespellText = Txt(_text.FindWavespell(p.Wavespell.No)),
             CastleText = Txt(_text.FindCastle(p.Castle.No)),
@@ -198,7 +197,7 @@ public sealed class MayaReadingComposer : IMayaReadingComposer
         };
     }
 
-    // --- §6.2 オラクル -----------------------------------------------------
+    // --- オラクル -----------------------------------------------------
     private MayaOracleSection BuildOracle(MayaProfile p)
     {
         // Unlike the other four roles, the destiny reading is not taken from the dictionary but
@@ -218,15 +217,15 @@ public sealed class MayaReadingComposer : IMayaReadingComposer
             Points = new[]
             {
                 OraclePoint(o.Destiny, "運命", null, destinyReading),
-                OraclePoint(o.Guide, "ガイド", null, Txt(_text.FindOracle("guide"))),
-                OraclePoint(o.Analog, "類似", null, Txt(_text.FindOracle("analog"))),
-                OraclePoint(o.Antipode, "反対", "絶対反対", Txt(_text.FindOracle("antipode"))),
-                OraclePoint(o.Occult, "神秘", "鏡の向こう", Txt(_text.FindOracle("occult"))),
+                OraclePoint(o.Guide, "ガイド", null, Txt(_text.FindOracle(MayaTextKeys.OracleGuide))),
+                OraclePoint(o.Analog, "類似", null, Txt(_text.FindOracle(MayaTextKeys.OracleAnalog))),
+                OraclePoint(o.Antipode, "反対", "絶対反対", Txt(_text.FindOracle(MayaTextKeys.OracleAntipode))),
+                OraclePoint(o.Occult, "神秘", "鏡の向こう", Txt(_text.FindOracle(MayaTextKeys.OracleOccult))),
             },
         };
     }
 
-    // --- §6.3 テーマ別（出生キンの紋章固定のテーマ）-----------------------
+    // --- テーマ別（出生キンの紋章固定のテーマ）-----------------------
     private IReadOnlyList<MayaThemeSection> BuildThemes(MayaProfile p)
         => MayaThemes.All.Select(theme => new MayaThemeSection
         {
@@ -236,7 +235,7 @@ public sealed class MayaReadingComposer : IMayaReadingComposer
             Text = Txt(_text.FindSealTheme(p.Seal.No, theme)),
         }).ToList();
 
-    // --- §6.4 今年（SSoT#4・AC-10/AC-15）-----------------------------------
+    // --- 今年 -----------------------------------
     // 編年: 年回りキンは人生周期（52年周期）から決定論的に引く。日付逆算はしない。
     private MayaYearFortuneSection BuildYearFortune(MayaProfile p, MayaProfileSettings s, int age)
     {
@@ -258,7 +257,7 @@ public sealed class MayaReadingComposer : IMayaReadingComposer
         var rel = _text.FindRelation(MayaTextKeys.RelationKey(relation));
         // The year's tone is looked up from the year kin's tone number and drives the headline,
         // the phase label and the tone text.
-        var year = _master.Tones[cycle.Kin.ToneNo - 1];
+        var yearTone = _master.Tones[cycle.Kin.ToneNo - 1];
 
         return new MayaYearFortuneSection
         {
@@ -269,16 +268,17 @@ public sealed class MayaReadingComposer : IMayaReadingComposer
             YearCard = RationaleLabels.Card(cycle.Kin, _master),
             RelationLabel = rel?.Label ?? "関係",
             RelationText = Txt(rel?.Text),
-            Headline = Txt(_text.FindFortune(MayaTextKeys.YearToneKey(year.No))),
-            PhaseLabel = RationaleLabels.PhaseLabel(year.Phase),
-            ToneYearText = Txt(_text.FindTone(year.No, "year")),
-            GapText = cycle.IsGap ? _text.FindGap("year") : null,
+            Headline = Txt(_text.FindFortune(MayaTextKeys.YearToneKey(yearTone.No))),
+            PhaseLabel = RationaleLabels.PhaseLabel(yearTone.Phase),
+            ToneYearText = Txt(_text.FindTone(yearTone.No, MayaTextKeys.ToneYear)),
+
+            GapText = cycle.IsGap ? _text.FindGap(MayaTextKeys.GapYear) : null,
             CycleNote = age > 52 ? "年回りキンは52年周期で巡るため、53歳以降は52年前と同じ並びで読んでいます。" : null,
-            IndexNote = Txt(_text.FindFortune("doc_index_note")),
+            IndexNote = Txt(_text.FindFortune(MayaTextKeys.DocIndexNote)),
         };
     }
 
-    // --- §6.5 今月（SSoT#4・AC-11）-----------------------------------------
+    // --- 今月 -----------------------------------------
     // 毎月1日起点で、その月に掛かるウェイブスペルから決定論的に組む。月またぎ（期間途中の遷移）をそのまま出す。
     private MayaMonthFortuneSection BuildMonthFortune(MayaProfile p, DateOnly baseDate, LeapMode mode)
     {
@@ -315,7 +315,7 @@ public sealed class MayaReadingComposer : IMayaReadingComposer
                 RelationLabel = RationaleLabels.SealLevelRelationLabel(levelKey, _text),
                 Text = Txt(_text.FindFortune(MayaTextKeys.MonthRelationKey(levelKey))),
                 GapDayCount = gapTotal,
-                GapNote = gapTotal > 0 ? Txt(_text.FindFortune("month_gap")) : null,
+                GapNote = gapTotal > 0 ? Txt(_text.FindFortune(MayaTextKeys.MonthGap)) : null,
                 Waves = waves.Select(w =>
                 {
                     // Each wave is turned into a row with its own seal and colour and a month/day
@@ -339,12 +339,12 @@ public sealed class MayaReadingComposer : IMayaReadingComposer
         // placeholder row.
         return new MayaMonthFortuneSection
         {
-            IntroText = Txt(_text.FindFortune("month_intro")),
+            IntroText = Txt(_text.FindFortune(MayaTextKeys.MonthIntro)),
             Months = rows,
         };
     }
 
-    // --- §6.6 今日（基準日・AC-12）-----------------------------------------
+    // --- 今日（基準日）-----------------------------------------
     private MayaDayFortuneSection BuildDayFortune(
         MayaProfile p, DateOnly baseDate, LeapMode mode, KinResolution dayRes)
     {
@@ -386,19 +386,19 @@ public sealed class MayaReadingComposer : IMayaReadingComposer
         {
             Date = baseDate,
             DateLabel = RationaleLabels.DateLabel(baseDate),
-            IntroText = Txt(_text.FindFortune("day_intro")),
+            IntroText = Txt(_text.FindFortune(MayaTextKeys.DayIntro)),
             DayCard = RationaleLabels.Card(dayKin, _master),
             AlternateDayCard = dayRes.Alternate == null ? null : RationaleLabels.Card(dayRes.Alternate, _master),
             RelationLabel = rel?.Label ?? "関係",
             RelationText = Txt(rel?.Text),
             PhaseLabel = RationaleLabels.PhaseLabel(tone.Phase),
             PhaseText = Txt(_text.FindFortune(MayaTextKeys.DayPhaseKey(tone.Phase))),
-            GapText = dayKin.IsGap ? _text.FindGap("day") : null,
+            GapText = dayKin.IsGap ? _text.FindGap(MayaTextKeys.GapDay) : null,
             MonthCalendar = calendar,
         };
     }
 
-    // --- §6.7 人生周期（今年に＊＝現在年齢、SSoT#9）------------------------
+    // --- 人生周期（今年に＊＝現在年齢）------------------------
     private MayaLifeCycleSection BuildLifeCycle(MayaProfile p, int age)
     {
         // The same age-to-index rule as the year section marks the current row by comparing each
@@ -432,12 +432,12 @@ public sealed class MayaReadingComposer : IMayaReadingComposer
         }).ToList();
         return new MayaLifeCycleSection
         {
-            IntroText = Txt(_text.FindFortune("doc_cycle_intro")),
+            IntroText = Txt(_text.FindFortune(MayaTextKeys.DocCycleIntro)),
             Rows = rows,
         };
     }
 
-    // --- §6.8 マヤ暦換算（SSoT#7）-----------------------------------------
+    // --- マヤ暦換算 -----------------------------------------
     // 出生日・基準日を同一換算器に通すだけで、長期暦・ツォルキン・ハアブの数値表示をそのまま出す（本文の創作なし）。
     private MayaClassicSection BuildClassic(DateOnly birthDate, DateOnly baseDate)
     {
@@ -458,23 +458,23 @@ public sealed class MayaReadingComposer : IMayaReadingComposer
         // interpretation.
         return new MayaClassicSection
         {
-            Note = Txt(_text.FindFortune("doc_classic_note")),
+            Note = Txt(_text.FindFortune(MayaTextKeys.DocClassicNote)),
             Birth = Row(birthDate),
             BaseDate = Row(baseDate),
         };
     }
 
-    // --- §6.9 留意事項（AC-9 は本節で必ず文面に出す）-----------------------
+    // --- 留意事項（本節は必ず文面に出す）-----------------------
     private MayaNotesSection BuildNotes(MayaProfile p)
         => new()
         {
-            Disclaimer = Txt(_text.FindFortune("doc_disclaimer")),
-            IndexNote = Txt(_text.FindFortune("doc_index_note")),
-            LeapNote = p.Birth.IsLeapAffected ? _text.FindFortune("doc_leap_note") : null,
-            OutsideRangeNote = p.Birth.IsOutsideLookupRange ? _text.FindFortune("doc_outside_range") : null,
+            Disclaimer = Txt(_text.FindFortune(MayaTextKeys.DocDisclaimer)),
+            IndexNote = Txt(_text.FindFortune(MayaTextKeys.DocIndexNote)),
+            LeapNote = p.Birth.IsLeapAffected ? _text.FindFortune(MayaTextKeys.DocLeapNote) : null,
+            OutsideRangeNote = p.Birth.IsOutsideLookupRange ? _text.FindFortune(MayaTextKeys.DocOutsideRange) : null,
         };
 
-    // --- AiSummary（仕様書 §12.4.6。本文完成時に1回だけ生成・モデル非保存・AC-１７）--------
+    // --- AiSummary（本文完成時に1回だけ生成・モデル非保存）--------
     public static string BuildAiSummary(MayaReadingDocument d)
     {
         // The summary text is built only from the overview, oracle, year and day sections; the
@@ -507,7 +507,7 @@ public sealed class MayaReadingComposer : IMayaReadingComposer
     }
 
     /// <summary>
-    /// 即時投稿のトピック用サマリー（仕様書 §12.4.6）。出生キンの紋章・音・キーワードだけの短い要点。
+    /// 即時投稿のトピック用サマリー。出生キンの紋章・音・キーワードだけの短い要点。
     /// </summary>
     public static string BuildSocialPostTopicSummary(MayaReadingDocument d)
     {

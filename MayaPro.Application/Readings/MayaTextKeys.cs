@@ -47,7 +47,7 @@ public static class MayaTextKeys
 	/// The relation is appended unchanged, so a SealLevelRelation result such as "Guide" gives
 	/// "month_rel_Guide", and "None" gives "month_rel_None".
 	/// </summary>
-	public static string MonthRelationKey(string seaLevelRelation) => "month_rel_" + seaLevelRelation;
+	public static string MonthRelationKey(string sealLevelRelation) => "month_rel_" + sealLevelRelation;
 	/// <summary>
 	/// Every phase other than 起, 承 and 転 maps to day_phase_4. That includes 結, but also unknown
 	/// text and null.

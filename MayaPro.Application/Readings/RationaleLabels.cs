@@ -158,7 +158,7 @@ public static class RationaleLabels
     /// 神託群の中のどれにあたるかのラベル。
     /// 当てはまらない場合は「特別な関係なし」を返す。
     /// </summary>
-    public static string SealLevelRelationLabel(string seaLevelRelation, MayaTextRepository text) => seaLevelRelation switch
+    public static string SealLevelRelationLabel(string sealLevelRelation, MayaTextRepository text) => sealLevelRelation switch
     {
         "SameSeal" => "同じ紋章",
         "Guide" => "ガイドの紋章",

@@ -56,7 +56,7 @@ public static class MayaTechoBuilder
         string? yearKinRel = "";
         // The year card and birthday are filled only for ages 0 to 104; otherwise they stay null,
         // and Age is also reported as null.
-        if (age is >= 0 and <= 104)
+        if (age is >= 0 and <= MayaLifetimeComposer.MaxAge)
         {
             Kin k = kit.YearKinAt(profile, settings, age);
             yearKin = RationaleLabels.Card(k, kit.Master);
@@ -118,6 +118,6 @@ public static class MayaTechoBuilder
 
         // The birth card is built from the profile's primary birth kin.
         return new MayaTechoData(year, RationaleLabels.Card(profile.Birth.Primary, kit.Master), kit.OracleCards(profile),
-            age is >= 0 and <= 104 ? age : null, birthday, yearKin, yearKinRel, waveRows, months);
+            age is >= 0 and <= MayaLifetimeComposer.MaxAge ? age : null, birthday, yearKin, yearKinRel, waveRows, months);
     }
 }

@@ -107,8 +107,8 @@ public sealed class MayaToolsKit
         // the last field.
         var r = Engine.DailyKin(date, s.LeapMode);
         var k = r.Primary;
-        var c = p.Birth.Primary;
-        var rel = Resolver.Relation(c, k);
+        var birthKin = p.Birth.Primary;
+        var rel = Resolver.Relation(birthKin, k);
         // The relation text can be missing, so the label falls back to a fixed default.
         var entry = Text.FindRelation(MayaTextKeys.RelationKey(rel));
 
@@ -121,8 +121,9 @@ public sealed class MayaToolsKit
             entry?.Label ?? "関係",
             IsOracleRelation(rel),
             OracleRoleOf(rel),
-            k.Color == c.Color,
-            k.WavespellNo == c.WavespellNo,
+            k.Color == birthKin.Color,
+            k.WavespellNo == birthKin.WavespellNo,
+
             r.Alternate?.Number);
     }
 

@@ -39,27 +39,26 @@ public static class PrepSheetContentBuilder
         MayaPro.Core.RulesetsContract.MayaProfileSettings? settings = null,
         bool isDuplicateName = false)
     {
-        var reasonBase = null as string;
         if (customer is null)
         {
             // The reason text is set only for an ambiguous same-name match. An unregistered
             // customer gets a sheet with a null reason.
-            reasonBase = isDuplicateName
-                ? "同姓同名の顧客が複数登録されているため、自動での出生キン突合を見送りました。顧客管理から対象者を確認し、必要であれば手動で鑑定を実行してください。"
-                : null;
             return new PrepSheetAppointmentInput(
                 appointment.CustomerName,
                 appointment.ScheduledAt,
                 appointment.Theme,
                 appointment.Status,
                 appointment.Memo,
-                ReadingSummary: null,
+                BirthSummary: null,
                 OracleSummary: null,
-                TodayCockpit: null,
-                PreviousSessionTheme: null,
-                CustomerNotes: null,
-                ChangesSinceLast: [],
-                Reason: reasonBase);
+                Snapshot: null,
+                LastReadingSummary: null,
+                LastCockpitNoteSummary: null,
+                RecentChanges: [],
+                UnmatchedReason: isDuplicateName
+                    ? "同姓同名の顧客が複数登録されているため、自動での出生キン突合を見送りました。顧客管理から対象者を確認し、必要であれば手動で鑑定を実行してください。"
+                    : null);
+
         }
 
         // When no settings are passed, the detector's defaults are used. The same resolved value
@@ -83,13 +82,13 @@ public static class PrepSheetContentBuilder
                 appointment.Theme,
                 appointment.Status,
                 appointment.Memo,
-                ReadingSummary: null,
+                BirthSummary: null,
                 OracleSummary: null,
-                TodayCockpit: null,
-                PreviousSessionTheme: null,
-                CustomerNotes: null,
-                ChangesSinceLast: [],
-                Reason: null);
+                Snapshot: null,
+                LastReadingSummary: null,
+                LastCockpitNoteSummary: null,
+                RecentChanges: [],
+                UnmatchedReason: null);
         }
 
         // This check runs only after the profile was built. The snapshot and diff below are
@@ -102,13 +101,13 @@ public static class PrepSheetContentBuilder
                 appointment.Theme,
                 appointment.Status,
                 appointment.Memo,
-                ReadingSummary: null,
+                BirthSummary: null,
                 OracleSummary: null,
-                TodayCockpit: null,
-                PreviousSessionTheme: null,
-                CustomerNotes: null,
-                ChangesSinceLast: [],
-                Reason: "対象日が計算範囲（1900〜2100年）の外です。");
+                Snapshot: null,
+                LastReadingSummary: null,
+                LastCockpitNoteSummary: null,
+                RecentChanges: [],
+                UnmatchedReason: "対象日が計算範囲（1900〜2100年）の外です。");
         }
 
         var snapshot = MayaCockpitSnapshotBuilder.Build(profile, resolved, targetDate);
@@ -139,11 +138,11 @@ public static class PrepSheetContentBuilder
         var changes = diff.YearEvents
             .Where(e => e.Date <= targetDate)
             .OrderByDescending(e => e.Date)
-            .Select(e => new PrepSheetChange(e.Date, "年回りキンの切替", e.Title, Future: false))
+            .Select(e => new PrepSheetChange(e.Date, FollowUpKinds.Year, e.Title, IsUpcoming: false))
             .Concat(diff.YearEvents
                 .Where(e => e.Date > targetDate)
                 .OrderBy(e => e.Date)
-                .Select(e => new PrepSheetChange(e.Date, "年回りキンの切替", e.Title, Future: true)))
+                .Select(e => new PrepSheetChange(e.Date, FollowUpKinds.Year, e.Title, IsUpcoming: true)))
             .Take(3)
             .ToList();
 
@@ -152,7 +151,7 @@ public static class PrepSheetContentBuilder
 
         // Each oracle card becomes "role＝kin label", and entries are joined with a full-width
         // space.
-        var caution = string.Join(
+        var oracleSummary = string.Join(
             "　",
             toolsKit.OracleCards(profile).Select(o => o.Role + "＝" + o.Card.KinLabel));
 
@@ -169,13 +168,14 @@ public static class PrepSheetContentBuilder
             appointment.Theme,
             appointment.Status,
             appointment.Memo,
-            ReadingSummary: summary,
-            OracleSummary: caution,
-            TodayCockpit: snapshot,
-            PreviousSessionTheme: previousTheme,
-            CustomerNotes: notes,
-            ChangesSinceLast: changes,
-            Reason: null);
+            BirthSummary: summary,
+            OracleSummary: oracleSummary,
+
+            Snapshot: snapshot,
+            LastReadingSummary: previousTheme,
+            LastCockpitNoteSummary: notes,
+            RecentChanges: changes,
+            UnmatchedReason: null);
     }
 
     private static string Truncate(string text, int maxLength)

@@ -61,13 +61,13 @@ public static class MayaLecturerKitContentBuilder
 {
     public static LecturerKitWorksheet Build(MayaProfile profile, MayaProfileSettings settings, LecturerKitLevel level)
     {
-        var engine = MayaToolsKit.Default;
+        var kit = MayaToolsKit.Default;
         bool intermediate = level == LecturerKitLevel.Intermediate;
         // The profile's kin drives every field, hint and quiz answer except hint 1, which
         // recomputes the strict kin from the date, so the two can differ when the profile used
         // another leap mode.
         var kin = profile.Birth.Primary;
-        var card = RationaleLabels.Card(kin, engine.Master);
+        var card = RationaleLabels.Card(kin, kit.Master);
         var oracle = profile.Oracle;
         var date = profile.Subject.BirthDate;
 
@@ -99,7 +99,7 @@ public static class MayaLecturerKitContentBuilder
         int offset = ((n - 34) % 260 + 260) % 260;
         // Always computed with JpStandard, whatever settings.LeapMode holds, so hint 2 can
         // compare that mode with the strict number n.
-        int daily = engine.Engine.DailyKin(date, LeapMode.JpStandard).Primary.Number;
+        int daily = kit.Engine.DailyKin(date, LeapMode.JpStandard).Primary.Number;
         // Guide step depends only on the tone number and is shown in hint 5 as the number of seals
         // to advance.
         int guideStep = OracleCalculator.GuideOffset(kin.ToneNo);
@@ -132,7 +132,7 @@ public static class MayaLecturerKitContentBuilder
                 $"基準日からの日数の余りでキンを求め、閏日の方式で調整します。答えはキン{kin.Number}です。"),
             MakeQuiz("2",
                 $"キン{kin.Number}の太陽の紋章は？",
-                engine.Master.Seals.Select(s => s.Name).ToList(),
+                kit.Master.Seals.Select(s => s.Name).ToList(),
                 card.SealName, kin.Number,
                 $"（{kin.Number}−1）÷20の余り＋1＝{kin.SealNo}番目が{card.SealName}です。"),
             MakeQuiz("3",
