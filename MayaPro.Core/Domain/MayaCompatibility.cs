@@ -1,9 +1,9 @@
 namespace MayaPro.Core.Domain;
 
-/// <summary>궁합 점수: 종합·연애·일·우정·가족.</summary>
+/// <summary>相性スコア：総合・恋愛・仕事・友情・家族。</summary>
 public sealed record CompatibilityScores(int Overall, int Love, int Work, int Friendship, int Family);
 
-/// <summary>궁합 결과: 두 프로필 참조 + 판정값 + 점수.</summary>
+/// <summary>相性結果：2 人のプロファイル＋判定値＋スコア。</summary>
 public sealed record MayaCompatibility(
     MayaProfile A,
     MayaProfile B,

@@ -2,10 +2,10 @@ using FortuneKit.Domain;
 
 namespace MayaPro.Core.Domain;
 
-/// <summary>해석 입력 대상: 이름·생년월일·성별.</summary>
+/// <summary>鑑定の対象者：名前・生年月日・性別。</summary>
 public sealed record ReadingSubject(string DisplayName, DateOnly BirthDate, Gender Gender = Gender.Unknown);
 
-/// <summary>해석 결과: 대상 + 계산 번들 + 해석값 + 재현성 스탬프.</summary>
+/// <summary>鑑定結果：対象者＋計算結果＋解釈値＋再現用の流派 ID・版。</summary>
 public sealed record MayaProfile(
     ReadingSubject Subject,
     KinResolution Birth,

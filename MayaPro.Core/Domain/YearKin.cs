@@ -2,5 +2,5 @@ using FortuneKit.Domain;
 
 namespace MayaPro.Core.Domain;
 
-/// <summary>연령별 주기 kin.</summary>
+/// <summary>年齢ごとの周期 KIN。</summary>
 public sealed record YearKin(int Age, int Year, Kin Kin, bool IsGap);

@@ -8,7 +8,6 @@ namespace MayaPro.Core.Services;
 
 /// <summary>
 /// 参考：グレゴリオ暦→古典マヤ暦（長期暦・ツォルキン・ハアブ、GMT 584283）。
-/// 仕様は docs/spec-maya-calendar.md §4.4。
 /// </summary>
 public sealed class ClassicMayaConverter : IClassicMayaConverter
 {

@@ -10,9 +10,9 @@ using MayaPro.Core.Domain;
 namespace MayaPro.Core.Services;
 
 /// <summary>
-/// KIN（ツォルキン）計算。仕様は docs/spec-maya-calendar.md §3.2。
+/// KIN（ツォルキン）計算。
 /// 基準日からの通日差（2/29 は数えない）に 33 を足して 1..260 に折り返し、
-/// 閏年の 2/29・3 月はモードにより +1。基準 1987/7/26 は KIN 33。
+/// 閏年の 2/29・3 月はモードにより +1。基準 1987/7/26 は KIN 34。
 /// </summary>
 public sealed class KinCalculator : IKinCalculator
 {
@@ -54,9 +54,9 @@ public sealed class KinCalculator : IKinCalculator
         var standard = StrictNumber(date);
         // True only for 29 February and for days in March of a leap year. Every other date has one
         // reading, and alternate is null for it.
-        var isLeapDirectory = DateTime.IsLeapYear(date.Year)
+        var isLeapAffected = DateTime.IsLeapYear(date.Year)
             && (date.Month == 3 || (date.Month == 2 && date.Day == 29));
-        var adjusted = isLeapDirectory ? Wrap(standard + 1) : standard;
+        var adjusted = isLeapAffected ? Wrap(standard + 1) : standard;
 
         // JpStandard takes the shifted value as primary and keeps the unshifted one as alternate.
         // Any other mode swaps the two.
@@ -65,14 +65,14 @@ public sealed class KinCalculator : IKinCalculator
 
         return new KinResolution(
             FromNumber(primary),
-            isLeapDirectory ? FromNumber(alternate) : null,
+            isLeapAffected ? FromNumber(alternate) : null,
             mode,
-            isLeapDirectory,
+            isLeapAffected,
             IsOutsideLookupRange: date.Year < LookupFirstYear || date.Year > LookupLastYear);
     }
 
     /// <summary>
-    /// 日付→KIN の真値。基準日（KIN 33）からの通日差から、
+    /// 日付→KIN の真値。基準日（KIN 34）からの通日差から、
     /// その間の 2/29 の日数を除いて求める。
     /// </summary>
     public static int StrictNumber(DateOnly date)

@@ -9,7 +9,6 @@ namespace MayaPro.Core.Services;
 
 /// <summary>
 /// 生年 KIN から年ごとの KIN を数える。
-/// 仕様 docs/spec-maya-calendar.md §3.4。
 /// 0 歳 = 生年 KIN（解決結果の主たる KIN）、以後は各年の誕生日の KIN。
 /// 日本標準では閏年の 2/29・3 月の誕生日を +1 する。
 /// </summary>
@@ -42,7 +41,6 @@ public sealed class LifeCycleCalculator : ILifeCycleCalculator
             // February under any other policy. Every other birthday keeps its month and day.
             var effective = BirthdayIn(birthDate, year, policy);
             int number;
-            Kin kin;
             // Age 0 ignores policy and takes birth.Primary, so it always matches the reading
             // Resolve chose.
             if (age == 0)
@@ -59,7 +57,8 @@ public sealed class LifeCycleCalculator : ILifeCycleCalculator
                 number = birth.Mode == MayaPro.Core.Domain.LeapMode.JpStandard && moved ? standard % 260 + 1 : standard;
             }
 
-            kin = _kin.FromNumber(number);
+            var kin = _kin.FromNumber(number);
+
             result.Add(new YearKin(age, year, kin, kin.IsGap));
         }
 

@@ -82,7 +82,7 @@ public sealed class MayaEngine : IMayaEngine
     /// </summary>
     private static CompatibilityScores Score(KinRelation rel, ColorRelation c, ToneRelation t)
     {
-        static int Cl(int v) => Math.Clamp(v, 0, 100);
+        static int Clamp(int v) => Math.Clamp(v, 0, 100);
         // 基礎点：関係の点に色・音の加点を足す。
         int baseScore = rel switch
         {
@@ -99,7 +99,7 @@ public sealed class MayaEngine : IMayaEngine
             _ => 50,
         };
         // Worked case: Occult 82 plus complementary colour 6 and complementary tone 4 gives 92;
-        // the model theme adds 6 for 98, and the clamp keeps each score within 0 to 100.
+        // the love score adds 6 for 98, and the clamp keeps each score within 0 to 100.
         baseScore += c switch { ColorRelation.Same => 4, ColorRelation.Complement => 6, _ => 0 };
         baseScore += t switch { ToneRelation.Same => 3, ToneRelation.Complement => 4, _ => 0 };
 
@@ -109,16 +109,16 @@ public sealed class MayaEngine : IMayaEngine
 
         // Bonus returns the first table value listed for the relation, or 0 when it is not listed,
         // so such a theme equals the base score.
-        int model = baseScore + Bonus(rel,
+        int love = baseScore + Bonus(rel,
             (KinRelation.Occult, 6), (KinRelation.Antipode, 5), (KinRelation.Guide, 2));
-        int purpose = baseScore + Bonus(rel,
+        int work = baseScore + Bonus(rel,
             (KinRelation.Guide, 6), (KinRelation.Analog, 4), (KinRelation.SameWavespell, 4));
-        int fortune = baseScore + Bonus(rel,
+        int friendship = baseScore + Bonus(rel,
             (KinRelation.Analog, 6), (KinRelation.SameSeal, 4), (KinRelation.SameTone, 4));
-        int emotional = baseScore + Bonus(rel,
+        int family = baseScore + Bonus(rel,
             (KinRelation.SameColor, 4), (KinRelation.SameSeal, 3), (KinRelation.Guide, 3));
 
-        return new CompatibilityScores(Cl(baseScore), Cl(model), Cl(purpose), Cl(fortune), Cl(emotional));
+        return new CompatibilityScores(Clamp(baseScore), Clamp(love), Clamp(work), Clamp(friendship), Clamp(family));
     }
 
     public KinResolution DailyKin(DateOnly date, LeapMode mode = LeapMode.JpStandard)
@@ -130,7 +130,8 @@ public sealed class MayaEngine : IMayaEngine
         int days = DateTime.DaysInMonth(year, month);
         // curWave starts at 0, which no wavespell number can be since numbers index the master
         // from 1, so day 1 always opens a run and Flush skips the empty one.
-        int curWave = 0; int curSeal = 0; DateOnly from = default!; DateOnly last = default!;
+        int curWave = 0; int curSeal = 0; DateOnly from = default; DateOnly last = default;
+
         int count = 0; int gaps = 0;
         void Flush() { if (count > 0) result.Add(new MonthWave(curWave, curSeal, from, last, count, gaps)); }
         for (int d = 1; d <= days; d++)

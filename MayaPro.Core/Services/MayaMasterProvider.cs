@@ -37,27 +37,27 @@ public sealed class MayaMasterProvider : IMayaMasterProvider
         // Columns are looked up by header name. A missing column throws KeyNotFoundException, and
         // ParseColor throws on any colour outside its four labels.
         Seals = EmbeddedCsv.ReadRows(asm, "seals.csv").Select(r => new Seal(
-                I(r["no"]), r["name"], r["reading"], ParseColor(r["color"]), r["keyword"],
+                ParseInt(r["no"]), r["name"], r["reading"], ParseColor(r["color"]), r["keyword"],
                 r["nature"], r["person"], r["strength"], r["caution"]))
             .ToArray();
         Tones = EmbeddedCsv.ReadRows(asm, "tones.csv").Select(r => new Tone(
-                I(r["no"]), r["name"], r["keyword"], r["phase"]))
+                ParseInt(r["no"]), r["name"], r["keyword"], r["phase"]))
             .ToArray();
         Castles = EmbeddedCsv.ReadRows(asm, "castles.csv").Select(r => new Castle(
-                I(r["no"]), r["color"], r["direction"], r["theme"]))
+                ParseInt(r["no"]), r["color"], r["direction"], r["theme"]))
             .ToArray();
         Wavespells = EmbeddedCsv.ReadRows(asm, "wavespells.csv").Select(r => new Wavespell(
-                I(r["no"]), I(r["start_kin"]), I(r["seal_no"])))
+                ParseInt(r["no"]), ParseInt(r["start_kin"]), ParseInt(r["seal_no"])))
             .ToArray();
         // Sorted here so that GapKins is ascending whatever order the CSV uses.
         GapKins = EmbeddedCsv.ReadRows(asm, "gap_kins.csv")
-            .Select(r => I(r["kin"])).OrderBy(x => x).ToArray();
+            .Select(r => ParseInt(r["kin"])).OrderBy(x => x).ToArray();
 
         // Each key is a year, and its value holds columns m1..m12 in month order. ToDictionary
         // throws if a year appears twice.
         LookupTable = EmbeddedCsv.ReadRows(asm, "lookup_table_1910_2065.csv")
-            .ToDictionary(r => I(r["year"]),
-                r => (IReadOnlyList<int>)Enumerable.Range(1, 12).Select(m => I(r["m" + m])).ToArray());
+            .ToDictionary(r => ParseInt(r["year"]),
+                r => (IReadOnlyList<int>)Enumerable.Range(1, 12).Select(m => ParseInt(r["m" + m])).ToArray());
 
         // 取り違え混入は取得時に明瞭に失敗させる(画面・集計に不正行を流さない)。
         var check = Validate(this);
@@ -134,7 +134,7 @@ public sealed class MayaMasterProvider : IMayaMasterProvider
         // 156 is the number of years from 1910 to 2065 inclusive. The loop below then checks that
         // each of those years is present and has 12 values in 0..259.
         if (p.LookupTable.Count != 156) err.Add($"lookup_table: 年数 {p.LookupTable.Count} (期待 156)");
-        for (int y = 1910; y <= 2065; y++)
+        for (int y = KinCalculator.LookupFirstYear; y <= KinCalculator.LookupLastYear; y++)
         {
             if (!p.LookupTable.TryGetValue(y, out var r) || r.Count != 12 ||
                 r.Any(v => v < 0 || v > 259))
@@ -147,7 +147,7 @@ public sealed class MayaMasterProvider : IMayaMasterProvider
     /// Parses with the invariant culture, so the result does not depend on the machine's locale.
     /// Any text that is not an integer throws FormatException.
     /// </summary>
-    private static int I(string s) => int.Parse(s, CultureInfo.InvariantCulture);
+    private static int ParseInt(string s) => int.Parse(s, CultureInfo.InvariantCulture);
 
     private static Domain.Color ParseColor(string s) => s switch
     {

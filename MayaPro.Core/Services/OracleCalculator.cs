@@ -7,7 +7,7 @@ using MayaPro.Core.Domain;
 namespace MayaPro.Core.Services;
 
 /// <summary>
-/// オラクル（対応KIN 4種）計算。仕様は docs/spec-maya-calendar.md §3.3。
+/// オラクル（対応KIN 4種）計算。
 /// 21×14 の（印,調）→KIN 逆引き表で引く。
 /// </summary>
 public sealed class OracleCalculator : IOracleCalculator
