@@ -1,6 +1,6 @@
 /*
  * Holds display-side types for the reading tool: immutable rows and board marks for views, a card
- * summary helper, and enums for editions, screens and themes. The rule label tables pair each
+ * summary helper, and enums for screens and themes. The rule label tables pair each
  * on-screen text with its LeapMode or Feb29Policy value. Pickers show Labels, write the choice
  * back through Parse, and show the current setting through LabelOf.
  */
@@ -29,7 +29,7 @@ namespace MayaPro.Presentation.Models
         public static string Summary(this MayaKinCard c) => $"{c.KinLabel}　{c.SealName}　{c.ToneLabel}";
     }
 
-    /// <summary>計算宗派の方式名を、選択肢から取り出すための補助。</summary>
+    /// <summary>計算流派の方式名を、選択肢から取り出すための補助。</summary>
     public static class RuleSetAxisLabels
     {
         /// <summary>

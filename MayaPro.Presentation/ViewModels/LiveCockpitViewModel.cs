@@ -129,18 +129,18 @@ public sealed partial class LiveCockpitViewModel : ObservableObject
         {
             // The null-forgiving operators here and on _settings hold because HasReading was just
             // checked.
-            var document_ = _document!;
-            var overview = document_.Overview;
-            CustomerName = document_.Subject.DisplayName;
-            BirthLine = $"{RationaleLabels.DateLabel(document_.Subject.BirthDate)}生まれ・{overview.Birth.KinLabel}　{overview.Birth.SealName}・{overview.Birth.ToneLabel}（{overview.Birth.ColorName}）{(overview.Birth.IsGap ? "・黒キン" : "")}　{overview.LeapModeLabel}";
-            OracleLine = string.Join("　", document_.Oracle.Points.Select(p => $"{p.RoleLabel}＝{p.Card.KinLabel}（{p.Card.SealName}）"));
+            var reading = _document!;
+            var overview = reading.Overview;
+            CustomerName = reading.Subject.DisplayName;
+            BirthLine = $"{RationaleLabels.DateLabel(reading.Subject.BirthDate)}生まれ・{overview.Birth.KinLabel}　{overview.Birth.SealName}・{overview.Birth.ToneLabel}（{overview.Birth.ColorName}）{(overview.Birth.IsGap ? "・黒キン" : "")}　{overview.LeapModeLabel}";
+            OracleLine = string.Join("　", reading.Oracle.Points.Select(p => $"{p.RoleLabel}＝{p.Card.KinLabel}（{p.Card.SealName}）"));
 
             var today = NowProvider();
             // Dates outside the supported range skip the snapshot entirely, and all three period
             // lines get the same out-of-range message.
             if (MayaToolsKit.InRange(today))
             {
-                var snapshot = MayaCockpitSnapshotBuilder.Build(document_.Profile, _settings!, today);
+                var snapshot = MayaCockpitSnapshotBuilder.Build(reading.Profile, _settings!, today);
                 ThisYearLine = $"{snapshot.Age}歳の年回りキンは{snapshot.YearKin.KinLabel}（{snapshot.YearKin.SealName}・{snapshot.YearKin.ToneLabel}）。" +
                                $"出生キンとの関係：{snapshot.YearRelationLabel}。{(snapshot.YearKin.IsGap ? "黒キンの年です。" : "")}";
                 ThisMonthLine = $"{snapshot.MonthLabel}の主波は{snapshot.MonthMainWaveLabel}。出生オラクルとの関係：{snapshot.MonthMainRelationLabel}。";

@@ -64,10 +64,10 @@ public static class MailDraftBuilder
             .Where(s => !ExcludedKeywords.Any(k => s.Heading.Contains(k, StringComparison.Ordinal)))
             .ToList();
 
-        var target = targetChars;
         // For a target of 1000 the window is 850 to 1150; a target of zero gives 0 and 0.
-        var lowerBound = (int)Math.Floor(target * 0.85);
-        var upperBound = (int)Math.Ceiling(target * 1.15);
+        var lowerBound = (int)Math.Floor(targetChars * 0.85);
+        var upperBound = (int)Math.Ceiling(targetChars * 1.15);
+
 
         var usedIndex = new HashSet<int>();
         var total = 0;

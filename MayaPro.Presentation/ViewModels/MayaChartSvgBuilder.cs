@@ -37,7 +37,8 @@ public static class MayaChartSvgBuilder
     /// </summary>
     private const string TodayStroke = "#0E7C86";
 
-    /// <summary>Notebook frames 1–4 as SVG strings (board, oracle, life cycle, and an empty fourth slot).</summary>
+    /// <summary>The four report chart slots as SVG strings (board, oracle, life cycle, and an empty fourth slot).</summary>
+
     public static IReadOnlyList<string> Build(ChartPresenter p) =>
         [
             TzolkinBoardSvg(p),
@@ -256,10 +257,10 @@ public static class MayaChartSvgBuilder
             svg.Append($"<rect x='{F(x)}' y='{F(y)}' width='8' height='{F(CardHeight)}' fill='{ChartLabels.ColorTint(card.ColorName)}' stroke='{ChartLabels.ColorStrong(card.ColorName)}' stroke-width='0.6'/>");
             string roleText = point.RoleLabel + (string.IsNullOrEmpty(point.AliasLabel) ? "" : $"（{point.AliasLabel}）");
             // 黒キンのカードは右上のバッジの分だけ役の文字幅を狭める。
-            double nameW = card.IsGap ? 122 : 184;
+            double roleWidth = card.IsGap ? 122 : 184;
             // A gap card leaves 122 units for the role so the text does not run under the 54-unit
             // badge at the card's right edge; other cards allow 184.
-            double roleSize = FitFont(roleText, nameW, 12, 8);
+            double roleSize = FitFont(roleText, roleWidth, 12, 8);
             Text(svg, x + 18, y + 22, roleText, roleSize, Ink, null, true);
             if (card.IsGap)
             {
@@ -396,7 +397,7 @@ public static class MayaChartSvgBuilder
         const double Cx = 310, Cy = 330, OuterR = 236, InnerR = 160;
 
         (double X, double Y) PointOf(MayaLifetimeRow row) =>
-            row.Age >= 104 ? (Cx, Cy) : SpiralPoint(Cx, Cy, row.Age < 52 ? OuterR : InnerR, row.Age % 52);
+            row.Age >= MayaLifetimeComposer.MaxAge ? (Cx, Cy) : SpiralPoint(Cx, Cy, row.Age < 52 ? OuterR : InnerR, row.Age % 52);
 
         // PointOf puts age 60 on the inner ring at index 8, and any age of 104 or more at the
         // centre. The legend starts at y 606, below the outer ring's bottom at 566 and its age
@@ -441,7 +442,7 @@ public static class MayaChartSvgBuilder
         {
             // Every fourth age gets a label at radius 253 outside the outer ring or 145 inside the
             // inner ring; the centre point gets no label here.
-            if (row.Age >= 104 || row.Age % 4 != 0) continue;
+            if (row.Age >= MayaLifetimeComposer.MaxAge || row.Age % 4 != 0) continue;
             bool outer = row.Age < 52;
             (double lx, double ly) = SpiralPoint(Cx, Cy, outer ? 253 : 145, row.Age % 52);
             Text(svg, lx, ly + 3.2, row.Age.ToString(CultureInfo.InvariantCulture), 8.5, Sub, "middle");
@@ -462,7 +463,7 @@ public static class MayaChartSvgBuilder
             int direction = outer ? 1 : -1;
             double labelX = px + direction * dx / length * 40;
             double labelY = py + direction * dy / length * 40;
-            if (current.Age >= 104)
+            if (current.Age >= MayaLifetimeComposer.MaxAge)
             {
                 labelX = Cx;
                 labelY = 304;

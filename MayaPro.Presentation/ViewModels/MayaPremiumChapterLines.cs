@@ -76,7 +76,8 @@ public static class MayaPremiumChapterLines
         // Age 104 is excluded because the note places it at the centre as the end of both rounds,
         // so only ages 0 to 103 are counted; an empty result yields the "none" text instead of an
         // empty join.
-        var gapAges = lifetime.Rows.Where(r => r.IsGap && r.Age < 104).Select(r => r.Age).ToList();
+        var gapAges = lifetime.Rows.Where(r => r.IsGap && r.Age < MayaLifetimeComposer.MaxAge)
+.Select(r => r.Age).ToList();
         lines.Add(new ReadingLineDto(note, "黒キンの年",
             gapAges.Count == 0 ? "なし" : $"{gapAges.Count}回",
             gapAges.Count == 0 ? "この2周に黒キンの年は巡りません。" : string.Join("・", gapAges.Select(age => $"{age}歳"))));
@@ -122,10 +123,10 @@ public static class MayaPremiumChapterLines
         {
             // Seals are indexed by SealNo minus one, so SealNo must run from 1 and the master list
             // must be in number order; SealNo 20 reads Seals[19].
-            var card = master.Seals[role.Card.SealNo - 1];
+            var seal = master.Seals[role.Card.SealNo - 1];
             lines.Add(new ReadingLineDto("紋章ガイド詳細", role.RoleLabel + "（" + role.Card.KinLabel + "）",
-                $"{card.Name}（{card.Reading}）・{RationaleLabels.ColorName(card.Color)}",
-                $"キーワード「{card.Keyword}」。{card.Nature}\n人物像：{card.Person}\n強み：{card.Strength}\n気をつけたい点：{card.Caution}"));
+                $"{seal.Name}（{seal.Reading}）・{RationaleLabels.ColorName(seal.Color)}",
+                $"キーワード「{seal.Keyword}」。{seal.Nature}\n人物像：{seal.Person}\n強み：{seal.Strength}\n気をつけたい点：{seal.Caution}"));
         }
 
         if (PremiumReadingLibrary.Enabled)

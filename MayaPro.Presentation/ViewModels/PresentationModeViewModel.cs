@@ -102,7 +102,7 @@ public sealed partial class PresentationModeViewModel : ObservableObject
     }
 
     /// <summary>
-    /// 呼出側から現在の読取りを渡す。プレミアム版でなければ保持しない。
+    /// 呼出側から現在の鑑定を渡す。プレミアム版でなければ保持しない。
     /// </summary>
     public void SetReading(MayaReadingDocument document, MayaProfileSettings settings)
     {
@@ -130,15 +130,15 @@ public sealed partial class PresentationModeViewModel : ObservableObject
             return;
         }
 
-        MayaReadingDocument d = _document;
-        MayaOverviewSection o = d.Overview;
-        MayaKinCard birth = o.Birth;
+        MayaReadingDocument document = _document;
+        MayaOverviewSection overview = document.Overview;
+        MayaKinCard birth = overview.Birth;
         BirthHeadline = $"{birth.KinLabel}　{birth.SealName}・{birth.ToneLabel}";
         IsGapBirth = birth.IsGap;
         BirthDetail = $"色は{birth.ColorName}／{birth.WavespellLabel}／{birth.CastleLabel}"
-            + (birth.IsGap ? "／黒キン" : "") + "／" + o.LeapModeLabel;
+            + (birth.IsGap ? "／黒キン" : "") + "／" + overview.LeapModeLabel;
         // Adds one row per point, in the document's order.
-        foreach (MayaOraclePoint point in d.Oracle.Points)
+        foreach (MayaOraclePoint point in document.Oracle.Points)
         {
             OracleRows.Add(new PresentationOracleRow(
                 point.AliasLabel is null ? point.RoleLabel : point.RoleLabel + "（" + point.AliasLabel + "）",
@@ -159,7 +159,7 @@ public sealed partial class PresentationModeViewModel : ObservableObject
 
         // The snapshot depends on the profile, settings and date. It supplies the age, the year
         // kin, the month wave and today's kin, each with its relation label.
-        MayaCockpitSnapshot cockpit = MayaCockpitSnapshotBuilder.Build(d.Profile, _settings, today);
+        MayaCockpitSnapshot cockpit = MayaCockpitSnapshotBuilder.Build(document.Profile, _settings, today);
         IsGapYear = cockpit.YearKin.IsGap;
         YearHeadline = $"{cockpit.Age}歳の年回りキン　{cockpit.YearKin.KinLabel}　{cockpit.YearKin.SealName}・{cockpit.YearKin.ToneLabel}";
         YearDetail = $"出生キンとの関係：{cockpit.YearRelationLabel}。"

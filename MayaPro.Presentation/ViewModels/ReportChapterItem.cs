@@ -6,7 +6,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace MayaPro.Presentation.ViewModels;
 
-/// <summary>依頼書の章目次の1行。オンオフは任意章のみ可能（固定章はIsFixedが真）。</summary>
+/// <summary>鑑定書の章目次の1行。オンオフは任意章のみ可能（固定章はIsFixedが真）。</summary>
 public sealed partial class ReportChapterItem : ObservableObject
 {
     [ObservableProperty]

@@ -141,7 +141,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         ? MayaChartSvgBuilder.CompatibilitySvg(d)
         : null;
 
-    /// <summary>相手方：人（サイド）で選んだ2人目を優先（無ければ相手側にいない先頭）。</summary>
+    /// <summary>相手方：Bさんで選んだ2人目を優先（無ければAさん以外の先頭）。</summary>
     private CustomerListItem? ResolveCompatibilityPartner() =>
         SelectedCompatibilityCustomerB
         ?? Customers.FirstOrDefault(c => c.CustomerId != SelectedCustomer?.CustomerId);
@@ -859,7 +859,8 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         RefreshTodayKin();
     }
 
-    /// <summary>マスタ対応表（太陽の紋章20／銀河の音13／黒キン53／城5／波グニ）を作り直す。</summary>
+    /// <summary>マスタ対応表（太陽の紋章20／銀河の音13／黒キン52／城5／ウェイブスペル20）を作り直す。</summary>
+
     private void RebuildMasterRows()
     {
         MasterRows = MasterCatalog.BuildMasterRows(CurrentSelectedProfile());
@@ -1065,8 +1066,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
 
         try
         {
-            var document = await Task.Run(() => _readingComposer.Compose(request));
-            ApplyDocument(document);
+            ApplyDocument(await Task.Run(() => _readingComposer.Compose(request)));
 
             // History is saved only for a selected customer outside trial. Saving failures are
             // swallowed and still count as a successful reading.
@@ -1319,10 +1319,9 @@ public partial class ShellViewModel : FortuneShellViewModelBase
                 // The first document that composes becomes the reference that later rows are
                 // compared against.
                 reference ??= comparedDocument;
-                var overview = comparedDocument.Overview;
                 RuleSetComparisonRows.Add(new RuleSetComparisonRow(
                     profile.DisplayName,
-                    overview.Birth.Summary(),
+                    comparedDocument.Overview.Birth.Summary(),
                     comparedDocument.YearFortune.YearCard.Summary(),
                     comparedDocument.DayFortune.DayCard.Summary(),
                     DiffMemo(reference, comparedDocument, profile)));
@@ -1347,29 +1346,29 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     /// Compares the birth, year and base-date kin numbers with the reference. For example, a
     /// differing birth kin only gives the standard-difference prefix followed by that single item.
     /// </summary>
-    private static string DiffMemo(MayaReadingDocument reference, MayaReadingDocument d, MayaProfileSettings profile)
+    private static string DiffMemo(MayaReadingDocument reference, MayaReadingDocument compared, MayaProfileSettings profile)
     {
         // Reference identity marks the first row, so it receives the baseline note instead of a
         // difference list.
-        if (ReferenceEquals(reference, d))
+        if (ReferenceEquals(reference, compared))
         {
             return "基準の条件（日本標準方式）";
         }
 
         var diffs = new List<string>();
-        if (d.Overview.Birth.KinNumber != reference.Overview.Birth.KinNumber)
+        if (compared.Overview.Birth.KinNumber != reference.Overview.Birth.KinNumber)
         {
-            diffs.Add($"出生キンが{reference.Overview.Birth.KinLabel}→{d.Overview.Birth.KinLabel}");
+            diffs.Add($"出生キンが{reference.Overview.Birth.KinLabel}→{compared.Overview.Birth.KinLabel}");
         }
 
-        if (d.YearFortune.YearCard.KinNumber != reference.YearFortune.YearCard.KinNumber)
+        if (compared.YearFortune.YearCard.KinNumber != reference.YearFortune.YearCard.KinNumber)
         {
-            diffs.Add($"年回りキンが{reference.YearFortune.YearCard.KinLabel}→{d.YearFortune.YearCard.KinLabel}");
+            diffs.Add($"年回りキンが{reference.YearFortune.YearCard.KinLabel}→{compared.YearFortune.YearCard.KinLabel}");
         }
 
-        if (d.DayFortune.DayCard.KinNumber != reference.DayFortune.DayCard.KinNumber)
+        if (compared.DayFortune.DayCard.KinNumber != reference.DayFortune.DayCard.KinNumber)
         {
-            diffs.Add($"基準日のキンが{reference.DayFortune.DayCard.KinLabel}→{d.DayFortune.DayCard.KinLabel}");
+            diffs.Add($"基準日のキンが{reference.DayFortune.DayCard.KinLabel}→{compared.DayFortune.DayCard.KinLabel}");
         }
 
         return diffs.Count == 0
@@ -1483,7 +1482,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             ChartLabels.GenderLabel(gender),
             "未実行");
 
-        var persisted = false;
+        var saveFailed = false;
         try
         {
             var detail = _createCustomer.ExecuteAsync(new CreateCustomerRequest(
@@ -1502,7 +1501,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         {
             // On failure the flag stops the failure message from being overwritten below, and the
             // item keeps its time-based id.
-            persisted = true;
+            saveFailed = true;
             StatusMessage = $"DB保存に失敗したため一覧のみへ追加しました: {ex.Message}";
         }
 
@@ -1514,7 +1513,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         NewCustomerDisplayName = string.Empty;
         NewCustomerKana = string.Empty;
         NewCustomerMemo = string.Empty;
-        if (!persisted)
+        if (!saveFailed)
         {
             StatusMessage = $"顧客「{item.DisplayName}」を登録しました。";
         }
@@ -1964,7 +1963,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
                     compatibility,
                     subjectKey,
                     Path.GetTempPath(),
-                    new[] { string.Empty, string.Empty, string.Empty, MayaChartSvgBuilder.CompatibilitySvg(compatibility)! },
+                    new[] { string.Empty, string.Empty, string.Empty, MayaChartSvgBuilder.CompatibilitySvg(compatibility) },
                     IsTrial,
                     this.CurrentProfile(),
                     this.SelectedDesignThemeId);
@@ -2120,26 +2119,26 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             return;
         }
 
-        var defaultDirectory = PdfSaveFolderDisplay;
+        var outputDirectory = PdfSaveFolderDisplay;
         if (AskPdfLocationEachTime)
         {
-            var chosen = SaveLocationPicker.PickFolder("PDF鑑定書の保存先を選択", defaultDirectory);
+            var chosen = SaveLocationPicker.PickFolder("PDF鑑定書の保存先を選択", outputDirectory);
             if (chosen is null)
             {
                 PdfStatusMessage = "PDF作成をキャンセルしました（保存先が選択されていません）。";
                 return;
             }
 
-            defaultDirectory = chosen;
+            outputDirectory = chosen;
         }
 
         // 使う保存先を覚える。中止したときは設定を書き換えない。
-        PdfSaveFolder = defaultDirectory;
-        AppState.SetLastPdfFolder(defaultDirectory);
+        PdfSaveFolder = outputDirectory;
+        AppState.SetLastPdfFolder(outputDirectory);
 
         try
         {
-            request = request with { OutputDirectory = defaultDirectory };
+            request = request with { OutputDirectory = outputDirectory };
             var result = await _exportPdf.ExecuteAsync(request);
             PdfStatusMessage = $"{result.Message}\n{result.OutputPath}";
             StatusMessage = result.Message;
@@ -2453,7 +2452,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
                 return "鑑定を実行すると、人生スパイラルが表示されます。";
             }
 
-            var gapYears = _lifeSpiralRows.Count(r => r.IsGap && r.Age < 104);
+            var gapYears = _lifeSpiralRows.Count(r => r.IsGap && r.Age < MayaLifetimeComposer.MaxAge);
             var current = _lifeSpiralRows.FirstOrDefault(r => r.IsCurrent);
             var tail = current is null
                 ? string.Empty
