@@ -36,7 +36,7 @@ public sealed class FamilyMatrixPdfExporter : IFamilyMatrixPdfExporter
         ToolsPdfCommon.Validate(request.FamilyName, request.OutputDirectory);
         // Counts outside 3..6 throw. With 2 or 7 members, for example, the message reports the
         // count that was given.
-        if (request.Members.Count is < 3 or > 6)
+        if (request.Members.Count is < FamilyMatrixLimits.MinMembers or > FamilyMatrixLimits.MaxMembers)
             throw new ArgumentOutOfRangeException(nameof(request),
                 $"家族相性マトリクスは3〜6名に対応しています（{request.Members.Count}名が指定されました）。");
 
@@ -317,13 +317,13 @@ public sealed class FamilyMatrixPdfExporter : IFamilyMatrixPdfExporter
                     // The header and the column layout assume exactly 12 year cells per row. Cells
                     // fill the table in sequence, so a row with a different count would shift
                     // every later cell.
-                    for (var i = 0; i < 12; i++) cd.RelativeColumn();
+                    for (var i = 0; i < MayaFamilyMatrixBuilder.TimelineYears; i++) cd.RelativeColumn();
                 });
                 table.Header(h =>
                 {
                     h.Cell().Background(p.Navy).Padding(4).Text("お名前").FontSize(7.8f).SemiBold()
                         .FontColor(Colors.White);
-                    for (var i = 0; i < 12; i++)
+                    for (var i = 0; i < MayaFamilyMatrixBuilder.TimelineYears; i++)
                         h.Cell().Background(p.Navy).Padding(3).AlignCenter()
                             .Text((fromYear + i).ToString())
                             .FontSize(7f).FontColor(Colors.White);

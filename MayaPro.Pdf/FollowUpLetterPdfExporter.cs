@@ -39,7 +39,7 @@ public sealed class FollowUpLetterPdfExporter : IFollowUpLetterPdfExporter
 
         var document = Document.Create(container =>
         {
-            V3PdfCommon.PlainPage(container, ctx, column =>
+            PlainPagePdfCommon.PlainPage(container, ctx, column =>
             {
                 PdfReportComponents.AddHeading(column, ctx, "今月のお便り", $"{request.CustomerName} 様　{DateTime.Now:yyyy年M月}");
 
@@ -106,8 +106,8 @@ public sealed class FollowUpLetterPdfExporter : IFollowUpLetterPdfExporter
 
         // The customer name is made file-safe and then given a timestamp down to the second, and
         // the whole name is sanitised once more with the fixed suffix included.
-        var safeName = PdfReportComponents.MakeSafeFileName($"{ToolsPdfCommon.SafeName(request.CustomerName)}_{DateTime.Now:yyyyMMdd_HHmmss}_今月のお便り.pdf");
-        var pathPdf = Path.Combine(request.OutputDirectory, safeName);
+        var fileName = PdfReportComponents.MakeSafeFileName($"{ToolsPdfCommon.SafeName(request.CustomerName)}_{DateTime.Now:yyyyMMdd_HHmmss}_今月のお便り.pdf");
+        var pathPdf = Path.Combine(request.OutputDirectory, fileName);
         document.GeneratePdf(pathPdf);
 
         // Page count and size are both read from the written file, so the result describes what is

@@ -91,7 +91,7 @@ public sealed class LecturerKitPdfExporter
         bool isAnswerHalf)
     {
         var palette = context.Palette;
-        V3PdfCommon.PlainPage(container, context, column =>
+        PlainPagePdfCommon.PlainPage(container, context, column =>
         {
             PdfReportComponents.AddHeading(column, context,
                 "マヤ暦（ツォルキン）\u3000講師キット",
@@ -124,7 +124,7 @@ public sealed class LecturerKitPdfExporter
             // directions on the worksheet.
             column.Item().PaddingTop(30)
                 .Background(palette.Washi)
-                .Border(1f, 0).BorderColor(palette.Line)
+                .Border(1f, Unit.Point).BorderColor(palette.Line)
                 .Padding(10)
                 .Text(isAnswerHalf
                     ? "この解答編は講師の採点用です。受講生にお渡しの際は、答え合わせの段階でご利用ください。"
@@ -143,7 +143,7 @@ public sealed class LecturerKitPdfExporter
         bool reveal)
     {
         var palette = context.Palette;
-        V3PdfCommon.PlainPage(container, context, column =>
+        PlainPagePdfCommon.PlainPage(container, context, column =>
         {
             PdfReportComponents.AddHeading(column, context,
                 "出生キン\u3000穴埋めシート",
@@ -157,8 +157,8 @@ public sealed class LecturerKitPdfExporter
                 table.ColumnsDefinition(cd => { cd.ConstantColumn(170); cd.RelativeColumn(); });
                 table.Header(h =>
                 {
-                    V3PdfCommon.HeaderCell(h, palette, "項目", 9.5f);
-                    V3PdfCommon.HeaderCell(h, palette, "値", 9.5f);
+                    PlainPagePdfCommon.HeaderCell(h, palette, "項目", 9.5f);
+                    PlainPagePdfCommon.HeaderCell(h, palette, "値", 9.5f);
                 });
                 for (int i = 0; i < request.Fields.Count; i++)
                 {
@@ -170,15 +170,15 @@ public sealed class LecturerKitPdfExporter
                         .BorderBottom(0.8f).BorderColor(palette.Line)
                         .Padding(6).Text(field.Label).FontSize(10).SemiBold();
                     // 伏せた箇所はアンダーラインの空欄表記。解答編では同じ欄に答えを表示する。
-                    bool showAnswer = field.IsMasked && !reveal;
-                    // When showAnswer is true the cell prints the underscore blank, which happens
+                    bool showBlank = field.IsMasked && !reveal;
+                    // When showBlank is true the cell prints the underscore blank, which happens
                     // only for masked fields on the worksheet; unmasked fields show their answer
                     // in both halves as clues, and masked fields show theirs in the answer
                     // edition, coloured Enji.
                     table.Cell().Background(bg)
                         .BorderBottom(0.8f).BorderColor(palette.Line)
                         .Padding(6)
-                        .Text(showAnswer ? "\u3000\u3000＿＿＿＿＿＿\u3000\u3000" : field.Answer)
+                        .Text(showBlank ? "\u3000\u3000＿＿＿＿＿＿\u3000\u3000" : field.Answer)
                         .FontSize(10.5f).SemiBold()
                         .FontColor(field.IsMasked && reveal ? palette.Enji : palette.Ink);
                 }
@@ -196,7 +196,7 @@ public sealed class LecturerKitPdfExporter
         // both halves they stay parallel.
         if (request.HintSteps.Count == 0) return;
         var palette = context.Palette;
-        V3PdfCommon.PlainPage(container, context, column =>
+        PlainPagePdfCommon.PlainPage(container, context, column =>
         {
             PdfReportComponents.AddHeading(column, context,
                 reveal ? "計算のなぜ\u3000解説" : "計算のなぜ\u3000ヒント",
@@ -234,7 +234,7 @@ public sealed class LecturerKitPdfExporter
         // Skipped entirely when there is no quiz, as the hint page is.
         if (request.Quiz.Count == 0) return;
         var palette = context.Palette;
-        V3PdfCommon.PlainPage(container, context, column =>
+        PlainPagePdfCommon.PlainPage(container, context, column =>
         {
             PdfReportComponents.AddHeading(column, context,
                 reveal ? "練習問題\u3000解答" : "練習問題",

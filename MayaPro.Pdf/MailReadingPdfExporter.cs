@@ -27,7 +27,7 @@ public sealed class MailReadingPdfExporter : IMailReadingPdfExporter
 
         var document = Document.Create(container =>
         {
-            V3PdfCommon.PlainPage(container, ctx, column =>
+            PlainPagePdfCommon.PlainPage(container, ctx, column =>
             {
                 PdfReportComponents.AddHeading(column, ctx, "メール鑑定", $"{request.CustomerName} 様　{request.CategoryLabel}（目安 {request.TargetChars}字）");
                 if (!string.IsNullOrWhiteSpace(request.Greeting))

@@ -42,9 +42,9 @@ public sealed class MayaDiffPdfExporter : IMayaDiffPdfExporter
             // omitted it adds a sentence saying that the 10 events nearest today are listed and
             // the 3 older ones are left out.
             AddEventsPage(container, c, name, "月運の波の切替わり",
-                $"13日ごとのウェイブスペルの区切り（今日から{90}日先まで）" +
+                $"13日ごとのウェイブスペルの区切り（今日から{MayaDiffBuilder.UpcomingWaveDays}日先まで）" +
                     (data.OmittedWaveEvents > 0
-                        ? $"。前回の鑑定日から今日までは、今日に近い直近{10}件を載せています（古い{data.OmittedWaveEvents}件は省略）"
+                        ? $"。前回の鑑定日から今日までは、今日に近い直近{MayaDiffBuilder.MaxSinceLastWaveEvents}件を載せています（古い{data.OmittedWaveEvents}件は省略）"
                         : ""),
                 data.WaveEvents, "この期間に、波の切替わりはありません。");
             AddDayPage(container, c, name, data);
@@ -151,7 +151,7 @@ public sealed class MayaDiffPdfExporter : IMayaDiffPdfExporter
         ToolsPdfCommon.AddPage(container, c, name, column =>
         {
             PdfReportComponents.AddHeading(column, c, "日運のキンの切替わり",
-                $"基準日から{14}日間の、日ごとのキンと出生キンとの関係");
+                $"基準日から{MayaDiffBuilder.UpcomingDayCount}日間の、日ごとのキンと出生キンとの関係");
             // Gap days get a ● after the kin label. "（オラクル）" is appended to the relation only for
             // oracle days whose role is not "運命".
             ToolsPdfCommon.DataTable(column, c,

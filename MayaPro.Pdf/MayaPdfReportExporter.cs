@@ -48,7 +48,8 @@ public sealed class MayaPdfReportExporter : IReadingReportExporter, IReadingRepo
     /// <summary>
     /// Label and width pairs for the 52-year table; a width of 0 becomes a relative column that
     /// takes the remaining width. The order must match LifeCyclePages, which puts the row label
-    /// first and then the pipe-separated value parts in sequence.
+    /// first and then the pipe-separated value parts in order, the colour part skipped.
+
     /// </summary>
     private static readonly (string Label, float Width)[] LifeColumns =
     [
@@ -313,7 +314,7 @@ public sealed class MayaPdfReportExporter : IReadingReportExporter, IReadingRepo
         [
             new ChapterDescriptor("overview-table", d => TablePage(d, c, name, "出生キンの概要", "紋章・音・色・波・城・黒キンと採用した閏日方式", r, "概要")),
             new ChapterDescriptor("overview-reading", d => Narrative(d, c, name, t, "概要の読み", "紋章と音が示す基本の性質", "概要の読み")),
-            new ChapterDescriptor("tzolkin-board", d => FigurePage(d, r, c, name, 0, "ツォルキン盤", "260日の暦の中での位置", 420)),
+            new ChapterDescriptor("tzolkin-board", d => FigurePage(d, r, c, name, MayaPdfContract.ChartTzolkin, "ツォルキン盤", "260日の暦の中での位置", 420)),
             new ChapterDescriptor("oracle", d => OraclePage(d, r, c, name, "オラクル5点", "運命・ガイド・類似・反対・神秘の5つのキン", withReading: true)),
             new ChapterDescriptor("oracle-reading", d => { Narrative(d, c, name, t, "オラクルの読み", "5つのキンの関係から見る力の使い方", "オラクルの読み"); Narrative(d, c, name, t, "オラクルの深読み", "ガイド・類似・反対・神秘の紋章の読み方", "オラクルの深読み："); }),
             new ChapterDescriptor("themes", d => { Narrative(d, c, name, t, "テーマ別の鑑定", "総合・恋愛・結婚・仕事・対人・金運・健康", "テーマ別："); Narrative(d, c, name, t, "紋章の深読み", "出生キンの紋章を、分野ごとに掘り下げる", "紋章の深読み："); Narrative(d, c, name, t, "出生キンの深読み", "ウェイブスペル・城・音の段階・黒キンを掘り下げる", "出生キンの深読み："); }),
@@ -397,7 +398,7 @@ public sealed class MayaPdfReportExporter : IReadingReportExporter, IReadingRepo
                 Narrative(d, c, name, t, "紋章の深読み", "出生キンの紋章を、分野ごとに掘り下げる", "紋章の深読み：");
                 Narrative(d, c, name, t, "出生キンの深読み", "ウェイブスペル・城・音の段階・黒キンを掘り下げる", "出生キンの深読み：");
             }),
-            new ChapterDescriptor("tzolkin-board", d => FigurePage(d, r, c, name, 0, "ツォルキン盤", "260日の暦の中での位置", 420)),
+            new ChapterDescriptor("tzolkin-board", d => FigurePage(d, r, c, name, MayaPdfContract.ChartTzolkin, "ツォルキン盤", "260日の暦の中での位置", 420)),
             new ChapterDescriptor("oracle", d => OraclePage(d, r, c, name, "オラクル5点", "運命・ガイド・類似・反対・神秘の5つのキン", withReading: true, appendReadingHeading: "オラクルの読み")),
             new ChapterDescriptor("life-table", d => LifetimeTablePages(d, r, c, name)),
             new ChapterDescriptor("life-spiral", d => LifeSpiralPages(d, r, c, name)),
@@ -425,7 +426,7 @@ public sealed class MayaPdfReportExporter : IReadingReportExporter, IReadingRepo
             // label that still is not an integer drops the whole row.
             if (!int.TryParse(row.Label.TrimEnd('歳'), out var age)) continue;
             var parts = row.Value.Split('|');
-            var fields = new string[9];
+            var fields = new string[MayaPdfContract.LifetimeFieldCount];
             // Parts beyond nine are ignored and missing ones become empty, so the cell builders
             // can read up to Fields[8] without a range error.
             for (int i = 0; i < fields.Length; i++) fields[i] = i < parts.Length ? parts[i] : "";
@@ -472,13 +473,13 @@ public sealed class MayaPdfReportExporter : IReadingReportExporter, IReadingRepo
             }
             foreach (var line in lines)
             {
-                var cells2 = cells(line);
+                var rowCells = cells(line);
                 var bg = line.Current ? p.Washi : "#FFFFFF";
                 for (int i = 0; i < columns.Length; i++)
                 {
                     // A short cell array is padded with blanks so every row fills all columns and
                     // the table stays aligned.
-                    var raw = i < cells2.Length ? cells2[i] : "";
+                    var raw = i < rowCells.Length ? rowCells[i] : "";
                     // Only this exact text is swapped for a dash; other relation values print as
                     // given.
                     if (raw == "特別な関係なし") raw = "—";
@@ -511,10 +512,10 @@ public sealed class MayaPdfReportExporter : IReadingReportExporter, IReadingRepo
     private static void LifetimeTablePages(IDocumentContainer doc, ReportExportRequest r, PdfReportContext c, string name)
     {
         var lines = LifetimeLines(r);
-        var lead = PdfReportComponents.SplitReadingText(r.ReadingText);
+        var sections = PdfReportComponents.SplitReadingText(r.ReadingText);
         // The introduction comes from the reading section titled exactly "一生年回りの前置き"; when it is
         // missing, no paragraph is added.
-        var intro = lead.TryGetValue("一生年回りの前置き", out var introText) ? introText : "";
+        var intro = sections.TryGetValue("一生年回りの前置き", out var introText) ? introText : "";
         var p = c.Palette;
         doc.Page(page =>
         {
@@ -532,7 +533,7 @@ public sealed class MayaPdfReportExporter : IReadingReportExporter, IReadingRepo
                 col.Item().PaddingTop(4).Text("2周目（52〜104歳）も、1周目と同じ式（毎年+105）の延長で求めています。")
                     .FontSize(9).FontColor(p.SubInk);
                 // Reuses chart slot 2, the same graph the 52-year report prints.
-                FigureBlock(col, r, c, 2, "52年周期グラフ（1周目）", 440);
+                FigureBlock(col, r, c, MayaPdfContract.ChartLifeCycle, "52年周期グラフ（1周目）", 440);
                 col.Item().PaddingTop(12).Text("1周目　0〜51歳").FontSize(11).SemiBold().FontColor(p.Navy);
                 // Ages below 52 go to the first table and 52 or more, including 104, go to the
                 // second.
@@ -552,7 +553,7 @@ public sealed class MayaPdfReportExporter : IReadingReportExporter, IReadingRepo
     private static void LifetimeBlockPages(IDocumentContainer doc, ReportExportRequest r, PdfReportContext c, string name)
     {
         var lines = LifetimeLines(r);
-        var lead = PdfReportComponents.SplitReadingText(r.ReadingText);
+        var sections = PdfReportComponents.SplitReadingText(r.ReadingText);
         var p = c.Palette;
         foreach (var block in Rows(r, "一生年齢期"))
         {
@@ -562,7 +563,7 @@ public sealed class MayaPdfReportExporter : IReadingReportExporter, IReadingRepo
             if (seg.Length != 2 || !int.TryParse(seg[0], out var from) || !int.TryParse(seg[1], out var to)) continue;
             // The block text is the reading section titled "年齢期：" plus the block label; when it is
             // missing, the page carries only the heading and the table.
-            var text = lead.TryGetValue("年齢期：" + block.Label, out var t) ? t : "";
+            var text = sections.TryGetValue("年齢期：" + block.Label, out var t) ? t : "";
             // Both ends are inclusive, so ranges that overlap repeat the shared ages on both
             // pages.
             var part = lines.Where(l => l.Age >= from && l.Age <= to).ToList();
@@ -814,7 +815,7 @@ public sealed class MayaPdfReportExporter : IReadingReportExporter, IReadingRepo
             Cover(doc, r, c, "相性鑑定書");
             TablePage(doc, c, name, "お二人のキン", "出生キンと採用した流派", r, "相性");
             // Chart slot 3 holds the compatibility figure.
-            FigurePage(doc, r, c, name, 3, "相性図", "お二人のキンの位置関係", 420);
+            FigurePage(doc, r, c, name, MayaPdfContract.ChartCompatibility, "相性図", "お二人のキンの位置関係", 420);
             TablePage(doc, c, name, "関係種別", "キン・色・音の関係", r, "相性関係");
             TablePage(doc, c, name, "5つのスコア", "総合・恋愛・仕事・友情・家族（独自指標・100点満点）", r, "相性スコア");
             Narrative(doc, c, name, t, "相性の読み", "断定を避けた、関係性の傾向", "相性の傾向");
@@ -909,13 +910,13 @@ public sealed class MayaPdfReportExporter : IReadingReportExporter, IReadingRepo
         });
     }
 
-    private static void Narrative(IDocumentContainer doc, PdfReportContext c, string name, string text, string title, string sub, params string[] onlyHeadings)
+    private static void Narrative(IDocumentContainer doc, PdfReportContext c, string name, string text, string title, string sub, params string[] headingPrefixes)
     {
         // Keeps, in reading-text order, the sections whose body is not blank and whose heading
         // starts (ordinal) with any prefix given. With no prefixes, or no match, no page is added.
         var sections = PdfReportComponents.SplitReadingTextOrdered(text)
             .Where(s => !string.IsNullOrWhiteSpace(s.Body))
-            .Where(s => onlyHeadings.Any(k => s.Heading.StartsWith(k, StringComparison.Ordinal)))
+            .Where(s => headingPrefixes.Any(k => s.Heading.StartsWith(k, StringComparison.Ordinal)))
             .ToList();
         if (sections.Count == 0) return;
         doc.Page(page =>
@@ -1005,7 +1006,7 @@ public sealed class MayaPdfReportExporter : IReadingReportExporter, IReadingRepo
                 col.Item().PaddingTop(10).Element(e => FactTable(e, c, rows));
                 // A narrower board, 300 points against 420 on the standard board page, so the
                 // table and the board can share the page.
-                FigureBlock(col, r, c, 0, "ツォルキン盤", 300);
+                FigureBlock(col, r, c, MayaPdfContract.ChartTzolkin, "ツォルキン盤", 300);
             });
             PdfReportComponents.AddFooter(page, c);
         });
@@ -1041,7 +1042,7 @@ public sealed class MayaPdfReportExporter : IReadingReportExporter, IReadingRepo
             PdfReportComponents.AddHeading(col, c, title, sub);
             // The figure is 270 points wide when a reading is appended; otherwise it is 300 with
             // row notes or 260 without.
-            FigureBlock(col, r, c, 1, "オラクル図", appended is null
+            FigureBlock(col, r, c, MayaPdfContract.ChartOracle, "オラクル図", appended is null
                 ? (withReading ? 300 : 260)
                 : 270);
             if (rows.Count == 0)
@@ -1084,7 +1085,7 @@ public sealed class MayaPdfReportExporter : IReadingReportExporter, IReadingRepo
             page.Content().Column(col =>
             {
                 PdfReportComponents.AddHeading(col, c, "52年運命周期", "0歳から52歳までの年回りのキン（生まれた日のキンから52年で一巡）");
-                FigureBlock(col, r, c, 2, "52年周期グラフ", 440);
+                FigureBlock(col, r, c, MayaPdfContract.ChartLifeCycle, "52年周期グラフ", 440);
                 col.Item().PaddingTop(12).Table(t =>
                 {
                     // The columns come from LifeColumns: seven fixed widths and one relative
@@ -1097,7 +1098,7 @@ public sealed class MayaPdfReportExporter : IReadingReportExporter, IReadingRepo
                         // Cell 0 is the row label; cells 1 to 7 take the pipe-separated parts in
                         // order with the colour (part 5) skipped, as the lifetime rows do, so the
                         // relation and headline land under their columns; blank when there are fewer.
-                        var parts = row.Value.Split('|'); var cells = new string[LifeColumns.Length];
+                        var parts = row.Value.Split(MayaPdfContract.LifeCycleSeparator); var cells = new string[LifeColumns.Length];
                         cells[0] = row.Label;
                         for (int i = 1; i < cells.Length; i++) { int k = i < 6 ? i - 1 : i; cells[i] = k < parts.Length ? parts[k] : ""; }
                         // The same C and G markers as the lifetime rows: C shades the row and

@@ -80,7 +80,7 @@ public static partial class MayaPdfRequestFactory
         foreach (var m in doc.MonthFortune.Months)
             Line("月運", m.MonthLabel,
                 $"{m.MainWaveLabel}　{m.MainSealName}（{m.MainColorName}）",
-                $"{m.RelationLabel}。{m.Text}" + (m.GapNote is { Length: > 0 } sub ? $"　{sub}" : ""));
+                $"{m.RelationLabel}。{m.Text}" + (m.GapNote is { Length: > 0 } gapNote ? $"　{gapNote}" : ""));
         // Suffixes stack gap first, then base date, so a day that is both reads relation plus
         // （黒キン）（基準日）.
         foreach (var d in doc.DayFortune.MonthCalendar)
@@ -95,7 +95,7 @@ public static partial class MayaPdfRequestFactory
             // Eight fields are packed into one pipe-separated value in fixed order: year, kin,
             // seal, tone, trimmed castle, colour, relation, headline. The note is "C" for the
             // current year, "G" for a gap year, "CG" for both and empty for neither.
-            var body = string.Join('|', [r.Year.ToString(), r.KinLabel, r.SealName, r.ToneLabel,
+            var body = string.Join(MayaPdfContract.LifeCycleSeparator, [r.Year.ToString(), r.KinLabel, r.SealName, r.ToneLabel,
                 core, r.ColorName, r.RelationLabel, r.Headline]);
             Line("52年周期", $"{r.Age}歳", body,
                 (r.IsCurrent ? "C" : "") + (r.IsGap ? "G" : ""));
@@ -178,11 +178,11 @@ public static partial class MayaPdfRequestFactory
 
         // The base request is built with the Lifetime kind, so its deep dives use the LifeCycle
         // target; the lifetime-specific dives added below use the separate Lifetime target.
-        var empty = FromReading(doc, expectedSubjectKey, ReportExportKind.Lifetime, outputDirectory,
+        var baseRequest = FromReading(doc, expectedSubjectKey, ReportExportKind.Lifetime, outputDirectory,
             chartSvgs, isTrial, profile, designThemeId);
         // Copies the base rows into a new list, so appending lifetime rows leaves the base
         // request's list unchanged.
-        var lines = new List<ReadingLineDto>(empty.SummaryLines);
+        var lines = new List<ReadingLineDto>(baseRequest.SummaryLines);
 
         foreach (var r in lifetime.Rows)
         {
@@ -199,7 +199,7 @@ public static partial class MayaPdfRequestFactory
         foreach (var rel in lifetime.Relations)
             lines.Add(new ReadingLineDto("一生関係キン", rel.Label, rel.HasAges ? rel.AgesLabel : "", rel.Text));
 
-        var text = new System.Text.StringBuilder(empty.ReadingText);
+        var text = new System.Text.StringBuilder(baseRequest.ReadingText);
         void Body(string h, string body)
         {
             if (string.IsNullOrWhiteSpace(body)) return;
@@ -218,7 +218,7 @@ public static partial class MayaPdfRequestFactory
 
         // Only theme, rows and text are replaced. Subject name, ruleset line, output directory,
         // kind, profile, charts, trial flag and design theme all come from the base request.
-        return empty with
+        return baseRequest with
         {
             Theme = "マヤ暦一生鑑定",
             SummaryLines = lines,
@@ -287,8 +287,8 @@ public static partial class MayaPdfRequestFactory
         // Always yields exactly four entries. Missing positions and null entries become empty
         // strings, and anything past the fourth is dropped, e.g. [a, null] gives [a, "", "", ""]
         // and a null list gives four empty strings.
-        var list = new List<string>(4);
-        for (var i = 0; i < 4; i++)
+        var list = new List<string>(MayaPdfContract.ChartCount);
+        for (var i = 0; i < MayaPdfContract.ChartCount; i++)
             list.Add(svgs is not null && i < svgs.Count ? svgs[i] ?? "" : "");
         return list;
     }

@@ -29,14 +29,14 @@ internal static class MayaPdfSamples
         List<string> svgs = ["", "", "", ""];
         var ruleset = MayaProfilePresets.Default;
 
-        var birth = new ReadingSubject("サンプル花子", new DateOnly(1990, 1, 1), Gender.Female);
+        var subject = new ReadingSubject("サンプル花子", new DateOnly(1990, 1, 1), Gender.Female);
         var partner = new ReadingSubject("サンプル太郎", new DateOnly(1988, 2, 2), Gender.Male);
 
         // Matched case-insensitively; compatibility returns early through its own factory method.
         if (string.Equals(kind, "compatibility", StringComparison.OrdinalIgnoreCase))
         {
             var compat = MayaCompatibilityComposer.CreateDefault().Compose(new MayaCompatibilityRequest(
-                new MayaCompatibilityPerson(birth, "SAMPLE-A"),
+                new MayaCompatibilityPerson(subject, "SAMPLE-A"),
                 new MayaCompatibilityPerson(partner, "SAMPLE-B"),
                 ruleset));
             // The expected key is read from the composed document itself, so the subject check
@@ -46,7 +46,7 @@ internal static class MayaPdfSamples
         }
 
         var doc = MayaReadingComposer.CreateDefault().Compose(new MayaReadingRequest(
-            birth, "SAMPLE-A", BaseDate, ruleset));
+            subject, "SAMPLE-A", BaseDate, ruleset));
         // Matching is on the lower-cased kind: "summary" and "lifecycle" map to their kinds and
         // any other string maps to Standard. The lifecycle case still goes through FromReading,
         // not FromLifetime.

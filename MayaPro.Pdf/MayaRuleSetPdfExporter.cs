@@ -169,7 +169,7 @@ public sealed class MayaRuleSetPdfExporter : IMayaRuleSetPdfExporter
                     // base date of March 5 gives 基準日（3月5日）のキン.
                     foreach (var head in new[] { "条件", "出生キン", "年回りキン", $"基準日（{request.BaseDate.Month}月{request.BaseDate.Day}日）のキン" })
                     {
-                        V3PdfCommon.HeaderCell(h, p, head, 8.6f);
+                        PlainPagePdfCommon.HeaderCell(h, p, head, 8.6f);
                     }
                 });
                 for (var i = 0; i < entries.Count; i++)
@@ -196,8 +196,8 @@ public sealed class MayaRuleSetPdfExporter : IMayaRuleSetPdfExporter
                 });
                 table.Header(h =>
                 {
-                    V3PdfCommon.HeaderCell(h, p, "条件", 8.6f);
-                    V3PdfCommon.HeaderCell(h, p, "オラクル5点", 8.6f);
+                    PlainPagePdfCommon.HeaderCell(h, p, "条件", 8.6f);
+                    PlainPagePdfCommon.HeaderCell(h, p, "オラクル5点", 8.6f);
                 });
                 // The five oracle points are compared as a single string, so a change in any one
                 // of them highlights the whole cell.

@@ -89,7 +89,7 @@ public sealed class PrepSheetPdfExporter : IPrepSheetPdfExporter
     private static void AddEmptyDayPage(IDocumentContainer container, PdfReportContext c, DateOnly targetDate)
     {
         PdfPalette p = c.Palette;
-        V3PdfCommon.PlainPage(container, c, column =>
+        PlainPagePdfCommon.PlainPage(container, c, column =>
         {
             PdfReportComponents.AddHeading(column, c, "鑑定準備シート", DateLabel(targetDate));
             column.Item().PaddingTop(20).Background(p.Washi).Border(1).BorderColor(p.Line).Padding(14)
@@ -101,7 +101,7 @@ public sealed class PrepSheetPdfExporter : IPrepSheetPdfExporter
         DateOnly targetDate, PrepSheetAppointmentInput a)
     {
         PdfPalette p = c.Palette;
-        V3PdfCommon.PlainPage(container, c, column =>
+        PlainPagePdfCommon.PlainPage(container, c, column =>
         {
             // The subtitle adds the start time with a trailing wave dash. ScheduledAt is converted
             // to local time before formatting, as it also is in the time row.
@@ -135,7 +135,7 @@ public sealed class PrepSheetPdfExporter : IPrepSheetPdfExporter
             }
             else
             {
-                MayaCockpitSnapshot snapshot = a.Snapshot!;
+                MayaCockpitSnapshot snapshot = a.Snapshot;
 
                 // ── 出生キンのサマリー（ライブ鑑定と同じ要約）──
                 column.Item().PaddingTop(10).Element(e => OfficePdfCommon.SectionTitle(e, c, "出生キンのサマリー（ライブ鑑定コックピットと同じ要約）", 11));
@@ -143,7 +143,7 @@ public sealed class PrepSheetPdfExporter : IPrepSheetPdfExporter
                 {
                     table.ColumnsDefinition(cd => { cd.ConstantColumn(90); cd.RelativeColumn(); });
 
-                    AddCompactRow(table, c, "出生キン", a.BirthSummary!);
+                    AddCompactRow(table, c, "出生キン", a.BirthSummary);
                     AddCompactRow(table, c, "オラクル5点", a.OracleSummary ?? "—");
                     // Each influence row follows the same pattern: a kin or wave summary from the
                     // snapshot, then its relation label to the birth kin or oracle.

@@ -1,6 +1,7 @@
 /*
- * Shared page and table-cell helpers for the V3 PDF layouts: a themed page wrapping a
- * caller-supplied column body, and a navy header cell.
+ * Shared page and table-cell helpers for the plain PDF layouts (pages without the customer-name
+ * header): a themed page wrapping a caller-supplied column body, and a navy header cell.
+
  */
 using FortuneKit.Pdf;
 using QuestPDF.Fluent;
@@ -9,7 +10,7 @@ using QuestPDF.Infrastructure;
 
 namespace MayaPro.Pdf;
 
-internal static class V3PdfCommon
+internal static class PlainPagePdfCommon
 {
     public static void PlainPage(IDocumentContainer container, PdfReportContext c,
         Action<ColumnDescriptor> body)
