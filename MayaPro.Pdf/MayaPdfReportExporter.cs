@@ -49,7 +49,6 @@ public sealed class MayaPdfReportExporter : IReadingReportExporter, IReadingRepo
     /// Label and width pairs for the 52-year table; a width of 0 becomes a relative column that
     /// takes the remaining width. The order must match LifeCyclePages, which puts the row label
     /// first and then the pipe-separated value parts in order, the colour part skipped.
-
     /// </summary>
     private static readonly (string Label, float Width)[] LifeColumns =
     [

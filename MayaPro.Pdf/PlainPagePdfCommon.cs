@@ -1,7 +1,6 @@
 /*
  * Shared page and table-cell helpers for the plain PDF layouts (pages without the customer-name
  * header): a themed page wrapping a caller-supplied column body, and a navy header cell.
-
  */
 using FortuneKit.Pdf;
 using QuestPDF.Fluent;

@@ -89,7 +89,6 @@ public sealed record PrepSheetAppointmentInput(
 /// <summary>鑑定準備シートに載せる変化 1 件（IsUpcoming は対象日より後）。</summary>
 public sealed record PrepSheetChange(DateOnly Date, string Kind, string Title, bool IsUpcoming);
 
-
 /// <summary>フォローレター PDF の結果。</summary>
 public sealed record FollowUpLetterPdfResult(
     string OutputPath,

@@ -162,8 +162,7 @@ public static class MayaDiffBuilder
             yearEvents,
             waveEvents,
             upcomingDays,
-            RationaleLabels.LeapModeLabel
-(settings.LeapMode),
+            RationaleLabels.LeapModeLabel(settings.LeapMode),
             omittedWaveEvents);
     }
 

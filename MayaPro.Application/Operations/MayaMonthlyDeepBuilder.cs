@@ -42,7 +42,6 @@ public static class MayaMonthlyDeepBuilder
         // Only ages 0 to 104 get a year card and relation. Outside that range ageKin stays null
         // and ageRelation stays empty.
         if (age is >= 0 and <= MayaLifetimeComposer.MaxAge)
-
         {
             var yearKin = kit.YearKinAt(profile, settings, age);
             ageKin = RationaleLabels.Card(yearKin, kit.Master);

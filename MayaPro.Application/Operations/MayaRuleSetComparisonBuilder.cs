@@ -75,7 +75,6 @@ public static class MayaRuleSetComparisonBuilder
             // first computed, is marked even if another reading has equal content.
             var memo = ReferenceEquals(d, baseDoc) ? "基準" : DifferenceMemo(baseCondition.Settings, c.Settings, baseDoc, d);
             return new MayaRuleSetPdfEntry(c.Id, c.DisplayName, axis, birth, year, day, oracle, leap, memo, ReferenceEquals(d, baseDoc));
-
         }).ToList();
     }
 

@@ -123,7 +123,6 @@ public sealed class MayaToolsKit
             OracleRoleOf(rel),
             k.Color == birthKin.Color,
             k.WavespellNo == birthKin.WavespellNo,
-
             r.Alternate?.Number);
     }
 

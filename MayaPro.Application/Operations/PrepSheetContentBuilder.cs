@@ -58,7 +58,6 @@ public static class PrepSheetContentBuilder
                 UnmatchedReason: isDuplicateName
                     ? "同姓同名の顧客が複数登録されているため、自動での出生キン突合を見送りました。顧客管理から対象者を確認し、必要であれば手動で鑑定を実行してください。"
                     : null);
-
         }
 
         // When no settings are passed, the detector's defaults are used. The same resolved value
@@ -170,7 +169,6 @@ public static class PrepSheetContentBuilder
             appointment.Memo,
             BirthSummary: summary,
             OracleSummary: oracleSummary,
-
             Snapshot: snapshot,
             LastReadingSummary: previousTheme,
             LastCockpitNoteSummary: notes,

@@ -271,7 +271,6 @@ public sealed class MayaReadingComposer : IMayaReadingComposer
             Headline = Txt(_text.FindFortune(MayaTextKeys.YearToneKey(yearTone.No))),
             PhaseLabel = RationaleLabels.PhaseLabel(yearTone.Phase),
             ToneYearText = Txt(_text.FindTone(yearTone.No, MayaTextKeys.ToneYear)),
-
             GapText = cycle.IsGap ? _text.FindGap(MayaTextKeys.GapYear) : null,
             CycleNote = age > 52 ? "年回りキンは52年周期で巡るため、53歳以降は52年前と同じ並びで読んでいます。" : null,
             IndexNote = Txt(_text.FindFortune(MayaTextKeys.DocIndexNote)),

@@ -58,7 +58,6 @@ public sealed class LifeCycleCalculator : ILifeCycleCalculator
             }
 
             var kin = _kin.FromNumber(number);
-
             result.Add(new YearKin(age, year, kin, kin.IsGap));
         }
 

@@ -131,7 +131,6 @@ public sealed class MayaEngine : IMayaEngine
         // curWave starts at 0, which no wavespell number can be since numbers index the master
         // from 1, so day 1 always opens a run and Flush skips the empty one.
         int curWave = 0; int curSeal = 0; DateOnly from = default; DateOnly last = default;
-
         int count = 0; int gaps = 0;
         void Flush() { if (count > 0) result.Add(new MonthWave(curWave, curSeal, from, last, count, gaps)); }
         for (int d = 1; d <= days; d++)

@@ -68,7 +68,6 @@ public static class MailDraftBuilder
         var lowerBound = (int)Math.Floor(targetChars * 0.85);
         var upperBound = (int)Math.Ceiling(targetChars * 1.15);
 
-
         var usedIndex = new HashSet<int>();
         var total = 0;
 

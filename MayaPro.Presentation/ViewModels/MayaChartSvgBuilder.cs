@@ -38,7 +38,6 @@ public static class MayaChartSvgBuilder
     private const string TodayStroke = "#0E7C86";
 
     /// <summary>The four report chart slots as SVG strings (board, oracle, life cycle, and an empty fourth slot).</summary>
-
     public static IReadOnlyList<string> Build(ChartPresenter p) =>
         [
             TzolkinBoardSvg(p),

@@ -76,8 +76,7 @@ public static class MayaPremiumChapterLines
         // Age 104 is excluded because the note places it at the centre as the end of both rounds,
         // so only ages 0 to 103 are counted; an empty result yields the "none" text instead of an
         // empty join.
-        var gapAges = lifetime.Rows.Where(r => r.IsGap && r.Age < MayaLifetimeComposer.MaxAge)
-.Select(r => r.Age).ToList();
+        var gapAges = lifetime.Rows.Where(r => r.IsGap && r.Age < MayaLifetimeComposer.MaxAge).Select(r => r.Age).ToList();
         lines.Add(new ReadingLineDto(note, "黒キンの年",
             gapAges.Count == 0 ? "なし" : $"{gapAges.Count}回",
             gapAges.Count == 0 ? "この2周に黒キンの年は巡りません。" : string.Join("・", gapAges.Select(age => $"{age}歳"))));

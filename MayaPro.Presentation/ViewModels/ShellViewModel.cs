@@ -860,7 +860,6 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     }
 
     /// <summary>マスタ対応表（太陽の紋章20／銀河の音13／黒キン52／城5／ウェイブスペル20）を作り直す。</summary>
-
     private void RebuildMasterRows()
     {
         MasterRows = MasterCatalog.BuildMasterRows(CurrentSelectedProfile());
